@@ -1,0 +1,17 @@
+using System;
+
+namespace Framework.Common.Exceptions
+{
+    public class ModuleExceptionFactory : IModuleExceptionFactory
+    {
+        public ModuleException Create(string format, params object[] arg)
+        {
+            return (this.Wrap(null, format, arg));
+        }
+
+        public ModuleException Wrap(Exception inner, string format, params object[] arg)
+        {
+            return (new ModuleException(string.Format(format, arg), inner));
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Framework.Common.Calculation
+{
+    /// <summary>
+    /// Identifies what functions we will add to the HierarchyRequest
+    /// </summary>
+    public enum AggregationType
+    {
+        None,
+        GroupByUniqueValues,
+        Min,
+        Max,
+        Sum,
+        Count,
+        Average,
+        Midrange,
+        StandardDeviation
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Framework.Interfaces.Alarms
+{
+    public class AlarmDefinitionEventArgs : EventArgs
+    {
+        public AlarmDefinitionData Definitions { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Framework.Interfaces.Help
+{
+    /// <summary>
+    /// Namespace uri and local name that WCF service uses.  Used to avoid magic strings.
+    /// </summary>
+    public static class NamespaceInfo
+    {
+        /// <summary>
+        /// Namespace for WCF services
+        /// </summary>
+        public const string NamespaceV1 = "http://platform.example/power/services/2012/01/Help";
+
+        /// <summary>
+        /// Local name for WCF services
+        /// </summary>
+        public const string LocalName = "Help";
+    }
+}

@@ -1,0 +1,12 @@
+namespace Framework.Interfaces.ProviderEngine
+{
+    public enum SubmitTicketResult
+    {
+        Accepted, 
+        Busy, 
+        ProviderUnsupported, 
+        PayloadNotRecognized, 
+        HostException, 
+        InvalidSubmission
+    }
+}

@@ -1,0 +1,23 @@
+namespace Framework.Interfaces.Teams
+{
+    public enum CommonResourceType
+    {
+        None,
+
+        Team,
+
+        Dashboard,
+
+        Trend,
+
+        Device,
+
+        Node,
+
+        Application,
+
+        Report,
+
+        Alarm
+    }
+}

@@ -1,0 +1,16 @@
+namespace Framework.Interfaces.Security
+{
+    public enum Role
+    {
+        None, 
+        Administrator, 
+        IonController,
+        IonObserver,
+        IonOperator,
+        IonSupervisor,
+        IonUser,
+        Observer,
+        PowerUser,
+        User
+    }
+}

@@ -1,0 +1,11 @@
+namespace Framework.Interfaces.Teams
+{
+    public enum CommonRelationshipType
+    {
+        None,
+        
+        ResponsibleFor,
+        
+        AccessTo
+    }
+}

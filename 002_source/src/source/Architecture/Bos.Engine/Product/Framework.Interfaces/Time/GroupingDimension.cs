@@ -1,0 +1,12 @@
+namespace Framework.Interfaces.Time
+{
+    public enum GroupingDimension
+    {
+        Minutes,
+        Hours,
+        Days,
+        Weeks,
+        Months,
+        Years
+    }
+}

@@ -1,0 +1,11 @@
+using System.Messaging;
+
+namespace ValreNex.Messaging
+{
+    public class NoOpKeepAliveProcessor : IKeepAliveProcessor
+    {
+        public void Process(System.Messaging.Message message)
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace AgentWrapper
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum FirmwareUpdateResult
+    {
+        IOTHUBAGENT_UPDATE_RESULT_DEFAULT = 0,
+        IOTHUBAGENT_UPDATE_RESULT_UPDATE_SUCCESSFUL = 1,
+        IOTHUBAGENT_UPDATE_RESULT_NOT_ENOUGH_STORAGE = 2,
+        IOTHUBAGENT_UPDATE_RESULT_OUT_OF_MEMORY = 3,
+        IOTHUBAGENT_UPDATE_RESULT_CONNECTION_LOST = 4,
+        IOTHUBAGENT_UPDATE_RESULT_CRC_FAILURE = 5,
+        IOTHUBAGENT_UPDATE_RESULT_UNSUPPORTED_PACKAGE = 6,
+        IOTHUBAGENT_UPDATE_RESULT_INVALID_URI = 7
+    };
+}

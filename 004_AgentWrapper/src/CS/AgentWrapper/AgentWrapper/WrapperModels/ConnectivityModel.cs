@@ -1,0 +1,7 @@
+namespace AgentWrapper.WrapperModels
+{
+	public class ConnectivityModel
+	{
+		public byte Rssi { get; set; }
+	};
+}

@@ -1,0 +1,10 @@
+namespace DraveDex.Cloud.Agent.Dsp.Adapter
+{
+    public enum IotAgentLogSource
+    {
+        Other,
+        NativeAgent,
+        AgentWrapper,
+        DspAgent,
+    }
+}

@@ -1,0 +1,54 @@
+namespace DraveDex.Cloud.Core.Models
+{
+    using System.Collections.Generic;
+    using System.Diagnostics.CodeAnalysis;
+
+    using Newtonsoft.Json;
+
+    /// <summary>
+    /// Time-series data for a single site.
+    /// </summary>
+    [System.Serializable]
+    public class CloudDataMessage : CloudDataMessageBase
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CloudDataMessage" /> class.
+        /// </summary>
+        public CloudDataMessage()
+            : base("TimeSeries")
+        {
+            this.Payload = new List<TimeSeriesPayload>();
+        }
+
+        /// <summary>
+        /// Gets the payload.
+        /// </summary>
+        [JsonProperty("payload")]
+        [SuppressMessage("Microsoft.Usage", "CA2227:CollectionPropertiesShouldBeReadOnly")]
+        public IList<TimeSeriesPayload> Payload { get; set; }
+
+        /// <summary>
+        /// Returns a <see cref="System.String" /> that represents this instance.
+        /// </summary>
+        /// <returns>A <see cref="System.String" /> that represents this instance.</returns>
+        public override string ToString()
+        {
+            string message = "empty";
+            if (this.Payload != null)
+            {
+                string temp = "no data";
+                int remaining = this.Payload.Count;
+
+                if (remaining > 0)
+                {
+                    temp = this.Payload[0].Tag;
+                    remaining--;
+                }
+
+                message = $"{temp} + {remaining} more";
+            }
+
+            return $"{this.ContentType}: {message}";
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using ValreNex.Data;
+using ValreNex.Reporting.View;
+using ValreNex.Reporting.View.Processor;
+
+namespace JaldeMex.Power.Solutions.EPSS.View.Provider
+{
+    class EventStatesGeneratorViewSchema : EventStatesViewSchema
+    {
+        #region Overrides
+        /// <summary>
+        /// Gets the name of the table.
+        /// </summary>
+        public override string TableName
+        {
+            get { return "ReportView_EPSS_EventStatesGenerator"; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ValreNex.Reporting.View.Provider
+{
+    public interface IMultiCircuitTypeReader
+    {
+        List<string> GetAllMultiCircuitTypes();
+    }
+}
