@@ -65,7 +65,7 @@ namespace Framework.Common.Exceptions
         /// </summary>
         public void LogDebug(Exception exception, string format, params object[] arg)
         {
-            var entry = LogEntry.Create(this.Source, null, LogPriority.MediumPriority, string.Format(format, arg));
+            var entry = LogEntry.Create(this.Source, null, LogPriority.Debug, string.Format(format, arg));
             entry.ExtendedInformation = exception;
             Logger.Log(entry);
         }

@@ -226,7 +226,7 @@ namespace Framework.Common.Calculation
                 case AggregationMethod.Minimum:
                     retType = AggregationType.Min;
                     break;
-                case AggregationMethod.Total:
+                case AggregationMethod.Sum:
                     retType = AggregationType.Sum;
                     break;
                 case AggregationMethod.Average:

@@ -105,7 +105,7 @@ namespace Framework.Common.ClientServices
         /// <param name="arg">Message parameters.</param>
         public void LogInformation(IEnumerable<string> categories, string format, params object[] arg)
         {
-            Log(categories, LogPriority.Informational, format, arg);
+            Log(categories, LogPriority.Information, format, arg);
         }
 
         /// <summary>Logs warning typed messages.</summary>

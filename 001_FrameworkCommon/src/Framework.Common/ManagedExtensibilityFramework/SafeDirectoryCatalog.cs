@@ -109,7 +109,7 @@ namespace Framework.Common.ManagedExtensibilityFramework
 				messageBuilder.AppendFormat("\n\nAssembly '{0}' had exception {1}", fileDirectory, collectedExceptions[fileDirectory]);
 			}
 			AggregateException e = new AggregateException(messageBuilder.ToString(), collectedExceptions.Values);
-			LogEntry entry = LogEntry.Create("Managed Extensibility", null, LogPriority.High, message);
+			LogEntry entry = LogEntry.Create("Managed Extensibility", null, LogPriority.Error, message);
 			entry.ExtendedInformation = e;
 			Logger.Log(entry);
 		}

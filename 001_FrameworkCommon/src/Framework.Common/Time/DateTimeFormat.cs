@@ -17,22 +17,22 @@ namespace Framework.Common.Time
         {
             switch (grouping)
             {
-                case Grouping.DayOfWeekOnly:
+                case Grouping.ByDayOfWeek:
                     return GetDayOfWeekLabel;
-                case Grouping.DayOfMonthOnly:
+                case Grouping.ByDayOfMonth:
                     return GetDayOfMonthLabel;
-                case Grouping.MonthOnly:
+                case Grouping.ByMonthOfYear:
                     return GetMonthOfYearLabel;
-                case Grouping.YearOnly:
+                case Grouping.ByYear:
                     return GetYearLabel;
-                case Grouping.WeekOfYearOnly:
+                case Grouping.ByWeekOfYear:
                     return GetWeekOfYearLabel;
-                case Grouping.AbsoluteDayOfMonthOnly:
+                case Grouping.ByAbsoluteDayOfMonth:
                     return GetAbsoluteDayOfMonthLabel;
                 case Grouping.FiveMinute:
                 case Grouping.TenMinute:
                 case Grouping.FifteenMinute:
-                case Grouping.HourOnly:
+                case Grouping.ByHourOfDay:
                     return GetHourOfDayLabel;
                 default:
                     throw new NotImplementedException();

@@ -45,19 +45,19 @@ namespace Framework.Common.Time
             string groupingDimensionAsString;
             switch (groupingDimension)
             {
-                case GroupingDimension.Minute:
+                case GroupingDimension.Minutes:
                     groupingDimensionAsString = "minute";
                     break;
-                case GroupingDimension.Hour:
+                case GroupingDimension.Hours:
                     groupingDimensionAsString = "hour";
                     break;
-                case GroupingDimension.Day:
+                case GroupingDimension.Days:
                     groupingDimensionAsString = "day"; 
                     break;
-                case GroupingDimension.Week:
+                case GroupingDimension.Weeks:
                     groupingDimensionAsString = "week";
                     break;
-                case GroupingDimension.Month:
+                case GroupingDimension.Months:
                     groupingDimensionAsString = "month";
                     break;
                 default:
@@ -71,7 +71,7 @@ namespace Framework.Common.Time
             {
                 timeInterval = DateRangeSimpleParser.InterpretDateRange(dateRangeString, timeZoneInfo, cultureInfo, dateTimeOffset.UtcDateTime);
                 if (null != timeInterval && 
-                    groupingDimension == GroupingDimension.Hour &&
+                    groupingDimension == GroupingDimension.Hours &&
                     timeInterval.Start.Hour == timeInterval.End.Hour)
                 {
                     // A bit of a hack here - need an start offset to calculate the interval to avoid DST issues (specifying 'now' as the current point in time

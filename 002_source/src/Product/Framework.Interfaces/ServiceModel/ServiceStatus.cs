@@ -56,6 +56,12 @@ namespace Framework.Interfaces.ServiceModel
         /// An Unrecoverable Error Occured and the service will be stopped.
         /// </summary>
         [EnumMember]
-        UnrecoverableFailure
+        UnrecoverableFailure,
+        [EnumMember]
+        NotYetInitialized,
+        [EnumMember]
+        Error,
+        [EnumMember]
+        Unavailable
     }
 }

@@ -52,10 +52,10 @@ namespace Framework.Common.Time.GroupingClasses
                 case AggregationMethod.Minimum:
                     rollupValue = CalculateMinimum();
                     break;
-                case AggregationMethod.BeginningAccumLast:
+                case AggregationMethod.Earliest:
                     rollupValue = EarliestValue();
                     break;
-                case AggregationMethod.EndAccumLast:
+                case AggregationMethod.Latest:
                     rollupValue = LatestValue();
                     break;
                 default:

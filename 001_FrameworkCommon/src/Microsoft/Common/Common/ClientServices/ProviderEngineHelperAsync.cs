@@ -395,7 +395,7 @@ namespace Framework.Common.ClientServices
     /// <returns>A quick log entries.</returns>
     private LogEntry CreateLogEntry(bool isError, string format, params object[] args)
       {
-      var priority = isError ? LogPriority.High : LogPriority.Low;
+      var priority = isError ? LogPriority.Error : LogPriority.Information;
       return LogEntry.Create(GetLocation(), null, priority, LoggerExtensionMethods.SafeStringFormat(format, args));
       }
 

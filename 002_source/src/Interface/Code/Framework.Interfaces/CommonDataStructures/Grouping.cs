@@ -68,6 +68,21 @@ namespace Framework.Interfaces.CommonDataStructures
         /// Data should be grouped by absolute date. This grouping method is unique in that it does not aggregate the data;
         /// rather, it only returns the values which fall within the month and day specified.
         /// </summary>
-        ByAbsoluteDayOfMonth
+        ByAbsoluteDayOfMonth,
+
+        /// <summary>
+        /// Data should be grouped in five minute intervals.
+        /// </summary>
+        FiveMinute,
+
+        /// <summary>
+        /// Data should be grouped in ten minute intervals.
+        /// </summary>
+        TenMinute,
+
+        /// <summary>
+        /// Data should be grouped in fifteen minute intervals.
+        /// </summary>
+        FifteenMinute
     }
 }

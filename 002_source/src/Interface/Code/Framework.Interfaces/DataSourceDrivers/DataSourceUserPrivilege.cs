@@ -31,6 +31,20 @@ namespace Framework.Interfaces.DataSourceDrivers
 		/// <summary>
 		/// This user may connect and make any changes possible via the driver.
 		/// </summary>
-		Administrator
+		Administrator,
+
+		View,
+
+		Control,
+
+		Component,
+
+		CreateEditEvents,
+
+		Technician,
+
+		SuperUser,
+
+		All
     }
 }

@@ -57,7 +57,7 @@ namespace Framework.Common.ServiceModel
         {
             LastStatusUpdateTime = DateTime.Now;
 
-            LogLocation.Log(null, LogPriority.Normal, ServiceModelResources.ServiceHost_StatusWebService_3
+            LogLocation.Log(null, LogPriority.Information, ServiceModelResources.ServiceHost_StatusWebService_3
                 , Definition.Id, Definition.ServiceContractAssemblyQualifiedName, _host.CommunicationState);
 
             if (_host.CommunicationState == CommunicationState.Faulted)

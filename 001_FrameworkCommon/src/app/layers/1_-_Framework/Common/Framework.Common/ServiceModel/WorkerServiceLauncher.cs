@@ -105,7 +105,7 @@ namespace Framework.Common.ServiceModel
         {
             LastStatusUpdateTime = DateTime.Now;
 
-            LogLocation.Log(null, LogPriority.Normal, ServiceModelResources.ServiceHost_StatusWorkerService_3
+            LogLocation.Log(null, LogPriority.Information, ServiceModelResources.ServiceHost_StatusWorkerService_3
                         , Definition.Id, Definition.ServiceContractAssemblyQualifiedName, e.Status);
 
             if (NotificationEvent != null)

@@ -11,6 +11,14 @@ namespace Framework.Interfaces.Security
         IonUser,
         Observer,
         PowerUser,
-        User
+        User,
+        Engineer,
+        Instructor,
+        SeniorTechnician,
+        Technician,
+        WindowsAdministrator,
+        WindowsEngineer,
+        WindowsInstructor,
+        WindowsTechnician
     }
 }

@@ -12,6 +12,18 @@ namespace Framework.Interfaces.Security
 
         NotRegistered = 4,
 
-        LicensingInfoNotAvailable = 5
+        LicensingInfoNotAvailable = 5,
+
+        Licensed = 6,
+
+        Unlicensed = 7,
+
+        Registered = 8,
+
+        LicenseUnavailable = 9,
+
+        OperationFailed = 10,
+
+        FirstTimeUse = 11
     }
 }
