@@ -865,7 +865,7 @@ namespace Framework.Common.Calculation
 
                         if (rc.RequestColumnType != ColumnType.Timestamp
                             && rc.RequestColumnType != ColumnType.SeriesFilter
-                            && rc.RequestColumnType != ColumnType.Unknown
+                            && rc.RequestColumnType != ColumnType.None
                             && rc.RequestColumnType != ColumnType.TimeDimension)
                         {
                             visibleDataColumnNames.Add(rc.DisplayName);

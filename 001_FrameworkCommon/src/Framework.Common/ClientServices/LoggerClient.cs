@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Framework.Common.Factory;
 using Framework.Interfaces.Diagnostic;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Reflection;
 
 namespace Framework.Common.ClientServices

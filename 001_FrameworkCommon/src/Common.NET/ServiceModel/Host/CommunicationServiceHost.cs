@@ -175,7 +175,7 @@ namespace Framework.Common.ServiceModel
         private void ThrowInvalidServiceConfigurationException(Type serviceContractType)
         {
             _logger.LogError(null, ServiceModelResources.Communication_ContractCannotBeResolved_1, serviceContractType.FullName);
-            throw new ResolutionFailedException(serviceContractType, string.Format(ServiceModelResources.Communication_ContractCannotBeResolved_1, serviceContractType.FullName));
+            throw new ResolutionFailedException(serviceContractType, string.Format(ServiceModelResources.Communication_ContractCannotBeResolved_1, serviceContractType.FullName), null);
         }
 
         #endregion
@@ -258,7 +258,7 @@ namespace Framework.Common.ServiceModel
                 {
                     // Release other managed objects.
                     _wcfServiceHost.Close();
-                    _wcfServiceHost.Dispose();
+                    ((IDisposable)_wcfServiceHost).Dispose();
                     _wcfServiceHost = null;
                 }
 

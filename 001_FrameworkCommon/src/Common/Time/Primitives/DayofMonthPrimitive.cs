@@ -8,6 +8,12 @@ namespace Framework.Common.Time.Primitives
   [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "Dayof", Justification="Existing code. Difficult to rename now.")]
   public class DayofMonthPrimitive : Dimension
   {
+    public DayofMonthPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.Day - 1];
+    }
+
     public const string DimensionName = "Day of Month";
 
     /// <summary>

@@ -9,6 +9,12 @@ namespace Framework.Common.Time.Primitives
   [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "Dayof", Justification="Existing code. Difficult to rename now.")]
   public class DayofWeekPrimitive : Dimension
   {
+    public DayofWeekPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[(int)dateTime.DayOfWeek];
+    }
+
     public const string DimensionName = "Day of Week";
 
     /// <summary>

@@ -8,6 +8,12 @@ namespace Framework.Common.Time.Primitives
   [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "Dayof", Justification = "Existing code. Difficult to rename now.")]
   public class DayofYearPrimitive : Dimension
   {
+    public DayofYearPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.DayOfYear - 1];
+    }
+
     public const string DimensionName = "Day of Year";
 
     /// <summary>

@@ -8,6 +8,12 @@ namespace Framework.Common.Time.Primitives
   [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "Hourof", Justification="Existing code. Difficult to rename now.")]
   public class HourofDayPrimitive : Dimension
   {
+    public HourofDayPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.Hour];
+    }
+
     public const string DimensionName = "Hour of Day";
 
     /// <summary>

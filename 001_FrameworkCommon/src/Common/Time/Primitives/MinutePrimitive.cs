@@ -5,6 +5,12 @@ namespace Framework.Common.Time.Primitives
   /// </summary>
   public class MinutePrimitive : Dimension
   {
+    public MinutePrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.Minute];
+    }
+
     public const string DimensionName = "Minute";
 
     /// <summary>

@@ -7,6 +7,12 @@ namespace Framework.Common.Time.Primitives
   /// </summary>
   public class MonthPrimitive : Dimension
   {
+    public MonthPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.Month - 1];
+    }
+
     public const string DimensionName = "Month";
 
     /// <summary>

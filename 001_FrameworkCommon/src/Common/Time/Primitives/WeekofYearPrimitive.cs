@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Framework.Common.Time.Primitives
@@ -8,6 +10,12 @@ namespace Framework.Common.Time.Primitives
   [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "Weekof", Justification="Existing code. Difficult to rename now.")]
   public class WeekofYearPrimitive : Dimension
   {
+    public WeekofYearPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[Math.Min(CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(dateTime, CalendarWeekRule.FirstDay, DayOfWeek.Sunday), Instances.Length) - 1];
+    }
+
     public const string DimensionName = "Week of Year";
 
     /// <summary>

@@ -7,6 +7,12 @@ namespace Framework.Common.Time.Primitives
 	/// </summary>
 	public class YearPrimitive : Dimension
 	{
+    public YearPrimitive()
+    {
+      Name = DimensionName;
+      Evaluator = dateTime => Instances[dateTime.Year - (int)Instances[0].Value];
+    }
+
     public const string DimensionName = "Year";
 
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Framework.Common.Factory
 {
@@ -56,7 +56,7 @@ namespace Framework.Common.Factory
 				// Resolve the request
 				return Container.Resolve<TRequested>();
 			}
-			catch (Microsoft.Practices.Unity.ResolutionFailedException error)
+			catch (Unity.ResolutionFailedException error)
 			{
 				throw CreateResolutionFailedException(typeof(TRequested), error);
 			}
@@ -77,7 +77,7 @@ namespace Framework.Common.Factory
 				// Resolve the request
 				return Container.Resolve(desiredType);
 			}
-			catch (Microsoft.Practices.Unity.ResolutionFailedException error)
+			catch (Unity.ResolutionFailedException error)
 			{
 				throw CreateResolutionFailedException(desiredType, error);
 			}
@@ -90,7 +90,7 @@ namespace Framework.Common.Factory
 		/// <param name="inner">The inner exception.</param>
 		/// <returns>The created exception.</returns>
 		[SuppressMessage("Microsoft.Naming", "CA2204:Literals should be spelled correctly", MessageId = "FactoryTargetAssembly")]
-		private static ResolutionFailedException CreateResolutionFailedException(Type target, Microsoft.Practices.Unity.ResolutionFailedException inner)
+		private static ResolutionFailedException CreateResolutionFailedException(Type target, Unity.ResolutionFailedException inner)
 		{
 			// Create a message for the exception
 			const string Template = "{0} Has the FactoryTargetAssembly attribute been set on the target assembly?";
@@ -128,7 +128,7 @@ namespace Framework.Common.Factory
 			{
 				return Container.ResolveAll<TRequested>();
 			}
-			catch (Microsoft.Practices.Unity.ResolutionFailedException error)
+			catch (Unity.ResolutionFailedException error)
 			{
 				throw CreateResolutionFailedException(typeof(TRequested), error);
 			}

@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using Framework.Common.Configuration;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 
 namespace Framework.Common.Factory

@@ -9,11 +9,18 @@ namespace Framework.Common.Time
     /// </summary>
     public class Dimension
     {
-        public string Name { get; private set; }
+        public string Name { get; protected set; }
         internal Func<DateTime, DimensionInstance> Evaluator { get; set; }
 
         [SuppressMessage("Microsoft.Performance", "CA1819:PropertiesShouldNotReturnArrays")]
         public virtual DimensionInstance[] Instances { get; private set; }
+        /// <summary>
+        /// A primitive dimension; it sets its own name and evaluator.
+        /// </summary>
+        protected Dimension()
+        {
+        }
+
         internal Dimension(string name, Expression<Func<DateTime, DimensionInstance>> expression,
             DimensionInstance[] instances)
         {
@@ -29,7 +36,7 @@ namespace Framework.Common.Time
 
         public DimensionInstance Evaluate(DateTime dateTime, DimensionIntervalType intervalType, TimeSpan interval)
         {
-            var evaluationTime = (intervalType == DimensionIntervalType.Backward) ? dateTime - interval : dateTime;
+            var evaluationTime = (intervalType == DimensionIntervalType.IntervalEnding) ? dateTime - interval : dateTime;
             return Evaluate(evaluationTime);
 
         }

@@ -1,6 +1,5 @@
 using System;
 using Framework.Interfaces.CommonDataStructures;
-using Framework.Interfaces.Data;
 
 namespace Framework.Common.Calculation
 {

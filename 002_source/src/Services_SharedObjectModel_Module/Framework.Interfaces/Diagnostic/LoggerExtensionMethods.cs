@@ -232,7 +232,7 @@ namespace Framework.Interfaces.Diagnostic
 		/// <param name="format">The format.</param>
 		/// <param name="arg">The arg.</param>
 		/// <returns>A formatted message.</returns>
-		public static string SafeStringFormat(string format, params object[] arg)
+		public static string SafeStringFormat(this string format, params object[] arg)
 		{
 			try
 			{

@@ -1,13 +1,9 @@
 using System;
-using Framework.Common.ServiceModel.ElementSpecific;
 using Framework.Interfaces.CommonDataStructures;
 using Framework.Interfaces.Inventory;
-using Framework.Interfaces.Data;
 using System.Data;
 using Framework.Common.Exceptions;
 using Framework.Common.Factory;
-using Framework.Common.ServiceModel.TypeTransformation;
-using Framework.Interfaces.Transform;
 
 namespace Framework.Common.Calculation
 {

@@ -1,14 +1,11 @@
 using System;
-using Framework.Common.ServiceModel.ElementSpecific;
 using Framework.Interfaces.CommonDataStructures;
 using Framework.Interfaces.Inventory;
 using System.Linq;
-using Framework.Interfaces.Data;
 using System.Data;
 using Framework.Common.Exceptions;
 using Framework.Common.Factory;
 using Framework.Common.Time;
-using Framework.Common.ServiceModel.TypeTransformation;
 
 namespace Framework.Common.Calculation
 {

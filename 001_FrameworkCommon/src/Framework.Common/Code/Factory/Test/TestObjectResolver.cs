@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Framework.Common.Collections;
 using Framework.Common.Diagnostic;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Framework.Common.Factory.Test
 {

@@ -2,7 +2,6 @@
 
 using System;
 using System.Linq;
-using Framework.Common.Helpers;
 
 #endregion
 

@@ -1,7 +1,6 @@
 #region
 
 using System;
-using Framework.Common.Helpers;
 
 #endregion
 

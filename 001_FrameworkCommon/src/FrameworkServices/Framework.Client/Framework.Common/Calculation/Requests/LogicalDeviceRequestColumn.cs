@@ -158,7 +158,7 @@ namespace Framework.Common.Calculation.Requests
                 {
                     if (transportDataObject.Devices[LogicalDeviceId].Contains(TopicId))
                     {
-                        var pairs = transportDataObject.Devices[LogicalDeviceId][TopicId].Values;
+                        IList<TimeValuePair> pairs = transportDataObject.Devices[LogicalDeviceId][TopicId].Values;
 
                         if (IsCumulative)
                         {

@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Security;
+using System.Security.Authentication;
 using System.Threading;
 using Framework.Common.ClientServices;
 using Framework.Common.Factory;
