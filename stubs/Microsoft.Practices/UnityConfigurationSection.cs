@@ -2,6 +2,7 @@
 // <container> elements hold <register type="..." mapTo="..." [name="..."]> registrations, each with an
 // optional <lifetime type="singleton|perthread|transient" />; Configure applies them to a Unity container.
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Xml;
@@ -13,20 +14,21 @@ namespace Microsoft.Practices.Unity.Configuration
 {
     public class UnityConfigurationSection : ConfigurationSection
     {
-        private XElement _section;
+        private readonly List<XElement> _containers = new List<XElement>();
 
-        protected override void DeserializeSection(XmlReader reader)
+        protected override bool OnDeserializeUnrecognizedElement(string elementName, XmlReader reader)
         {
-            _section = XElement.Load(reader);
+            if (elementName != "container")
+            {
+                return false;
+            }
+            _containers.Add((XElement)XNode.ReadFrom(reader));
+            return true;
         }
 
         public void Configure(IUnityContainer container)
         {
-            if (_section == null)
-            {
-                return;
-            }
-            foreach (XElement register in _section.Elements("container").Elements("register"))
+            foreach (XElement register in _containers.Elements("register"))
             {
                 Type from = Type.GetType(Required(register, "type"), true);
                 Type to = register.Attribute("mapTo") == null ? from : Type.GetType(Required(register, "mapTo"), true);

@@ -6,6 +6,7 @@ using System.Linq;
 using Framework.Common.DataAccess;
 using Framework.Common.Factory;
 using Framework.Interfaces.Time;
+using TimeZoneConverter;
 
 namespace Framework.Common.Time
 {
@@ -33,6 +34,13 @@ namespace Framework.Common.Time
         if (TimeZoneNames.ContainsKey(languageCode) == false || TimeZoneNames[languageCode].Any() == false)
         {
           throw new TimeZoneNotFoundException("Could not initialize the list of time zones.");
+        }
+
+        // On a system with IANA time zone ids, the names are looked up under the Windows id
+        string mappedId;
+        if (TZConvert.TryIanaToWindows(windowsTimeZoneId, out mappedId) && TimeZoneNames[languageCode].ContainsKey(mappedId))
+        {
+          windowsTimeZoneId = mappedId;
         }
 
         if (TimeZoneNames[languageCode].ContainsKey(windowsTimeZoneId))

@@ -12,7 +12,8 @@ namespace Framework.Common.Factory
 {
     /// <summary>
     /// Resolves the implementation of a type: the class marked for it with a <see cref="FactoryTargetAttribute"/>
-    /// of the category that the setting FactoryTargetCategory names (Production unless it says otherwise).
+    /// of the category that the setting FactoryTargetCategory names (Production unless it says otherwise),
+    /// or the one that the "unity" section of the program's configuration file registers.
     /// </summary>
     [ObjectFactoryClass]
     public static class ObjectFactory
@@ -75,6 +76,12 @@ namespace Framework.Common.Factory
                     }
                 }
             }
+
+            if (ConfigurationManager.GetSection(UnityConfigurationFileLoader.ConfigurationSectionName) != null)
+            {
+                new UnityConfigurationFileLoader(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Configure(resolver.Container);
+            }
+
             return resolver;
         }
 
