@@ -30,15 +30,15 @@ namespace Modules.Time
             }
 
             DateTime utc = DateTime.SpecifyKind(calculationDateUtc, DateTimeKind.Utc);
-            DateTime local = TimeZoneInfo.ConvertTimeFromUtc(utc, timeZone);
             return new TimeInterval(
-                InterpretPoint(range.Groups[1].Value, local, timeZone, culture),
-                InterpretPoint(range.Groups[2].Value, local, timeZone, culture),
+                InterpretPoint(range.Groups[1].Value, utc, timeZone, culture),
+                InterpretPoint(range.Groups[2].Value, utc, timeZone, culture),
                 true, false);
         }
 
-        private static DateTimeOffset InterpretPoint(string text, DateTime local, TimeZoneInfo timeZone, CultureInfo culture)
+        private static DateTimeOffset InterpretPoint(string text, DateTime utc, TimeZoneInfo timeZone, CultureInfo culture)
         {
+            DateTime local = TimeZoneInfo.ConvertTimeFromUtc(utc, timeZone);
             Match point = PointPattern.Match(text);
             if (!point.Success)
             {
@@ -46,7 +46,7 @@ namespace Modules.Time
             }
             if (point.Groups["now"].Success)
             {
-                return ToOffset(local, timeZone);
+                return TimeZoneInfo.ConvertTime(new DateTimeOffset(utc), timeZone);
             }
 
             int shift = point.Groups["relative"].Value.ToLowerInvariant() == "last" ? -1

@@ -81,7 +81,7 @@ namespace Framework.Common.Configuration
             {
                 // Strip out the 'file:' prefix from the local codebase directory, since 
                 // it's not a valid path format
-                fullyQualifiedAssemblyPath = fullyQualifiedAssemblyPath.Replace(@"file:\", String.Empty);
+                fullyQualifiedAssemblyPath = fullyQualifiedAssemblyPath.Replace(@"file:\", String.Empty).Replace("file:", String.Empty);
             }
 
             return (fullyQualifiedAssemblyPath);

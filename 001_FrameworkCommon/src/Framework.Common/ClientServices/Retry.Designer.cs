@@ -309,7 +309,7 @@ namespace Framework.Common.ClientServices
 
         private static string GetRetryErrorMessage(Retry retry)
         {
-            return string.Format(ClientServicesResources.Retry_ErrorOccurred, GetRetryStatusMessage(retry), retry.LastException);
+            return string.Format(ClientServicesResources.Retry_ErrorOccurred, GetRetryStatusMessage(retry), retry.LastException?.Message, retry.LastException?.InnerException?.Message);
         }
 
         private static string GetRetryStatusMessage(Retry retry)

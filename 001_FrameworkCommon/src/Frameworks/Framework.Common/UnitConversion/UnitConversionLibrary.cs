@@ -210,6 +210,7 @@ namespace Framework.Common.UnitConversion
             {
                 TimeValuePair pair = values[index];
                 pair.Value = conversionFunction.Convert(pair.Value);
+                values[index] = pair;
             }
         }
 

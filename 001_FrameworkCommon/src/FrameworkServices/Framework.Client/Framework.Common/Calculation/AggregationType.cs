@@ -13,6 +13,11 @@ namespace Framework.Common.Calculation
         Count,
         Average,
         Midrange,
-        StandardDeviation
+        StandardDeviation,
+
+        /// <summary>
+        /// The standard deviation, average and sum together.
+        /// </summary>
+        StdevAverageSum
     }
 }

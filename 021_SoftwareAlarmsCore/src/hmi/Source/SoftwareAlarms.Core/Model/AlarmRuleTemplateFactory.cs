@@ -591,7 +591,7 @@ namespace SoftwareAlarms.Core.Model
                     ExtremeLogEnabled = true,
                     RelativeConfigurationTemplate = "StDevHighDowHr",
                     RelativeCompareToMatchedDimensions = new[] { "Hour of Day", "Day of Week" },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Months,
                     RelativeComparisonRangeValue = 6
@@ -663,7 +663,7 @@ namespace SoftwareAlarms.Core.Model
                     ExtremeLogEnabled = true,
                     RelativeConfigurationTemplate = "StDevHighDowHr",
                     RelativeCompareToMatchedDimensions = new[] { "Hour of Day", "Day of Week" },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Months,
                     RelativeComparisonRangeValue = 6
@@ -735,7 +735,7 @@ namespace SoftwareAlarms.Core.Model
                     ExtremeLogEnabled = true,
                     RelativeConfigurationTemplate = "StDevHighDowHr",
                     RelativeCompareToMatchedDimensions = new[] { "Hour of Day", "Day of Week" },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Months,
                     RelativeComparisonRangeValue = 6
@@ -811,7 +811,7 @@ namespace SoftwareAlarms.Core.Model
                     ExtremeLogEnabled = true,
                     RelativeConfigurationTemplate = "StDevHighDowHr",
                     RelativeCompareToMatchedDimensions = new[] { "Hour of Day", "Day of Week" },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Months,
                     RelativeComparisonRangeValue = 6
@@ -883,7 +883,7 @@ namespace SoftwareAlarms.Core.Model
                     ExtremeLogEnabled = true,
                     RelativeConfigurationTemplate = "StDevHighDowHr",
                     RelativeCompareToMatchedDimensions = new[] { "Hour of Day", "Day of Week" },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Months,
                     RelativeComparisonRangeValue = 6
@@ -996,7 +996,7 @@ namespace SoftwareAlarms.Core.Model
 
                     RelativeConfigurationTemplate = "StDevHigh",
                     RelativeCompareToMatchedDimensions = new string[] { },
-                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Avg,
+                    RelativeComparisonMethod = Framework.Common.Calculation.AggregationType.Average,
                     RelativeComparisonMethodMultiplier = 2.66,
                     RelativeComparisonRangeInterval = RelativeComparisonInterval.Days,
                     RelativeComparisonRangeValue = 30
