@@ -4,6 +4,7 @@ namespace ValreNex.SystemLog
     public enum LogCategory
     {
         ServiceError,
-        EEMFormattedReport
+        EEMFormattedReport,
+        Application
     }
 }

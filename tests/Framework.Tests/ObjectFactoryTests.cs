@@ -4,7 +4,7 @@ namespace Framework.Tests
     using Framework.Common.Factory;
     using Framework.Common.Factory.Test;
     using Framework.Common.Time;
-    using Framework.Interfaces.Diagnostic;
+    using Framework.Interfaces.Help;
     using Framework.Interfaces.Time;
     using Unity;
     using Xunit;
@@ -38,8 +38,8 @@ namespace Framework.Tests
         [Fact]
         public void Resolve_OfAnUnregisteredInterface_RaisesResolutionFailedException()
         {
-            var error = Assert.Throws<Framework.Common.Factory.ResolutionFailedException>(() => ObjectFactory.Resolve<ILogger>());
-            Assert.Equal(typeof(ILogger), error.Target);
+            var error = Assert.Throws<Framework.Common.Factory.ResolutionFailedException>(() => ObjectFactory.Resolve<IHelp>());
+            Assert.Equal(typeof(IHelp), error.Target);
         }
 
         [Fact]
