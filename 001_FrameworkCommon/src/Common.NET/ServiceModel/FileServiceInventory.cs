@@ -3,6 +3,7 @@ namespace Framework.Common.ServiceModel
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.ServiceModel;
     using System.Web.Script.Serialization;
     using System.Xml.Linq;
 
@@ -12,6 +13,7 @@ namespace Framework.Common.ServiceModel
     /// <summary>
     /// This is a file based implementation of the <see cref="IServiceInventory"/> interface.
     /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class FileServiceInventory : IServiceInventory
     {
         #region Fields

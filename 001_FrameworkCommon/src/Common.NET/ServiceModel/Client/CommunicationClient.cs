@@ -107,7 +107,7 @@ namespace Framework.Common.ServiceModel
             foreach (var op in _channelFactory.Endpoint.Contract.Operations)
             {
                 var dataContractBehavior =
-                    op.Behaviors[typeof(DataContractSerializerOperationBehavior)] as DataContractSerializerOperationBehavior;
+                    op.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
                 if (dataContractBehavior != null)
                 {
