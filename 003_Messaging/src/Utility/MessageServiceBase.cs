@@ -85,8 +85,8 @@ namespace ValreNex.Messaging
                 PreQueueSetup();
 
                 // Hook up the messaging end points.
-                var queueIdentity = QueueIdentity.GetLocalQueueIdentity(QueueComponentName);
-                var routerIdentity = QueueIdentity.GetLocalQueueIdentity(Setup.RouterIdentity);
+                var queueIdentity = new QueueIdentity(QueueComponentName, Setup.QueueHost);
+                var routerIdentity = new QueueIdentity(Setup.RouterIdentity, Setup.QueueHost);
 
                 Listener = new QueueListener(queueIdentity, routerIdentity) { RegisterOnListen = !Setup.NoRegisterOnStart, UnregisterOnShutdown = Setup.UnregisterOnStop };
 

@@ -251,6 +251,25 @@ namespace ValreNex.Messaging
     } // ControlMessage
 
     /// <summary>
+    /// Tells the router's clients that a messenger's throttle turned on or off.
+    /// </summary>
+    [Serializable]
+    public class ThrottleControlMessage : ControlMessage
+    {
+        public ThrottleControlMessage(QueueIdentity router, bool throttleActive) : base(router, router, ControlAction.None)
+        {
+            ThrottleActive = throttleActive;
+        }
+
+        public bool ThrottleActive { get; }
+
+        public override string ToString()
+        {
+            return base.ToString() + $"; Throttle active [{ThrottleActive}]";
+        }
+    }
+
+    /// <summary>
     /// Exception representing a failure to write to a message queue.
     /// </summary>
     [Serializable]

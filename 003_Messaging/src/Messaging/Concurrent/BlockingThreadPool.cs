@@ -209,7 +209,7 @@ namespace ValreNex.Messaging.Concurrent
 			var stopwatch = Stopwatch.StartNew();
 			while (stopwatch.Elapsed < workerExitDelay)
 			{
-				if (_workerStates.All(state => state.Worker.ThreadState == ThreadState.Stopped))
+				if (_workerStates.All(state => state.Worker.ThreadState == System.Threading.ThreadState.Stopped))
 				{
 					break;
 				}

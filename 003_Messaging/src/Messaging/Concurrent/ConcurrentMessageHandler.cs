@@ -222,7 +222,7 @@ namespace ValreNex.Messaging.Concurrent
             foreach(var context in contexts)
             {
                 ReviewInProgressContext(context, shutdown);
-                if (context.State != ProcessingContextStatus.InProgress)
+                if (context.State != ProcessingState.Pending)
                 {
                     removed++;
                     RemoveMessage(context.MessageId);
@@ -241,7 +241,7 @@ namespace ValreNex.Messaging.Concurrent
         {
             UpdateFinishedProcessingContext(context);
 
-            if (!shutdown && context.State == ProcessingContextStatus.InProgress && context.Age > ConcurrentProcessingTimeout)
+            if (!shutdown && context.State == ProcessingState.Pending && context.Age > ConcurrentProcessingTimeout)
             {
                 int retired = _threadPool.Retire(ConcurrentProcessingTimeout);
                 Logger.WriteInformation(LogTarget, $"Detected long-running message activity and retired {retired} threads.");

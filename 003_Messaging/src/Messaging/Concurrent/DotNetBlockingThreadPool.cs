@@ -11,8 +11,8 @@ namespace ValreNex.Messaging.Concurrent
 	{
 		private const string LOG_TARGET = "Blocking Thread Pool";
 
-		private readonly object _locker;
-		private readonly List<Exception> _workerExceptions;
+		private readonly object _locker = new object();
+		private readonly List<Exception> _workerExceptions = new List<Exception>();
 		private bool _finished;
 		private int _activeItems;
 

@@ -38,6 +38,16 @@ namespace ValreNex.Messaging.Diagnostics
         /// <summary>
         /// For some reason, the current MSMQ state could not be determined.
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// MSMQ is available but failed for a reason that could not be determined.
+        /// </summary>
+        IndeterminateFailure,
+
+        /// <summary>
+        /// MSMQ's storage is over its size limit.
+        /// </summary>
+        OverSizeLimit
     }
 }

@@ -31,7 +31,7 @@ namespace DraveDex.Cloud.Agent.Pme
                 new DataMessage
                 {
                     Payload = payload,
-                    Operation = OperationType.Create,
+                    Operation = OperationType.Insert,
                     Extension = payload.ContentType
                 };
 
