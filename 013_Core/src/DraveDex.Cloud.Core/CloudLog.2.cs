@@ -26,6 +26,15 @@ namespace DraveDex.Cloud.Core
         /// <summary>
         /// Logs the exception priority.
         /// </summary>
-        Error = 3
+        Error = 3,
+
+        /// <summary>
+        /// Below diagnostic: kept out of the log entry cache.
+        /// </summary>
+        Verbose = -1,
+
+        Informational = 4,
+
+        Important = 5
     }
 }

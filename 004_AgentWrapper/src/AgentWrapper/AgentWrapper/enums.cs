@@ -32,6 +32,7 @@ namespace AgentWrapper
         IOTHUBAGENT_SHUTDOWN,                       //!< The IoT Hub agent are shutdown and should not be used
         IOTHUBAGENT_STOPPED,                        //!< the IoT Hub agent is stopped there is no action enable
         IOTHUBAGENT_RUNNING,                        //!< the IoT Hub agent is running
+        IOTHUBAGENT_NOT_LOADED,                     //!< the IoT Hub agent library is not loaded
     }
 
     [JsonConverter(typeof(StringEnumConverter))]
@@ -41,6 +42,7 @@ namespace AgentWrapper
         IOTHUBAGENT_LOGGER_LEVEL_INFO,              //!< Info level for printing
         IOTHUBAGENT_LOGGER_LEVEL_ERROR,             //!< Error level for printing
         IOTHUBAGENT_LOGGER_LEVEL_DISABLED,          //!< Logging is disabled
+        IOTHUBAGENT_LOGGER_LEVEL_TRACE,             //!< Trace level for printing
     }
 
     [JsonConverter(typeof(StringEnumConverter))]

@@ -114,7 +114,7 @@ namespace DraveDex.Cloud.Agent.Dsp
             Match match = FileUploadMessageRegex.Match(fileName);
             if (match.Success)
             {
-                Boolean success = args.Result == IotHubAgentError.NoError;
+                Boolean success = args.Result == IotHubAgentError.IOTHUBAGENT_OK;
                 String contentType = match.Groups[1].Value;
 
                 _sender.Send(new CloudFileUploadMessage()

@@ -329,13 +329,13 @@ namespace DraveDex.Cloud.Agent.Dsp
         {
             switch (level)
             {
-                case LoggerLevelEnum.LOG_DEBUG:
+                case LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DEBUG:
                     return "DBG";
-                case LoggerLevelEnum.LOG_INFO:
+                case LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_INFO:
                     return "INF";
-                case LoggerLevelEnum.LOG_ERROR:
+                case LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR:
                     return "ERR";
-                case LoggerLevelEnum.LOG_DISPOSE:
+                case LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DISABLED:
                     return "DIS";
                 default:
                     return "UNK";

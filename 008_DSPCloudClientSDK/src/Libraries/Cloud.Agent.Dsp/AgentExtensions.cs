@@ -10,43 +10,43 @@ namespace DraveDex.Cloud.Agent.Dsp
             var message = "Unknown Error Code";
             switch (errorCode)
             {
-                case IotHubAgentError.Ok:
+                case IotHubAgentError.IOTHUBAGENT_OK:
                     message = "OK";
                     break;
 
-                case IotHubAgentError.Error:
+                case IotHubAgentError.IOTHUBAGENT_KO:
                     message = "Unspecified Error";
                     break;
 
-                case IotHubAgentError.InvalidArgument:
+                case IotHubAgentError.IOTHUBAGENT_INVALID_ARG:
                     message = "Invalid Argument";
                     break;
 
-                case IotHubAgentError.NotEnoughMemory:
+                case IotHubAgentError.IOTHUBAGENT_NOT_ENOUGH_MEMORY:
                     message = "Not Enough Memory";
                     break;
 
-                case IotHubAgentError.MessageTooLarge:
+                case IotHubAgentError.IOTHUBAGENT_INVALID_SIZE:
                     message = "Message Too Large";
                     break;
 
-                case IotHubAgentError.Destroyed:
+                case IotHubAgentError.IOTHUBAGENT_DESTROY:
                     message = "Message Destroyed (Shutting Down)";
                     break;
 
-                case IotHubAgentError.Timeout:
+                case IotHubAgentError.IOTHUBAGENT_TIMEOUT:
                     message = "Timeout";
                     break;
 
-                case IotHubAgentError.Abandon:
+                case IotHubAgentError.IOTHUBAGENT_ABANDON:
                     message = "Abandon";
                     break;
 
-                case IotHubAgentError.Reject:
+                case IotHubAgentError.IOTHUBAGENT_REJECT:
                     message = "Reject";
                     break;
 
-                case IotHubAgentError.IllegalState:
+                case IotHubAgentError.IOTHUBAGENT_ILLEGAL_STATE:
                     message = "Illegal State";
                     break;
             }
@@ -58,28 +58,28 @@ namespace DraveDex.Cloud.Agent.Dsp
         {
             switch (reason)
             {
-                case IotHubAgentConnectionReason.Ok:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_OK:
                     return "Ok";
 
-                case IotHubAgentConnectionReason.ExpiredSasToken:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_EXPIRED_SAS_TOKEN:
                     return "Expired SAS Token";
 
-                case IotHubAgentConnectionReason.DeviceDisabled:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_DEVICE_DISABLED:
                     return "Device Disabled";
 
-                case IotHubAgentConnectionReason.BadCredential:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_BAD_CREDENTIALS:
                     return "Bad Credentials";
 
-                case IotHubAgentConnectionReason.RetryExpired:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_RETRY_EXPIRED:
                     return "Retry Expired";
 
-                case IotHubAgentConnectionReason.NoNetwork:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_NO_NETWORK:
                     return "No Network";
 
-                case IotHubAgentConnectionReason.CommunicationError:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_COMMUNICATION_ERROR:
                     return "Communication Error";
 
-                case IotHubAgentConnectionReason.Unknown:
+                case IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_UNKNOWN:
                     return "Unknown";
 
                 default:

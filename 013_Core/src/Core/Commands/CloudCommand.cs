@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using System.Diagnostics.CodeAnalysis;
-using DraveDex.Cloud.Core.Serialization;
 
 namespace DraveDex.Cloud.Core.Commands
 {

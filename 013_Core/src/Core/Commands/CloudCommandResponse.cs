@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using DraveDex.Cloud.Core.Models;
 using System.Diagnostics.CodeAnalysis;
-using DraveDex.Cloud.Core.Serialization;
 
 namespace DraveDex.Cloud.Core.Commands
 {

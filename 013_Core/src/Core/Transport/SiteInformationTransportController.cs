@@ -25,9 +25,9 @@ namespace DraveDex.Cloud.Core.Transport
         protected override void SendMessage(SiteInformation message)
         {
             if (UseTelemetry)
-                Transporter.SendTelemetry(message);
+                Transporter.SendTelemetry(message, MessageSerializer.Serialize(message));
             else
-                Transporter.FileUpload(message);
+                Transporter.FileUpload(message, MessageSerializer.Serialize(message));
         }
     }
 }

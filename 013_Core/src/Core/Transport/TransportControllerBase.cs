@@ -174,7 +174,7 @@ namespace DraveDex.Cloud.Core.Transport
 			// This takes advantage of the side-effect that will determine if a payload would make
 			// the message too big.
 			// This doesn't account for the pathological case of a single event being bigger than the entire message.
-			var serialized = MessageSerializer.Serialize(message, formatted: false);
+			var serialized = MessageSerializer.Serialize(message, shrink: false);
 			if (serialized.Length > this.TelemetryMaximumSize)
 			{
 				this.Transporter.FileUpload(

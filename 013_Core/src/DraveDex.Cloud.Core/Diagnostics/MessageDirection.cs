@@ -23,6 +23,14 @@ namespace DraveDex.Cloud.Core.Diagnostics
         /// <summary>
         /// Upload file
         /// </summary>
-        Upload = 3
+        Upload = 3,
+
+        AppToCloud = 4,
+
+        AppToAgent = 5,
+
+        AgentFromApp = 6,
+
+        AgentToCloud = 7
     }
 }

@@ -51,6 +51,22 @@ namespace DraveDex.Cloud.Core.Models
         /// <summary>
         /// Indicates the data was recorded as a heartbeat.
         /// </summary>
-        Heartbeat = 6
+        Heartbeat = 6,
+
+        Diversion = 7,
+
+        Failure = 8,
+
+        Error = 9,
+
+        Scheduled = 10,
+
+        TransportStartup = 11,
+
+        TransportShutdown = 12,
+
+        ConnectionHeartbeat = 13,
+
+        LimitPendingMessageBytes = 14
     }
 }

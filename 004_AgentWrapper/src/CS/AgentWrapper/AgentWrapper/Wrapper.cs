@@ -145,7 +145,7 @@ namespace AgentWrapper
 
         static Wrapper()
         {
-            DllLoadUtils = new DllLoadUtilsWindows();
+            DllLoadUtils = Environment.OSVersion.Platform == PlatformID.Unix ? (IDllLoadUtils)new DllLoadUtilsLinux() : new DllLoadUtilsWindows();
 
             var libraryName = GetLibraryName();
             if (!File.Exists(libraryName))
@@ -212,9 +212,9 @@ namespace AgentWrapper
             var directory = Path.GetDirectoryName(new Uri(typeof(Wrapper).Assembly.CodeBase).LocalPath);
             if (directory == null)
                 directory = string.Empty;
-            var arch = Environment.Is64BitProcess ? @"lib\x64" : @"lib\x86";
+            var arch = Environment.Is64BitProcess ? "x64" : "x86";
 
-            return Path.Combine(directory, arch, "iothubAgent.dll");
+            return Path.Combine(directory, "lib", arch, "iothubAgent.dll");
         }
 
         private static Delegate LoadFunction<T>(String funcName)

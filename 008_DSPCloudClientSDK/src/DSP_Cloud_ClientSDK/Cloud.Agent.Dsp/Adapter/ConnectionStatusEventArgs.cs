@@ -27,7 +27,7 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
         /// <value>
         ///   <c>true</c> if this instance is connected; otherwise, <c>false</c>.
         /// </value>
-        public Boolean IsConnected => State == IotHubAgentConnectionState.Authenticated;
+        public Boolean IsConnected => State == IotHubAgentConnectionState.IOTHUBAGENT_CONNECTED;
 
         /// <summary>
         /// Gets the state.

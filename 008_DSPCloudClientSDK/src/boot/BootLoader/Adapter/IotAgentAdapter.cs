@@ -103,7 +103,7 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             lock (AgentLock)
             {
                 Initialize();
-                var result = IotHubAgentError.DspIotAgentError;
+                var result = IotHubAgentError.IOTHUBAGENT_KO;
                 if (_connectionStringHolder == null)
                 {
                     throw new InvalidOperationException("Iot Hub credentials have not been set.");
@@ -120,14 +120,14 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
         {
             lock (AgentLock)
             {
-                Log($"Stopping agent with {AwaitingConfirmation.Count} messages ({PendingMessagesTotalBytes} bytes) awaiting confirmation.", LoggerLevelEnum.Debug);
+                Log($"Stopping agent with {AwaitingConfirmation.Count} messages ({PendingMessagesTotalBytes} bytes) awaiting confirmation.", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DEBUG);
                 var stillWaiting = WaitForPendingMessages(pendingMessageTimeout);
                 if (stillWaiting > 0)
                 {
-                    Log($"Stop timed out with {stillWaiting} messages awaiting confirmation.", LoggerLevelEnum.Debug);
+                    Log($"Stop timed out with {stillWaiting} messages awaiting confirmation.", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DEBUG);
                 }
                 AgentService.Stop();
-                Log("Native agent shutdown complete.", LoggerLevelEnum.Debug);
+                Log("Native agent shutdown complete.", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DEBUG);
             }
         }
 
@@ -174,7 +174,7 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             
             lock (AgentLock)
             {
-                if (AgentService.GetState() != IotHubAgentState.DspIotHubAgentRun)
+                if (AgentService.GetState() != IotHubAgentState.IOTHUBAGENT_RUNNING)
                 {
                     // Rather allow the messages to be queued than try to force
                     // start the agent.  If the state is DspIotHubAgentStop, then
@@ -279,7 +279,7 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             }
             catch (Exception ex)
             {
-                Log($"Problem occurred while handling message confirmation event: {ex.Message}", LoggerLevelEnum.Error, ex);
+                Log($"Problem occurred while handling message confirmation event: {ex.Message}", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR, ex);
             }
         }
 
@@ -322,12 +322,12 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             try
             {
                 MessageReceived?.Invoke(EventSource, new MessageReceivedEventArgs(messageModel));
-                return IotHubAgentError.DspIotAgentOk;
+                return IotHubAgentError.IOTHUBAGENT_OK;
             }
             catch (Exception ex)
             {
-                Log($"Problem occurred handling message received event: {ex.Message}", LoggerLevelEnum.Error, ex);
-                return IotHubAgentError.DspIotAgentError;
+                Log($"Problem occurred handling message received event: {ex.Message}", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR, ex);
+                return IotHubAgentError.IOTHUBAGENT_KO;
             }
         }
 
@@ -340,7 +340,7 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             }
             catch (Exception ex)
             {
-                Log($"Problem occurred handling file upload complete event: {ex.Message}", LoggerLevelEnum.Error, ex);
+                Log($"Problem occurred handling file upload complete event: {ex.Message}", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR, ex);
             }
         }
 
@@ -353,20 +353,20 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             }
             catch (Exception ex)
             {
-                Log($"Problem occurred handling connection status event: {ex.Message}", LoggerLevelEnum.Error, ex);
+                Log($"Problem occurred handling connection status event: {ex.Message}", LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR, ex);
             }
         }
 
         private static void CheckDspAgentResult(IotHubAgentError result, string message)
         {
-            if (result == IotHubAgentError.DspIotAgentOk) return;
+            if (result == IotHubAgentError.IOTHUBAGENT_OK) return;
             throw DspIotAgentException.Create(message, result);
         }
 
 
         private static LoggerLevelEnum GetLoggerLevelFromMessage(string text)
         {
-            var level = LoggerLevelEnum.Error;
+            var level = LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR;
             if (string.IsNullOrWhiteSpace(text)) return level;
 
             var codes = Enum.GetValues(typeof(LoggerLevelEnum));
@@ -384,11 +384,11 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
         {
             switch (nativeState)
             {
-                case IotHubAgentState.DspIotHubAgentNotLoaded:
+                case IotHubAgentState.IOTHUBAGENT_NOT_LOADED:
                     return AgentState.Shutdown;
-                case IotHubAgentState.DspIotHubAgentStop:
+                case IotHubAgentState.IOTHUBAGENT_STOPPED:
                     return AgentState.Stopped;
-                case IotHubAgentState.DspIotHubAgentRun:
+                case IotHubAgentState.IOTHUBAGENT_RUNNING:
                     return AgentState.Running;
                 default:
                     return AgentState.Unknown;

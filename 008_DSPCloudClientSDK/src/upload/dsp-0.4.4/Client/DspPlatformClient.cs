@@ -451,7 +451,7 @@ namespace DraveDex.Cloud.Agent.Dsp
 
         private void AgentFileUploadComplete(object sender, FileUploadResponseEventArgs e)
         {
-            var succeeded = e.Result == AgentWrapper.IotHubAgentError.ReturnValue_Ok;
+            var succeeded = e.Result == AgentWrapper.IotHubAgentError.IOTHUBAGENT_OK;
 
             Diagnostics?.ConfirmUpload(succeeded);
 
@@ -562,7 +562,7 @@ namespace DraveDex.Cloud.Agent.Dsp
         {
             CloudLog.WriteVerbose(LOG_TARGET, string.Format("Confirmation for message {0}: {1}", e.MessageId, e.ResultText));
 
-            var succeeded = e.Result == AgentWrapper.IotHubAgentError.ReturnValue_Ok;
+            var succeeded = e.Result == AgentWrapper.IotHubAgentError.IOTHUBAGENT_OK;
 
             LastConfirmTime = DateTime.UtcNow;
 
@@ -593,7 +593,7 @@ namespace DraveDex.Cloud.Agent.Dsp
                 // This is a bit of a hack, but there is a specific pattern we are looking for.
                 // If the first connection status report fails because of the _previous_ SAS token state
                 // expiration, then it's just an internal state issue and shouldn't be a cause for alarm.
-                logPriority = e.State == AgentWrapper.IotHubAgentConnectionState.IotHubAgent_Connected
+                logPriority = e.State == AgentWrapper.IotHubAgentConnectionState.IOTHUBAGENT_CONNECTED
                     ? CloudLogPriority.Verbose
                     : CloudLogPriority.Warning;
                 _lastStatusWasToken = false;
@@ -601,7 +601,7 @@ namespace DraveDex.Cloud.Agent.Dsp
 
             Trace.WriteLine(string.Format("Status change reason: {0}", e.Reason), "CloudAgent");
 
-            if (e.Reason == AgentWrapper.IotHubAgentConnectionReason.SAS_TOKEN_EXPIRED)
+            if (e.Reason == AgentWrapper.IotHubAgentConnectionReason.IOTHUBAGENT_CONNECTION_EXPIRED_SAS_TOKEN)
             {
                 logPriority = CloudLogPriority.Verbose;
                 _lastStatusWasToken = true;
@@ -832,15 +832,15 @@ namespace DraveDex.Cloud.Agent.Dsp
         {
             switch (args.Level)
             {
-                case AgentWrapper.LoggerLevelEnum.ltTrace:
+                case AgentWrapper.LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_TRACE:
                     return CloudLogPriority.Verbose;
-                case AgentWrapper.LoggerLevelEnum.ltDebug:
+                case AgentWrapper.LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_DEBUG:
                     return args.Source == IotAgentLogSource.NativeAgent
                         ? CloudLogPriority.Verbose // demote to verbose
                         : CloudLogPriority.Warning;
-                case AgentWrapper.LoggerLevelEnum.ltError:
+                case AgentWrapper.LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_ERROR:
                     return CloudLogPriority.Error;
-                case AgentWrapper.LoggerLevelEnum.ltInformation:
+                case AgentWrapper.LoggerLevelEnum.IOTHUBAGENT_LOGGER_LEVEL_INFO:
                     return CloudLogPriority.Information;
                 default:
                     return CloudLogPriority.Warning;

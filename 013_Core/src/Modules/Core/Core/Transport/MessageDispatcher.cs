@@ -54,7 +54,7 @@ namespace DraveDex.Cloud.Core.Transport
 
             var dataString = State.GetData();
 
-            LogVerbose(LOG_TARGET, $"Recovered fragmented message {State.Id} with {State.FragmentCount} fragments.");
+            LogVerbose(LOG_TARGET, $"Recovered fragmented message {State.Id} with {State.FragmentCount} fragments.", null);
 
             State.Reset();
 
@@ -129,7 +129,7 @@ namespace DraveDex.Cloud.Core.Transport
             if (_unhandledContentTypes.Contains(contentType))
                 return;
 
-            LogInformation(LOG_TARGET, $"Recieved message with content type '{contentType}' that did not have a handler.");
+            LogInformation(LOG_TARGET, $"Recieved message with content type '{contentType}' that did not have a handler.", null);
             _unhandledContentTypes.Add(contentType);
         }
 
