@@ -5,6 +5,10 @@ namespace ValreNex.SystemLog
     {
         ServiceError,
         EEMFormattedReport,
-        Application
+        Application,
+        CloudAgent,
+        PmeHsp,
+        Normal,
+        Supporting
     }
 }

@@ -4,11 +4,20 @@ namespace ValreNex.SystemLog
     public enum LogPriority
     {
         DiagnosticSuccess = 100,
+        Debug = 105,
+        DiagnosticEvent = 110,
         InformationSuccess = 200,
+        Routine = 205,
         Informational = 210,
+        Info = 215,
+        InformationalEvent = 220,
         Warning = 300,
+        WarningEvent = 310,
         Error = 400,
+        ErrorEvent = 410,
         ErrorCritical = 500,
-        CriticalError = 510
+        CriticalError = 510,
+        Critical = 520,
+        Alert = 530
     }
 }

@@ -16,6 +16,7 @@ namespace ValreNex.SystemLog
             Console = 1,
             ApplicationLogfile = 2,
             EventLog = 4,
+            Diagnostic = 8,
             System = EventLog,
             SingleApplicationLogfileAndEventLog = ApplicationLogfile | EventLog,
             All = Console | ApplicationLogfile | EventLog
@@ -39,6 +40,11 @@ namespace ValreNex.SystemLog
             s_Mode = mode;
         }
 
+        public static void Initialize(string applicationName, string logName, LoggingMode mode, LogCategory category)
+        {
+            Initialize(applicationName, logName, mode);
+        }
+
         public static void Reset()
         {
             ApplicationName = null;
@@ -55,6 +61,41 @@ namespace ValreNex.SystemLog
         public static void WriteInformation(string message)
         {
             Write(LogPriority.Informational, ApplicationName, LogCategory.ServiceError, message, null);
+        }
+
+        public static void WriteInformation(string target, string format, params object[] args)
+        {
+            WriteInformation(null, target, format, args);
+        }
+
+        public static void WriteInformation(Exception exception, string target, string format, params object[] args)
+        {
+            Write(LogPriority.Informational, target, LogCategory.Application, Format(format, args), exception);
+        }
+
+        public static void WriteDiagnostic(string message)
+        {
+            Write(LogPriority.DiagnosticEvent, ApplicationName, LogCategory.Application, message, null);
+        }
+
+        public static void WriteDiagnostic(string target, string format, params object[] args)
+        {
+            WriteDiagnostic(null, target, format, args);
+        }
+
+        public static void WriteDiagnostic(Exception exception, string target, string format, params object[] args)
+        {
+            Write(LogPriority.DiagnosticEvent, target, LogCategory.Application, Format(format, args), exception);
+        }
+
+        public static void Write(LogPriority priority, string target, string message)
+        {
+            Write(priority, target, LogCategory.Application, message, null);
+        }
+
+        public static void Write(LogPriority priority, string target, string message, Exception exception)
+        {
+            Write(priority, target, LogCategory.Application, message, exception);
         }
 
         public static void Write(LogPriority priority, string target, LogCategory category, string message)
@@ -78,7 +119,7 @@ namespace ValreNex.SystemLog
                 {
                     System.Console.WriteLine(line);
                 }
-                if ((s_Mode & LoggingMode.ApplicationLogfile) != 0)
+                if ((s_Mode & (LoggingMode.ApplicationLogfile | LoggingMode.Diagnostic)) != 0)
                 {
                     Append(ApplicationName, line);
                 }
@@ -87,6 +128,11 @@ namespace ValreNex.SystemLog
                     Append(s_LogName, ApplicationName + ": " + line);
                 }
             }
+        }
+
+        private static string Format(string format, object[] args)
+        {
+            return args == null || args.Length == 0 ? format : string.Format(CultureInfo.CurrentCulture, format, args);
         }
 
         private static void Append(string name, string line)

@@ -1,15 +1,16 @@
 using System;
+using System.Collections.Generic;
 
 namespace DraveDex.Cloud.Core
 {
     /// <summary>
-    /// Writes a message to the <see cref="CloudLog"/> once: later messages are held back until <see cref="Reset"/>,
-    /// so that a condition that repeats is logged when it starts and not on every repeat.
+    /// Writes each message to the <see cref="CloudLog"/> once: a message written before is held back until
+    /// <see cref="Reset"/>, so that a condition that repeats is logged when it starts and not on every repeat.
     /// </summary>
     public class SingleMessageLogger
     {
         private readonly object _lock = new object();
-        private bool _logged;
+        private readonly HashSet<string> _logged = new HashSet<string>();
 
         public SingleMessageLogger(string target)
         {
@@ -19,27 +20,25 @@ namespace DraveDex.Cloud.Core
         public string Target { get; }
 
         /// <summary>
-        /// Lets the next message be written.
+        /// Lets every message be written again.
         /// </summary>
         public void Reset()
         {
             lock (_lock)
             {
-                _logged = false;
+                _logged.Clear();
             }
         }
 
         /// <summary>
-        /// Writes the message unless one was written since the last reset; returns whether it was written.
+        /// Writes the message unless it was written since the last reset; returns whether it was written.
         /// </summary>
         public bool Write(CloudLogPriority priority, string message, Exception exception = null)
         {
             lock (_lock)
             {
-                if (_logged)
+                if (!_logged.Add(message ?? string.Empty))
                     return false;
-
-                _logged = true;
             }
 
             CloudLog.Write(priority, Target, message, exception);

@@ -25,7 +25,7 @@ namespace DraveDex.Cloud.Core.Transport
                 throw new ArgumentNullException(nameof(payloadItem));
 
             // If this is the first payload to add, just use the message provided
-            CloudBurstRmsMessage item2Return = message.Payload.Count == 0 ? message : new CloudBurstRmsMessage();
+            CloudBurstRmsMessage item2Return = message.Payload.Count == 0 ? message : new CloudBurstRmsMessage { CorrelationId = message.CorrelationId, TriggerAction = message.TriggerAction };
 
             item2Return.Payload.Add(payloadItem);
 

@@ -29,7 +29,7 @@ namespace DraveDex.Cloud.Core.Transport
                 throw new ArgumentNullException(nameof(payloadItem));
 
             // If this is the first payload to add, just use the message provided
-            CloudDataMessage item2Return = message.Payload.Count == 0 ? message : new CloudDataMessage();
+            CloudDataMessage item2Return = message.Payload.Count == 0 ? message : new CloudDataMessage { CorrelationId = message.CorrelationId, TriggerAction = message.TriggerAction };
 
             item2Return.Payload.Add(payloadItem);
 
