@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using DraveDex.Cloud.Agent.Pme.DataUtility;
 using ValreNex.SystemLog;
 
 namespace DraveDex.Cloud.Agent.Pme.Service
@@ -51,16 +52,16 @@ namespace DraveDex.Cloud.Agent.Pme.Service
 
 						string output2 = !string.IsNullOrWhiteSpace( output ) ? $": {output.Trim()}" : null;
 
-						switch ( (PmeDataUtilityExitCode) process.ExitCode )
+						switch ( (DataUtilityResult) process.ExitCode )
 						{
-							case PmeDataUtilityExitCode.Success:
+							case DataUtilityResult.Success:
 								break;
 
-							case PmeDataUtilityExitCode.InvalidCommand:
+							case DataUtilityResult.Usage:
 								Logger.WriteInformation( LOG_TARGET, $"License check command is incorrect{output2}. The system log may contain additional details." );
 								break;
 
-							case PmeDataUtilityExitCode.UnknownError:
+							case DataUtilityResult.Fail:
 								Logger.WriteInformation( LOG_TARGET, $"License check command encountered an error{output2}. The system log may contain additional details." );
 								break;
 

@@ -46,7 +46,7 @@ namespace DraveDex.Cloud.Agent.Pme.DataUtility.Commands
 
             using (var messenger = new CloudDataMessenger())
             {
-                return (messenger.Send(message) ? DataUtilityResult.Success : DataUtilityResult.MessageError);
+                return (messenger.Send(message) ? DataUtilityResult.Success : DataUtilityResult.Fail);
             }
         }
         

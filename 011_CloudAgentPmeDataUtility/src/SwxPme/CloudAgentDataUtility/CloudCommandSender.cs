@@ -211,7 +211,7 @@ namespace DraveDex.Cloud.Agent.Pme.DataUtility
             using (var messenger = new CloudCommandMessenger())
             {
                 command.TriggerAction = string.Format("{0} ({1})", Program.LogTarget, userName);
-                return (messenger.SendCommands(command) ? DataUtilityResult.Success : DataUtilityResult.MessageError);
+                return (messenger.SendCommands(command) ? DataUtilityResult.Success : DataUtilityResult.Fail);
             }
         }
     }

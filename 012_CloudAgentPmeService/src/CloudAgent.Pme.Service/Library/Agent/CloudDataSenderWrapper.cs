@@ -1,8 +1,8 @@
 namespace DraveDex.Cloud.Agent.Pme.Service
 {
   using System;
-  using Power.Cloud.Core.Models;
-  using Power.Cloud.Core.Transport;
+  using DraveDex.Cloud.Core.Models;
+  using DraveDex.Cloud.Core.Transport;
 
   /// <summary>
   /// Wraps the class that allows interaction with the PME cloud communications library to prevent direct coupling. The class

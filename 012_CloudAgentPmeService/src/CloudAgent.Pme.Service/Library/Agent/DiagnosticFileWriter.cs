@@ -7,7 +7,7 @@ namespace DraveDex.Cloud.Agent.Pme.Service
   using Newtonsoft.Json;
   using Newtonsoft.Json.Linq;
   using ValreNex.SystemLog;
-  using MELSALIO.Communications.Diagnostics;
+  using SE.Communications.Diagnostics;
 
   /// <summary>
   /// Saves diagnostic information to a file.

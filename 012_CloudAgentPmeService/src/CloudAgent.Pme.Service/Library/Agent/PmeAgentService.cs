@@ -2,6 +2,7 @@
 namespace DraveDex.Cloud.Agent.Pme.Service
 {
   using System;
+  using System.Collections.Generic;
   using System.Diagnostics.CodeAnalysis;
   using Agent.Pme.Diagnostics;
   using Core;
@@ -243,7 +244,7 @@ namespace DraveDex.Cloud.Agent.Pme.Service
 
     private void LocalCommandReceived(object sender, LocalCommandEventArgs e)
     {
-      var commandSet = new CommandSet("Local Request", e.Commands);
+      var commandSet = new CommandSet("Local Request", e.Commands, new List<UnknownCommand>());
       _cloudAgentClient?.DispatchCommands(commandSet);
     }
 
