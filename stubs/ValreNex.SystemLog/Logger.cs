@@ -27,7 +27,7 @@ namespace ValreNex.SystemLog
         private static string s_LogName;
         private static LogPriority s_Threshold = LogPriority.Warning;
 
-        public static string ApplicationName { get; private set; }
+        public static string ApplicationName { get; set; }
 
         /// <summary>The folder of the log files: the LogFolder setting, else the program's folder.</summary>
         public static string LogFolder =>

@@ -42,7 +42,7 @@ namespace DraveDex.Cloud.Agent.Pme
             if (sender == null)
             {
                 PmeExtractionProfile extractionProfile = new PmeExtractionProfile();
-                extractionProfile.Initialize(syncWhenConfigurationChanged: true, syncAtStartup: false);
+                extractionProfile.Initialize(enableChangeDetection: true, enableLogging: true);
                 _sender = new CloudDataValueSender(extractionProfile);
             }
             else

@@ -7,8 +7,8 @@ using System.Security;
 using Newtonsoft.Json;
 using ValreNex.Configuration;
 using ValreNex.Configuration.IONEnterprise;
-using ValreNex.Data;
 using ValreNex.Security.Cryptography;
+using SymmetricEncryption = ValreNex.Security.Cryptography.SymmetricEncryption;
 using DraveDex.Cloud.Core;
 
 namespace DraveDex.Cloud.Agent.Pme

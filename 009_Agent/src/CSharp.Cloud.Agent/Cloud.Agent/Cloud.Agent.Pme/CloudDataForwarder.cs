@@ -67,7 +67,7 @@ namespace DraveDex.Cloud.Agent.Pme
             _listener.Listen();
             _started = true;
 
-            Logger.WriteDiagnostic(LOG_TARGET, "Listening on message queue.");
+            ValreNex.SystemLog.Logger.WriteDiagnostic(LOG_TARGET, "Listening on message queue.");
         }
 
         private void UploadMessage(DataMessage msmqMessage)

@@ -1,4 +1,3 @@
-using ValreNex.Extensions.Primitives;
 using ValreNex.SystemLog;
 using DraveDex.Cloud.Core.Registration;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using ValreNex.Configuration;
-using ValreNex.Extensions.Primitives;
 
 namespace DraveDex.Cloud.Agent.Pme
 {

@@ -1,4 +1,3 @@
-using ValreNex.Extensions.Primitives;
 using DraveDex.Cloud.Core;
 using System;
 using System.Threading;

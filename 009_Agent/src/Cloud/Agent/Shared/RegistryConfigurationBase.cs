@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using ValreNex.Configuration;
-using ValreNex.Extensions.Primitives;
 using ValreNex.Security.Cryptography.SymmetricEncryption;
 using System;
 using System.Security;

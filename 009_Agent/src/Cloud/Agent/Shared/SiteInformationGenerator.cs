@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using ValreNex.Configuration;
 using ValreNex.Configuration.IONEnterprise;
-using ValreNex.Extensions.Primitives;
 using ValreNex.SystemLog;
 using DraveDex.Cloud.Core;
 using DraveDex.Cloud.Core.Models;

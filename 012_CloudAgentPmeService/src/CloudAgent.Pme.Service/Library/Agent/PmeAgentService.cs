@@ -244,7 +244,7 @@ namespace DraveDex.Cloud.Agent.Pme.Service
 
     private void LocalCommandReceived(object sender, LocalCommandEventArgs e)
     {
-      var commandSet = new CommandSet("Local Request", e.Commands, new List<UnknownCommand>());
+      var commandSet = new CommandSet("Local Request", e.Commands, new List<Core.Commands.UnknownCommand>());
       _cloudAgentClient?.DispatchCommands(commandSet);
     }
 

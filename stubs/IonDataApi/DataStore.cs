@@ -1,0 +1,87 @@
+// Stand-in for the product database that the outside data layers (IonDataApi's factories and the other data
+// stand-ins) read: one plain in-memory store which an example (from a JSON file it ships, see Load) or a test
+// (in code) fills. Typed lists hold the IonDataApi objects; Tables holds, per table or stored procedure name, the
+// rows it returns, each row a column name -> value dictionary. Lock SyncRoot while changing it from several threads.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using IonDataApi.Core.Bursts;
+using IonDataApi.Core.Waveforms;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace IonDataApi
+{
+    public static class DataStore
+    {
+        /// <summary>Lock held by the factories while they read the store.</summary>
+        public static readonly object SyncRoot = new object();
+
+        /// <summary>Bursts (with their series and data points), read by BurstFactory.</summary>
+        public static List<Burst> Bursts { get; } = new List<Burst>();
+
+        /// <summary>Waveforms, read by WaveformFactory.</summary>
+        public static List<BasicWaveform> Waveforms { get; } = new List<BasicWaveform>();
+
+        /// <summary>Rows per table or stored procedure name (names compare without case).</summary>
+        public static Dictionary<string, List<Dictionary<string, object>>> Tables { get; } =
+            new Dictionary<string, List<Dictionary<string, object>>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The rows of a table or stored procedure; an empty list (added to the store) when it has none yet.</summary>
+        public static List<Dictionary<string, object>> Rows(string name)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+                throw new ArgumentException("A table or procedure name is required.", nameof(name));
+
+            lock (SyncRoot)
+            {
+                if (!Tables.TryGetValue(name, out var rows))
+                {
+                    rows = new List<Dictionary<string, object>>();
+                    Tables.Add(name, rows);
+                }
+                return rows;
+            }
+        }
+
+        /// <summary>Empties the store.</summary>
+        public static void Clear()
+        {
+            lock (SyncRoot)
+            {
+                Bursts.Clear();
+                Waveforms.Clear();
+                Tables.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Adds the content of a JSON file to the store:
+        /// {"Bursts":[{"Id":1,"Source":{"Id":1,"SystemName":"Site.Meter"},"TriggerTimeUtc":"...","Series":[{"Quantity":{"Id":1,"SystemName":"Vln a"},"DataPoints":[{"TimestampUtc":"...","Value":1.0}]}]}],
+        ///  "Waveforms":[{"Source":"Site.Meter","Measurement":"V1 Waveform","TriggerTimeUtc":"...","TimeOfFirstPointUtc":"...","SamplingFrequency":3840.0,"Samples":[0.0]}],
+        ///  "Tables":{"name":[{"Column":value}]}}; each part may be left out.
+        /// </summary>
+        public static void Load(string path)
+        {
+            var content = JObject.Parse(File.ReadAllText(path));
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Utc });
+
+            var bursts = content["Bursts"]?.ToObject<List<Burst>>(serializer) ?? new List<Burst>();
+            var waveforms = content["Waveforms"]?.ToObject<List<BasicWaveform>>(serializer) ?? new List<BasicWaveform>();
+            var tables = (content["Tables"] as JObject)?.Properties()
+                .ToDictionary(p => p.Name, p => p.Value.ToObject<List<Dictionary<string, object>>>(serializer))
+                ?? new Dictionary<string, List<Dictionary<string, object>>>();
+
+            lock (SyncRoot)
+            {
+                Bursts.AddRange(bursts);
+                Waveforms.AddRange(waveforms);
+                foreach (var table in tables)
+                {
+                    Rows(table.Key).AddRange(table.Value ?? new List<Dictionary<string, object>>());
+                }
+            }
+        }
+    }
+}
