@@ -1,26 +1,24 @@
 // Stand-in for the maker's PowerMonitoring.LogSubsystem.Pipeline library: maps of names (of measurements, sources)
-// to their ids in the product database, loaded by a query of the map's own. The rows come from QueryReader when the
-// host sets it (to answer from its data store); otherwise the query runs against the ION_Data database.
+// to their ids in the product database, loaded by a query of the map's own ("SELECT <columns> FROM <table> ...").
+// The rows come from the shared in-memory store (IonDataApi.DataStore): the rows of the query's table, read at
+// the columns the query selects (a column named alone, as table.column, or inside CAST(column AS type)).
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlClient;
 using System.Globalization;
-using ValreNex.Configuration.IONEnterprise;
+using System.Linq;
+using System.Text.RegularExpressions;
+using IonDataApi;
 
 namespace PowerMonitoring.LogSubsystem.Pipeline
 {
     public abstract class IdNameMap
     {
-        public const string DatabaseName = "ION_Data";
+        private static readonly Regex s_Query = new Regex(@"^\s*SELECT\s+(?<columns>.+?)\s+FROM\s+(?<table>[\w\.\[\]]+)",
+            RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        private static readonly Regex s_Cast = new Regex(@"^CAST\s*\(\s*(?<column>[\w\.\[\]]+)\s+AS\s+\w+\s*\)$", RegexOptions.IgnoreCase);
 
         private volatile Dictionary<string, int> m_Ids = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>
-        /// Runs a map's query and reads its rows; null runs it against the ION_Data database
-        /// (the program's connection string of that name).
-        /// </summary>
-        public static Func<string, IDataReader> QueryReader { get; set; }
 
         protected abstract string NameMapQuery { get; }
 
@@ -28,27 +26,29 @@ namespace PowerMonitoring.LogSubsystem.Pipeline
 
         protected abstract int NameColumnIndex { get; }
 
-        /// <summary>(Re)loads the map; where a name comes back more than once, its last row wins.</summary>
+        /// <summary>(Re)loads the map from the store; where a name comes back more than once, its last row wins.</summary>
         public void Load()
         {
-            var ids = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            Func<string, IDataReader> queryReader = QueryReader;
-            if (queryReader != null)
+            Match query = s_Query.Match(NameMapQuery);
+            if (!query.Success)
             {
-                using (IDataReader reader = queryReader(NameMapQuery))
-                {
-                    Read(reader, ids);
-                }
+                throw new InvalidOperationException("The name map's query names no columns and table: " + NameMapQuery);
             }
-            else
+
+            string[] columns = query.Groups["columns"].Value.Split(',').Select(ColumnName).ToArray();
+            string idColumn = columns[IdColumnIndex];
+            string nameColumn = columns[NameColumnIndex];
+
+            var ids = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            lock (DataStore.SyncRoot)
             {
-                using (SqlConnection connection = new ConnectionStringProvider().GetConnection(DatabaseName))
+                foreach (Dictionary<string, object> row in DataStore.Rows(Unquote(query.Groups["table"].Value)))
                 {
-                    connection.Open();
-                    using (var command = new SqlCommand(NameMapQuery, connection))
-                    using (IDataReader reader = command.ExecuteReader())
+                    object id = Value(row, idColumn);
+                    object name = Value(row, nameColumn);
+                    if (id != null && name != null)
                     {
-                        Read(reader, ids);
+                        ids[Convert.ToString(name, CultureInfo.InvariantCulture)] = Convert.ToInt32(id, CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -68,17 +68,26 @@ namespace PowerMonitoring.LogSubsystem.Pipeline
             return TryGetId(name, out id) ? id : 0;
         }
 
-        private void Read(IDataReader reader, IDictionary<string, int> ids)
+        private static string ColumnName(string selected)
         {
-            while (reader.Read())
+            string column = selected.Trim();
+            Match cast = s_Cast.Match(column);
+            if (cast.Success)
             {
-                if (reader.IsDBNull(IdColumnIndex) || reader.IsDBNull(NameColumnIndex))
-                {
-                    continue;
-                }
-                ids[Convert.ToString(reader.GetValue(NameColumnIndex), CultureInfo.InvariantCulture)] =
-                    Convert.ToInt32(reader.GetValue(IdColumnIndex), CultureInfo.InvariantCulture);
+                column = cast.Groups["column"].Value;
             }
+            return Unquote(column.Split('.').Last());
+        }
+
+        private static string Unquote(string name)
+        {
+            return name.Replace("[", string.Empty).Replace("]", string.Empty);
+        }
+
+        private static object Value(Dictionary<string, object> row, string column)
+        {
+            object value = row.FirstOrDefault(c => string.Equals(c.Key, column, StringComparison.OrdinalIgnoreCase)).Value;
+            return value is DBNull ? null : value;
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the maker's ValreNex.Utilities library: the entry program of a product service. It registers or
 // unregisters the service (-service[dep,...], -unregserver / -unregservice, through ServiceRegistrar), or runs it:
 // under a service host (mono-service, or a non-interactive Windows process) as a ServiceBase, otherwise in
-// console mode until Enter or Ctrl+C (-c forces console mode; -log d|i|w|e|c sets the system log threshold).
+// console mode until Enter, SIGINT (Ctrl+C) or SIGTERM (-c forces console mode; -log d|i|w|e|c sets the system log threshold).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -45,19 +45,29 @@ namespace ValreNex.Utilities
         {
         }
 
+        /// <summary>
+        /// Runs the program. Outside a service host it then ends the process with its exit code (0, or -1 for a
+        /// failed registration or bad arguments): message queues the service used leave threads that would keep it alive.
+        /// </summary>
         public int Main(string[] args)
         {
-            args = args ?? new string[0];
-            int exitCode = Run(args);
+            bool underServiceHost;
+            int exitCode = Run(args ?? new string[0], out underServiceHost);
             Environment.ExitCode = exitCode;
+            if (!underServiceHost)
+            {
+                Environment.Exit(exitCode);
+            }
             return exitCode;
         }
 
-        private int Run(string[] args)
+        private int Run(string[] args, out bool underServiceHost)
         {
+            underServiceHost = false;
             string first = args.Length > 0 ? StripSwitch(args[0]) : null;
             if (first != null && first.StartsWith("service", StringComparison.OrdinalIgnoreCase))
             {
+                InitializeLog(true, LogPriority.Warning);
                 return RegisterService(first.Substring("service".Length)) ? 0 : -1;
             }
             if (first != null && (Is(first, "unregserver") || Is(first, "unregservice")))
@@ -80,9 +90,8 @@ namespace ValreNex.Utilities
             }
 
             consoleMode = consoleMode || !IsStartedByServiceHost();
-            Logger.Initialize(ServiceDisplayName, "System",
-                consoleMode ? Logger.LoggingMode.All : Logger.LoggingMode.System, SystemLogCategory);
-            Logger.SetThreshold(threshold);
+            underServiceHost = !consoleMode;
+            InitializeLog(consoleMode, threshold);
             UnhandledExceptionHandler.EnableHandling(ServiceName, !consoleMode, false);
 
             if (!consoleMode)
@@ -99,10 +108,15 @@ namespace ValreNex.Utilities
             }
 
             RunInConsole(serviceArgs);
-
-            // The service's message queues leave threads behind that would keep the process alive.
-            Environment.Exit(0);
             return 0;
+        }
+
+        /// <summary>The system log: to the console and log files in console mode, to the system log file as a service.</summary>
+        private void InitializeLog(bool consoleMode, LogPriority threshold)
+        {
+            Logger.Initialize(ServiceDisplayName, "System",
+                consoleMode ? Logger.LoggingMode.All : Logger.LoggingMode.System, SystemLogCategory);
+            Logger.SetThreshold(threshold);
         }
 
         private void RunInConsole(string[] args)
@@ -117,25 +131,52 @@ namespace ValreNex.Utilities
                     stop.Set();
                 };
                 Console.CancelKeyPress += cancel;
+                WatchTerminationSignals(stop);
 
                 service.StartService(args);
-                Console.WriteLine("{0} is running. Press Enter (or Ctrl+C) to stop it.", ServiceDisplayName);
+                Console.WriteLine("{0} is running. Press Enter to stop it.", ServiceDisplayName);
 
-                // A closed input (a run in the background) leaves only Ctrl+C (SIGINT) to stop the service.
-                var reader = new Thread(() =>
+                // With its input closed (a run in the background) the service runs until SIGINT or SIGTERM.
+                StartBackground(() =>
                 {
                     if (Console.ReadLine() != null)
                     {
                         stop.Set();
                     }
-                }) { IsBackground = true };
-                reader.Start();
+                });
 
                 stop.WaitOne();
                 Console.CancelKeyPress -= cancel;
                 Console.WriteLine("Stopping {0}.", ServiceDisplayName);
                 service.StopService();
             }
+        }
+
+        /// <summary>On Mono, SIGINT and SIGTERM (through Mono.Posix's UnixSignal) stop a console-mode service.</summary>
+        private static void WatchTerminationSignals(EventWaitHandle stop)
+        {
+            const string Posix = ", Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756";
+            Type signalType = Type.GetType("Mono.Unix.UnixSignal" + Posix);
+            Type signumType = Type.GetType("Mono.Unix.Native.Signum" + Posix);
+            if (signalType == null || signumType == null)
+            {
+                return;
+            }
+
+            Array signals = Array.CreateInstance(signalType, 2);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGINT")), 0);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGTERM")), 1);
+            MethodInfo waitAny = signalType.GetMethod("WaitAny", new[] { signals.GetType(), typeof(int) });
+            StartBackground(() =>
+            {
+                waitAny.Invoke(null, new object[] { signals, -1 });
+                stop.Set();
+            });
+        }
+
+        private static void StartBackground(ThreadStart work)
+        {
+            new Thread(work) { IsBackground = true }.Start();
         }
 
         private bool RegisterService(string dependencyList)

@@ -141,11 +141,14 @@ namespace ValreNex.Messaging
         }
 
 
+        /// <summary>
+        /// Gets the identity of a component on this machine: the host is the LocalQueueHost setting, else the machine name.
+        /// </summary>
         public static QueueIdentity GetLocalQueueIdentity(string component)
         {
             return new QueueIdentity()
             {
-                QueueHost = Dns.GetHostName(),
+                QueueHost = System.Configuration.ConfigurationManager.AppSettings["LocalQueueHost"] ?? Dns.GetHostName(),
                 Component = component
             };
         }

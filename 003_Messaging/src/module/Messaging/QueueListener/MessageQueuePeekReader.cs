@@ -96,6 +96,13 @@ namespace ValreNex.Messaging
                     Thread.Sleep(50);
                     continue;
                 }
+                catch (Exception ex)
+                {
+                    // The queue server cannot be reached: report it and try again later.
+                    Logger.WriteError(LogTarget, $"Could not read queue {_path}: {ex.Message}", ex);
+                    Thread.Sleep(5000);
+                    continue;
+                }
 
                 try
                 {
