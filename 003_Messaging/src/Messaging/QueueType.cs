@@ -15,9 +15,6 @@ namespace ValreNex.Messaging
         Data,
 
         /// <summary>The queue stores messages that are awaiting a retry for processing.</summary>
-        Retry,
-
-        /// <summary>The queue carries messages that are to be transmitted off the machine.</summary>
-        TransmitQueue
+        Retry
     }
 }

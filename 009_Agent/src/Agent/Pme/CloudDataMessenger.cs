@@ -56,7 +56,7 @@ namespace DraveDex.Cloud.Agent.Pme
             ///     Initializes a new instance of the <see cref="DataMessenger" /> class.
             /// </summary>
             public DataMessenger()
-                : base(new MessengerSettings(CloudDataForwarder.QueueIdentity, QueueType.TransmitQueue) { Recoverable = false })
+                : base(new MessengerSettings(CloudDataForwarder.QueueIdentity, QueueType.Data) { Recoverable = false })
             {
                 Throttle = GetThrottle();
                 SendThrottleControlMessage = true;

@@ -109,6 +109,7 @@ namespace DraveDex.Cloud.Agent.Pme
             {
                 switch (input)
                 {
+                    case CloudLogPriority.Diagnostic:
                     case CloudLogPriority.Verbose:
                         return LogPriority.DiagnosticEvent;
                     case CloudLogPriority.Informational:

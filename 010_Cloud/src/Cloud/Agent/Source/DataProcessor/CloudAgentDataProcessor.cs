@@ -10,6 +10,8 @@ using ValreNex.SystemLog;
 using PowerMonitoring.LogSubsystem.Pipeline;
 using DraveDex.Cloud.Core.Models;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CloudAgent.Tests")]
+
 namespace DraveDex.Cloud.Agent.Pme
 {
     /// <summary>
@@ -41,7 +43,16 @@ namespace DraveDex.Cloud.Agent.Pme
         /// Creates a new instance of the <see cref="CloudAgentDataProcessor"/> class.
         /// </summary>
         public CloudAgentDataProcessor()
+            : this(null)
         {
+        }
+
+        /// <summary>
+        /// Creates a new instance that sends to the given sender (null: a <see cref="CloudDataValueSender"/> over the extraction profile).
+        /// </summary>
+        internal CloudAgentDataProcessor(IValueSender sender)
+        {
+            _sender = sender;
             _dataLogRecordsToBeProcessed = new BlockingCollection<ILogData>();
             
             PmeBridge.ConnectSystemLog();
