@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using IonDataApi.Core.Alarms.Data;
 using IonDataApi.Core.Bursts;
 using IonDataApi.Core.Waveforms;
 using Newtonsoft.Json;
@@ -23,6 +24,12 @@ namespace IonDataApi
 
         /// <summary>Waveforms, read by WaveformFactory.</summary>
         public static List<BasicWaveform> Waveforms { get; } = new List<BasicWaveform>();
+
+        /// <summary>Alarm definitions, read and written by AlarmDefinitionLocalizationFactory.</summary>
+        public static List<AlarmDefinition> AlarmDefinitions { get; } = new List<AlarmDefinition>();
+
+        /// <summary>Alarm framework settings (name -> value, names compare without case), read and written by ConfigurationFactory.</summary>
+        public static Dictionary<string, object> Settings { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Rows per table or stored procedure name (names compare without case).</summary>
         public static Dictionary<string, List<Dictionary<string, object>>> Tables { get; } =
@@ -52,6 +59,8 @@ namespace IonDataApi
             {
                 Bursts.Clear();
                 Waveforms.Clear();
+                AlarmDefinitions.Clear();
+                Settings.Clear();
                 Tables.Clear();
             }
         }
@@ -60,6 +69,8 @@ namespace IonDataApi
         /// Adds the content of a JSON file to the store:
         /// {"Bursts":[{"Id":1,"Source":{"Id":1,"SystemName":"Site.Meter"},"TriggerTimeUtc":"...","Series":[{"Quantity":{"Id":1,"SystemName":"Vln a"},"DataPoints":[{"TimestampUtc":"...","Value":1.0}]}]}],
         ///  "Waveforms":[{"Source":"Site.Meter","Measurement":"V1 Waveform","TriggerTimeUtc":"...","TimeOfFirstPointUtc":"...","SamplingFrequency":3840.0,"Samples":[0.0]}],
+        ///  "AlarmDefinitions":[{"Id":1,"SourceSystemName":"Site.Meter","MeasurementName":"Voltage A-N","Effect":"Over Voltage","Priority":128,"IsPickup":true,"KnownAlarmType":""}],
+        ///  "Settings":{"AlarmProcessorHasCompletedFullBackfill":true},
         ///  "Tables":{"name":[{"Column":value}]}}; each part may be left out.
         /// </summary>
         public static void Load(string path)
@@ -69,6 +80,8 @@ namespace IonDataApi
 
             var bursts = content["Bursts"]?.ToObject<List<Burst>>(serializer) ?? new List<Burst>();
             var waveforms = content["Waveforms"]?.ToObject<List<BasicWaveform>>(serializer) ?? new List<BasicWaveform>();
+            var alarmDefinitions = content["AlarmDefinitions"]?.ToObject<List<AlarmDefinition>>(serializer) ?? new List<AlarmDefinition>();
+            var settings = content["Settings"]?.ToObject<Dictionary<string, object>>(serializer) ?? new Dictionary<string, object>();
             var tables = (content["Tables"] as JObject)?.Properties()
                 .ToDictionary(p => p.Name, p => p.Value.ToObject<List<Dictionary<string, object>>>(serializer))
                 ?? new Dictionary<string, List<Dictionary<string, object>>>();
@@ -77,6 +90,11 @@ namespace IonDataApi
             {
                 Bursts.AddRange(bursts);
                 Waveforms.AddRange(waveforms);
+                AlarmDefinitions.AddRange(alarmDefinitions);
+                foreach (var setting in settings)
+                {
+                    Settings[setting.Key] = setting.Value;
+                }
                 foreach (var table in tables)
                 {
                     Rows(table.Key).AddRange(table.Value ?? new List<Dictionary<string, object>>());

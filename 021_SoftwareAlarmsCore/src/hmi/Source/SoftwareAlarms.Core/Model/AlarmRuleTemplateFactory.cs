@@ -1,5 +1,4 @@
 using SE.IONServices.DataProcessor;
-using SE.SG.Common;
 using SoftwareAlarms.Core.Resx;
 using System;
 using System.Collections.Generic;
