@@ -286,6 +286,21 @@ static void free_event(Event *e)
     free(e);
 }
 
+/* Queues an event while the agent runs; otherwise frees it and refuses. */
+static int32_t submit(Event *e)
+{
+    pthread_mutex_lock(&g_lock);
+    if (g_state != IOTHUBAGENT_RUNNING) {
+        pthread_mutex_unlock(&g_lock);
+        free_event(e);
+        return IOTHUBAGENT_ILLEGAL_STATE;
+    }
+    e->due = now_ms() + g_latencyMs;
+    enqueue(e);
+    pthread_mutex_unlock(&g_lock);
+    return IOTHUBAGENT_OK;
+}
+
 static void destroy_pending(void)   /* with the lock held */
 {
     Event *e;
@@ -785,16 +800,7 @@ static int32_t queue_send(AgentMessage *message, long fragment, int final)
             sprintf(e->properties + strlen(e->properties), "%s=%s\n", node->property ? node->property : "", node->value ? node->value : "");
     }
 
-    pthread_mutex_lock(&g_lock);
-    if (g_state != IOTHUBAGENT_RUNNING) {
-        pthread_mutex_unlock(&g_lock);
-        free_event(e);
-        return IOTHUBAGENT_ILLEGAL_STATE;
-    }
-    e->due = now_ms() + g_latencyMs;
-    enqueue(e);
-    pthread_mutex_unlock(&g_lock);
-    return IOTHUBAGENT_OK;
+    return submit(e);
 }
 
 EXPORT int32_t iothubAgent_sendMessage(AgentMessage *message)
@@ -819,16 +825,7 @@ EXPORT int32_t iothubAgent_uploadBlob(const char *remoteName, const unsigned cha
     e->payload = malloc(blobSize ? blobSize : 1);
     if (blobSize) memcpy(e->payload, blob, blobSize);
 
-    pthread_mutex_lock(&g_lock);
-    if (g_state != IOTHUBAGENT_RUNNING) {
-        pthread_mutex_unlock(&g_lock);
-        free_event(e);
-        return IOTHUBAGENT_ILLEGAL_STATE;
-    }
-    e->due = now_ms() + g_latencyMs;
-    enqueue(e);
-    pthread_mutex_unlock(&g_lock);
-    return IOTHUBAGENT_OK;
+    return submit(e);
 }
 
 EXPORT int32_t iothubAgent_uploadMultipleBlocksToBlobAsync(const char *remoteName, GetDataCallback getData, void *context)
@@ -842,16 +839,7 @@ EXPORT int32_t iothubAgent_uploadMultipleBlocksToBlobAsync(const char *remoteNam
     e->getData = getData;
     e->context = context;
 
-    pthread_mutex_lock(&g_lock);
-    if (g_state != IOTHUBAGENT_RUNNING) {
-        pthread_mutex_unlock(&g_lock);
-        free_event(e);
-        return IOTHUBAGENT_ILLEGAL_STATE;
-    }
-    e->due = now_ms() + g_latencyMs;
-    enqueue(e);
-    pthread_mutex_unlock(&g_lock);
-    return IOTHUBAGENT_OK;
+    return submit(e);
 }
 
 #define SETTER(name, type, var) \
