@@ -9,6 +9,7 @@ using SE.IONServices.DataProcessor.Platform;
 using SoftwareAlarms.Core.Configuration;
 using System;
 using System.Data;
+using TimeZoneConverter;
 
 namespace SoftwareAlarms.Core.Data
 {
@@ -146,7 +147,7 @@ namespace SoftwareAlarms.Core.Data
 
             // Determine the appropriate time range to perform the DataLog query
             latestInputValue = dataState.InputValue;
-            deviceTimezone = TimeZoneInfo.FindSystemTimeZoneById(device.TimeZoneId);
+            deviceTimezone = TZConvert.GetTimeZoneInfo(device.TimeZoneId);
             latestInputValueLocalTime = TimeZoneInfo.ConvertTime(latestInputValue.LatestValidValueTimeUtc(), deviceTimezone);
             calculateRequestStartAndEndLocalDates(out startLocal, out endLocal);
 

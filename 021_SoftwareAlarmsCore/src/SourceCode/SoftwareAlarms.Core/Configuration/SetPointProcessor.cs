@@ -23,6 +23,7 @@ using SE.IONServices.DataProcessor.Platform;
 using SoftwareAlarms.Core.Data;
 using SoftwareAlarms.Core.Evaluation;
 using SoftwareAlarms.Core.Model;
+using TimeZoneConverter;
 
 namespace SoftwareAlarms.Core.Configuration
 {
@@ -432,7 +433,7 @@ namespace SoftwareAlarms.Core.Configuration
                     // We need to check for schedule change at the start of the sampling period.
                     // Evaluating the check to the end of the sample period allows input readings to align closer with the sampling period
                     // Using localtime from device as it will align with source data better than local time at where the service is running from
-                    var inputSourceTimeZone = TimeZoneInfo.FindSystemTimeZoneById(DeviceTopicCache.Instance.GetDevice(setpointData.InputValue.GetSourceMeasurement().Source.Name).TimeZoneId);
+                    var inputSourceTimeZone = TZConvert.GetTimeZoneInfo(DeviceTopicCache.Instance.GetDevice(setpointData.InputValue.GetSourceMeasurement().Source.Name).TimeZoneId);
                     var dataTimestampFromSource = TimeZoneInfo.ConvertTimeFromUtc(setpointData.InputValue.LatestValidValueTimeUtc().AddSeconds(-30), inputSourceTimeZone);
                     isScheduleInActiveWithinSamplingDate = DataProcessorHostScheduleManager.Instance.IsTimeInActiveSchedule(setpointData.Configuration.ScheduleId, dataTimestampFromSource);
                 }

@@ -99,7 +99,8 @@ namespace SoftwareAlarms.Core.Model
             {
                 PopulateTemplateList(cultureInfo);
             }
-            return localizedTemplateMap[cultureInfo.Name][templateId];
+            localizedTemplateMap[cultureInfo.Name].TryGetValue(templateId ?? string.Empty, out var template);
+            return template;
         }
 
         /// <summary>
