@@ -1,22 +1,27 @@
 // Stand-in for the product's provider engine host (the IRequest service) and, behind it, the licence server's providers, which refuse every request.
+// Like the engine, it loads the providers (ProviderCommonBase subclasses) of the assemblies beside the program and answers for their [ProviderMethod] methods.
 namespace Framework.Services
 {
     using System;
     using System.Collections.Concurrent;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
+    using System.Linq.Expressions;
     using System.Reflection;
     using System.ServiceModel.Channels;
     using System.Threading.Tasks;
     using Framework.Common.ProviderEngine;
     using Framework.Common.Serialization;
     using Framework.Interfaces.ProviderEngine;
+    using Modules.ProviderBase;
 
     /// <summary>
     /// Runs the provider a request names by GUID, on a worker, and reports it the way the engine does: InProgress while the
     /// provider runs, then ImmediateResult with the serialized result, ServerError when the provider throws, InvalidParameters
-    /// when no provider is registered under the GUID or the parameters do not fit it. Providers are registered by the caller;
-    /// the licence providers are always registered and cannot be replaced.
+    /// when no provider is registered under the GUID or the parameters do not fit it. The licence providers are always
+    /// registered and cannot be replaced; the providers found beside the program (see LoadProviders) are registered next,
+    /// and the caller may register more.
     /// </summary>
     public class ProviderEngineService : IRequest
     {
@@ -36,6 +41,93 @@ namespace Framework.Services
             RegisterProvider(new Guid(ReserveLicensesProviderGuid), new Func<string, int, bool, bool, int>(licenseServer.ReserveLicenses),
                 typeof(string), typeof(int), typeof(bool), typeof(bool));
             RegisterProvider(new Guid(ValidateDeviceLicensesProviderGuid), new Func<string>(licenseServer.ValidateDeviceLicenses));
+            LoadProviders(AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        /// <summary>
+        /// Registers, as the engine does, every public method marked [ProviderMethod(guid)] of every non-abstract ProviderCommonBase
+        /// subclass in the assemblies (*.dll, *.exe) of the folder that reference Modules.ProviderBase, one instance per class.
+        /// Its type hints are the method's [ProviderMethodTypeHint] types, its parameter types and its return type. A GUID that is
+        /// taken (a licence provider's, or an earlier method's) keeps its provider.
+        /// </summary>
+        private void LoadProviders(string folder)
+        {
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            {
+                return;
+            }
+
+            string providerBase = typeof(ProviderCommonBase).Assembly.GetName().Name;
+            var files = Directory.GetFiles(folder, "*.dll").Concat(Directory.GetFiles(folder, "*.exe")).OrderBy(f => f, StringComparer.Ordinal);
+            foreach (string file in files)
+            {
+                Assembly assembly = LoadAssembly(file);
+                if (assembly == null || !assembly.GetReferencedAssemblies().Any(r => string.Equals(r.Name, providerBase, StringComparison.OrdinalIgnoreCase)))
+                {
+                    continue;
+                }
+
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException error)
+                {
+                    types = error.Types.Where(t => t != null).ToArray();
+                }
+
+                foreach (Type type in types.Where(t => t.IsClass && !t.IsAbstract && typeof(ProviderCommonBase).IsAssignableFrom(t)))
+                {
+                    MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                        .Where(m => m.IsDefined(typeof(ProviderMethodAttribute), true) && !m.IsGenericMethodDefinition).ToArray();
+                    if (methods.Length == 0 || type.GetConstructor(Type.EmptyTypes) == null)
+                    {
+                        continue;
+                    }
+
+                    object provider;
+                    try
+                    {
+                        provider = Activator.CreateInstance(type);
+                    }
+                    catch (TargetInvocationException)
+                    {
+                        continue; // a provider that cannot be created answers nothing
+                    }
+
+                    foreach (MethodInfo method in methods)
+                    {
+                        Guid providerId;
+                        if (!Guid.TryParse(method.GetCustomAttribute<ProviderMethodAttribute>(true).ProviderId, out providerId))
+                        {
+                            continue;
+                        }
+
+                        Type[] parameterTypes = method.GetParameters().Select(p => p.ParameterType).ToArray();
+                        var signature = parameterTypes.Concat(new[] { method.ReturnType }).ToArray();
+                        var typeHints = method.GetCustomAttributes<ProviderMethodTypeHintAttribute>(true).Select(a => a.TypeHint)
+                            .Concat(parameterTypes).Concat(new[] { method.ReturnType })
+                            .Where(t => t != null && t != typeof(void)).Distinct().ToArray();
+                        Delegate call = method.CreateDelegate(Expression.GetDelegateType(signature), provider);
+                        _providers.TryAdd(providerId, new Provider { Method = call, TypeHints = typeHints });
+                    }
+                }
+            }
+        }
+
+        /// <summary>The managed assembly in the file, loaded by name (or as already loaded); null when it is none or does not load.</summary>
+        private static Assembly LoadAssembly(string file)
+        {
+            try
+            {
+                AssemblyName name = AssemblyName.GetAssemblyName(file);
+                return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.FullName == name.FullName) ?? Assembly.Load(name);
+            }
+            catch (Exception error) when (error is BadImageFormatException || error is FileLoadException || error is FileNotFoundException)
+            {
+                return null;
+            }
         }
 
         /// <summary>Registers the method that answers requests for the provider.</summary>

@@ -8,6 +8,10 @@ using System.IO;
 using System.Linq;
 using IonDataApi.Core.Alarms.Data;
 using IonDataApi.Core.Bursts;
+using IonDataApi.Core.Incidents.Data;
+using IonDataApi.Core.IonSources;
+using IonDataApi.Core.PQEvents;
+using IonDataApi.Core.RawEvents;
 using IonDataApi.Core.Waveforms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -27,6 +31,24 @@ namespace IonDataApi
 
         /// <summary>Alarm definitions, read and written by AlarmDefinitionLocalizationFactory.</summary>
         public static List<AlarmDefinition> AlarmDefinitions { get; } = new List<AlarmDefinition>();
+
+        /// <summary>Sources (meters), read by IonSourceFactory and the alarm framework's factories.</summary>
+        public static List<IonSource> Sources { get; } = new List<IonSource>();
+
+        /// <summary>Events of the sources' event logs, written by RawEventFactory.PreProcessEvent.</summary>
+        public static List<RawEvent> RawEvents { get; } = new List<RawEvent>();
+
+        /// <summary>Alarms, written by AlarmFactory.</summary>
+        public static List<Alarm> Alarms { get; } = new List<Alarm>();
+
+        /// <summary>The states (pick-ups and drop-outs) of the alarms, one per event of an alarm; written by AlarmFactory.</summary>
+        public static List<AlarmState> AlarmStates { get; } = new List<AlarmState>();
+
+        /// <summary>Incidents (alarms grouped by time), written by IncidentFactory.</summary>
+        public static List<Incident> Incidents { get; } = new List<Incident>();
+
+        /// <summary>Power quality events the sources detected, read by AlarmFactory.UpdateAlarmsAssociatedToPQEvents.</summary>
+        public static List<PQEvent> PQEvents { get; } = new List<PQEvent>();
 
         /// <summary>Alarm framework settings (name -> value, names compare without case), read and written by ConfigurationFactory.</summary>
         public static Dictionary<string, object> Settings { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -60,6 +82,12 @@ namespace IonDataApi
                 Bursts.Clear();
                 Waveforms.Clear();
                 AlarmDefinitions.Clear();
+                Sources.Clear();
+                RawEvents.Clear();
+                Alarms.Clear();
+                AlarmStates.Clear();
+                Incidents.Clear();
+                PQEvents.Clear();
                 Settings.Clear();
                 Tables.Clear();
             }
@@ -67,7 +95,7 @@ namespace IonDataApi
 
         /// <summary>
         /// Adds the content of a JSON file to the store:
-        /// {"Bursts":[{"Id":1,"Source":{"Id":1,"SystemName":"Site.Meter"},"TriggerTimeUtc":"...","Series":[{"Quantity":{"Id":1,"SystemName":"Vln a"},"DataPoints":[{"TimestampUtc":"...","Value":1.0}]}]}],
+        /// {"Bursts":[{"Id":1,"Source":{"SourceId":1,"SystemName":"Site.Meter"},"TriggerTimeUtc":"...","Series":[{"Quantity":{"Id":1,"SystemName":"Vln a"},"DataPoints":[{"TimestampUtc":"...","Value":1.0}]}]}],
         ///  "Waveforms":[{"Source":"Site.Meter","Measurement":"V1 Waveform","TriggerTimeUtc":"...","TimeOfFirstPointUtc":"...","SamplingFrequency":3840.0,"Samples":[0.0]}],
         ///  "AlarmDefinitions":[{"Id":1,"SourceSystemName":"Site.Meter","MeasurementName":"Voltage A-N","Effect":"Over Voltage","Priority":128,"IsPickup":true,"KnownAlarmType":""}],
         ///  "Settings":{"AlarmProcessorHasCompletedFullBackfill":true},

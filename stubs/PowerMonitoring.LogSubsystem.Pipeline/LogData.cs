@@ -103,6 +103,9 @@ namespace PowerMonitoring.LogSubsystem.Pipeline
         }
 
         public EventValue Value { get; }
+
+        /// <summary>The id of the event's record in the product database's event log.</summary>
+        public string DataId { get; set; }
     }
 
     /// <summary>One event of a device's event log: what caused it and what it effected, with their values.</summary>

@@ -174,7 +174,7 @@ namespace CloudAgent.Tests
                     DataStore.Clear();
                     DataStore.Bursts.Add(new Burst
                     {
-                        Id = 7, Source = new IonSource { Id = 1, SystemName = "Site.Meter" }, TriggerTimeUtc = T0,
+                        Id = 7, Source = new IonSource { SourceId = 1, SystemName = "Site.Meter" }, TriggerTimeUtc = T0,
                         Series = { new BurstSeries { Quantity = new IonQuantity { Id = 2, SystemName = "Vln a" },
                             DataPoints = { new BurstDataPoint { TimestampUtc = T0, Value = 230.5 }, new BurstDataPoint { TimestampUtc = T0.AddSeconds(1), Value = 231 } } } }
                     });

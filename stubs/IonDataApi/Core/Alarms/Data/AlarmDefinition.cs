@@ -1,5 +1,9 @@
 // Stand-in for the maker's IonDataApi library: an alarm definition, what the product database keeps of an alarm a
 // source can raise (source, measurement that causes it, effect label, priority, pick-up or not, known alarm type).
+using System;
+using IonDataApi.Core.IonSources;
+using IonDataApi.Core.IonSources.Data;
+
 namespace IonDataApi.Core.Alarms.Data
 {
     public class AlarmDefinition
@@ -21,5 +25,16 @@ namespace IonDataApi.Core.Alarms.Data
 
         /// <summary>The classification of the alarm profile it was made from ("" when none).</summary>
         public string KnownAlarmType { get; set; }
+
+        /// <summary>The source of the store with the definition's source system name; null when the store has none.</summary>
+        public IonSource Source => IonSourceLookup.FindBySystemName(SourceSystemName);
+
+        /// <summary>The key of the alarms that are instances of the definition (see Alarm.GenerateRepresentativeKey).</summary>
+        public string RepresentationKey { get; set; }
+
+        /// <summary>The alarm type of its instances.</summary>
+        public string Type { get; set; }
+
+        public DateTime LastUpdatedUtc { get; set; }
     }
 }

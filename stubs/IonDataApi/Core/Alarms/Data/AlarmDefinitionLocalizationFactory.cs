@@ -36,6 +36,10 @@ namespace IonDataApi.Core.Alarms.Data
                 definition.Priority = priority;
                 definition.IsPickup = isPickup;
                 definition.KnownAlarmType = knownAlarmType ?? string.Empty;
+                // its alarms are set point alarms of the measurement (the cause) unless the profile names their type
+                definition.Type = string.IsNullOrEmpty(knownAlarmType) ? "ALM_SETPOINT" : knownAlarmType;
+                definition.RepresentationKey = string.Format("{0}::{1}::{2}", definition.Type, effect, measurementName);
+                definition.LastUpdatedUtc = DateTime.UtcNow;
                 return true;
             }
         }

@@ -40,6 +40,40 @@ namespace IonDataApi.Core.Alarms.Data
             return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number != 0;
         }
 
+        /// <summary>Reads the settings again (the in-memory store is always current: nothing to read).</summary>
+        public void LoadSettingValues(bool force)
+        {
+        }
+
+        /// <summary>The setting as a whole number; the default when it is missing or not a number.</summary>
+        public int GetSettingAsInt(string name, int defaultValue)
+        {
+            lock (DataStore.SyncRoot)
+            {
+                return DataStore.Settings.TryGetValue(name, out var value) && value != null &&
+                       int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out var number)
+                    ? number
+                    : defaultValue;
+            }
+        }
+
+        /// <summary>The setting "OldestConsideredPQEventTimeUtc": power quality events before it are not associated; DateTime.MinValue when unset.</summary>
+        public DateTime GetOldestConsideredPQEventTimeUtc()
+        {
+            lock (DataStore.SyncRoot)
+            {
+                return DataStore.Settings.TryGetValue("OldestConsideredPQEventTimeUtc", out var value) && value != null
+                    ? DateTime.SpecifyKind(Convert.ToDateTime(value, CultureInfo.InvariantCulture), DateTimeKind.Utc)
+                    : DateTime.MinValue;
+            }
+        }
+
+        /// <summary>How many sources the processors work on at once: the setting "MaxParallelismProcessing", else the processor count.</summary>
+        public int MaxParallelismProcessing()
+        {
+            return GetSettingAsInt("MaxParallelismProcessing", Environment.ProcessorCount);
+        }
+
         /// <summary>Sets (adds or replaces) the setting's value.</summary>
         public void SetSettingValue(string name, object value)
         {

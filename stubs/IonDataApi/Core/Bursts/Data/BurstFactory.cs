@@ -56,7 +56,7 @@ namespace IonDataApi.Core.Bursts.Data
             return new Burst
             {
                 Id = burst.Id,
-                Source = burst.Source == null ? null : new IonSources.IonSource { Id = burst.Source.Id, SystemName = burst.Source.SystemName },
+                Source = burst.Source == null ? null : new IonSources.IonSource { SourceId = burst.Source.SourceId, SystemName = burst.Source.SystemName, DisplayName = burst.Source.DisplayName },
                 TriggerTimeUtc = burst.TriggerTimeUtc,
                 Series = (burst.Series ?? new List<BurstSeries>())
                     .Where(s => s != null)

@@ -32,7 +32,7 @@ namespace IonDataApi.Core.IonSources.Data.Filters
                 return false;
 
             return (byName && DeviceDataRepresentations.Any(name => string.Equals(name, source.SystemName, StringComparison.OrdinalIgnoreCase)))
-                || (byId && SelectedDevices.Any(device => device != null && device.Id == source.Id));
+                || (byId && SelectedDevices.Any(device => device != null && device.Id == source.SourceId));
         }
     }
 }
