@@ -46,7 +46,7 @@ namespace Framework.Services
             Items.RemoveAll(i => i.ItemType == itemTypeName && i.Identifier == itemIdentifier && i.Key == key);
         }
 
-        public ConfigurationItem[] GetConfigurationsByItemType(string itemTypeName) { throw new NotSupportedException(); }
+        public ConfigurationItem[] GetConfigurationsByItemType(string itemTypeName) => Items.Where(i => i.ItemType == itemTypeName).ToArray();
 
         public ConfigurationItem[] GetConfigurationsByIdentifier(string itemIdentifier) { throw new NotSupportedException(); }
 

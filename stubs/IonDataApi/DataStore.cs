@@ -23,6 +23,19 @@ namespace IonDataApi
         /// <summary>Lock held by the factories while they read the store.</summary>
         public static readonly object SyncRoot = new object();
 
+        /// <summary>
+        /// Fills the store from the JSON file the program's setting "IonDataStoreFile" names (relative to the program's
+        /// folder, or the site's for a web application), as the product database holds its data before a program starts.
+        /// </summary>
+        static DataStore()
+        {
+            string file = System.Configuration.ConfigurationManager.AppSettings["IonDataStoreFile"];
+            if (!string.IsNullOrEmpty(file))
+            {
+                Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file));
+            }
+        }
+
         /// <summary>Bursts (with their series and data points), read by BurstFactory.</summary>
         public static List<Burst> Bursts { get; } = new List<Burst>();
 
@@ -99,7 +112,9 @@ namespace IonDataApi
         ///  "Waveforms":[{"Source":"Site.Meter","Measurement":"V1 Waveform","TriggerTimeUtc":"...","TimeOfFirstPointUtc":"...","SamplingFrequency":3840.0,"Samples":[0.0]}],
         ///  "AlarmDefinitions":[{"Id":1,"SourceSystemName":"Site.Meter","MeasurementName":"Voltage A-N","Effect":"Over Voltage","Priority":128,"IsPickup":true,"KnownAlarmType":""}],
         ///  "Settings":{"AlarmProcessorHasCompletedFullBackfill":true},
-        ///  "Tables":{"name":[{"Column":value}]}}; each part may be left out.
+        ///  "Tables":{"name":[{"Column":value}]},
+        ///  and "Sources", "RawEvents", "Alarms", "AlarmStates", "Incidents", "PQEvents" as lists of those objects, whose
+        ///  "Source" may give only {"SourceId":1} (it becomes that source of "Sources")}; each part may be left out.
         /// </summary>
         public static void Load(string path)
         {
@@ -114,8 +129,26 @@ namespace IonDataApi
                 .ToDictionary(p => p.Name, p => p.Value.ToObject<List<Dictionary<string, object>>>(serializer))
                 ?? new Dictionary<string, List<Dictionary<string, object>>>();
 
+            var sources = content["Sources"]?.ToObject<List<IonSource>>(serializer) ?? new List<IonSource>();
+            var rawEvents = content["RawEvents"]?.ToObject<List<RawEvent>>(serializer) ?? new List<RawEvent>();
+            var alarms = content["Alarms"]?.ToObject<List<Alarm>>(serializer) ?? new List<Alarm>();
+            var alarmStates = content["AlarmStates"]?.ToObject<List<AlarmState>>(serializer) ?? new List<AlarmState>();
+            var incidents = content["Incidents"]?.ToObject<List<Incident>>(serializer) ?? new List<Incident>();
+            var pqEvents = content["PQEvents"]?.ToObject<List<PQEvent>>(serializer) ?? new List<PQEvent>();
+
             lock (SyncRoot)
             {
+                Sources.AddRange(sources);
+                IonSource Source(IonSource source) => source == null ? null : Sources.FirstOrDefault(s => s.SourceId == source.SourceId) ?? source;
+                rawEvents.ForEach(e => e.Source = Source(e.Source));
+                alarms.ForEach(a => a.Source = Source(a.Source));
+                incidents.ForEach(i => i.Source = Source(i.Source));
+                pqEvents.ForEach(e => e.Source = Source(e.Source));
+                RawEvents.AddRange(rawEvents);
+                Alarms.AddRange(alarms);
+                AlarmStates.AddRange(alarmStates);
+                Incidents.AddRange(incidents);
+                PQEvents.AddRange(pqEvents);
                 Bursts.AddRange(bursts);
                 Waveforms.AddRange(waveforms);
                 AlarmDefinitions.AddRange(alarmDefinitions);

@@ -8,7 +8,7 @@ using IonDataApi.Core.Incidents.Data;
 
 namespace IonDataApi.Core.Incidents
 {
-    public class IncidentFactory
+    public partial class IncidentFactory
     {
         public static IncidentFactory Instance { get; } = new IncidentFactory();
 

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace IonDataApi.Core.Alarms.Data
 {
-    public class AlarmDefinitionLocalizationFactory
+    public partial class AlarmDefinitionLocalizationFactory
     {
         /// <summary>
         /// Adds the definition, or updates priority, pick-up and alarm type of the one with the same source,

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace IonDataApi.Core.Bursts.Data
 {
-    public class BurstFactory
+    public partial class BurstFactory
     {
         private static readonly BurstFactory Factory = new BurstFactory();
 

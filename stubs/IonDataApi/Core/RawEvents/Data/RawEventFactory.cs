@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace IonDataApi.Core.RawEvents.Data
 {
-    public class RawEventFactory
+    public partial class RawEventFactory
     {
         public static RawEventFactory Instance { get; } = new RawEventFactory();
 

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace IonDataApi.Core.Waveforms.Data
 {
-    public class WaveformFactory
+    public partial class WaveformFactory
     {
         private static readonly WaveformFactory Factory = new WaveformFactory();
 

@@ -10,7 +10,7 @@ using IonDataApi.Core.Alarms.Data;
 namespace IonDataApi.Core.Alarms.Data.Filters
 {
     [DataContract]
-    public class AlarmDefinitionFilter
+    public partial class AlarmDefinitionFilter
     {
         /// <summary>Ids of the definitions.</summary>
         [DataMember]
@@ -28,7 +28,8 @@ namespace IonDataApi.Core.Alarms.Data.Filters
         {
             return (Ids == null || Ids.Count == 0 || Ids.Contains(definition.Id))
                 && (SourceSystemNames == null || SourceSystemNames.Count == 0
-                    || SourceSystemNames.Any(name => string.Equals(name, definition.SourceSystemName, StringComparison.OrdinalIgnoreCase)));
+                    || SourceSystemNames.Any(name => string.Equals(name, definition.SourceSystemName, StringComparison.OrdinalIgnoreCase)))
+                && MatchesViewerConditions(definition);
         }
     }
 }

@@ -161,7 +161,7 @@ namespace Applications.Web.AlarmViewer.Controllers
 
             return teamService.GetResourcesForTeams(
                 teamIds,
-                CommonRelationshipType.TeamToResource,
+                CommonRelationshipType.AccessTo,
                 CommonResourceType.Device);
         }
 	}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Applications.Web.AlarmViewer.MvcApplication" Language="C#" %>
