@@ -68,11 +68,11 @@ namespace Applications.Web.AlarmViewer.Controllers
                     if (!ContainsGlobalTeamId(teamIds))
                     {
                         filter.DeviceFilter.SelectedDevices = GetAllDevicesForTeams(teamService, teamIds);
+                        filter.DeviceFilter.NoValidTeamDevices = filter.DeviceFilter.SelectedDevices.Count == 0;
                     }
                 }
             }
 
-            filter.DeviceFilter.NoValidTeamDevices = filter.DeviceFilter.SelectedDevices.Count == 0;
             var alarmCounts = new AlarmStatusLocalizationFactory().GetAlarmCounts(filter);
 
             if (alarmCounts != null)
