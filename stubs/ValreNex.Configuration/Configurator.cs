@@ -1,5 +1,6 @@
 // Stand-in for the maker's ValreNex.Configuration library: the product configurator's instance API; connection
-// strings come from the program's connectionStrings, as ConnectionStringProvider reads them.
+// strings come from the program's connectionStrings, as ConnectionStringProvider reads them; configuration items from its
+// appSettings ("section.item").
 namespace ValreNex.Configuration
 {
     public sealed class Configurator
@@ -8,7 +9,7 @@ namespace ValreNex.Configuration
 
         private readonly IONEnterprise.ConnectionStringProvider m_Connections = new IONEnterprise.ConnectionStringProvider();
 
-        private Configurator()
+        public Configurator()
         {
         }
 
@@ -18,6 +19,19 @@ namespace ValreNex.Configuration
         public string GetConnectionString(string storageIdentifier)
         {
             return m_Connections.GetConnectionString(storageIdentifier);
+        }
+
+        /// <summary>The whole number of the item in the section: appSetting "section.item"; throws ConfigurationProviderException when none is configured.</summary>
+        public int GetInt32(string section, string item)
+        {
+            int value;
+            string key = section + "." + item;
+            if (!int.TryParse(System.Configuration.ConfigurationManager.AppSettings[key], System.Globalization.NumberStyles.Integer,
+                System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                throw new ConfigurationProviderException("No whole number is configured for '" + key + "'.");
+            }
+            return value;
         }
     }
 }

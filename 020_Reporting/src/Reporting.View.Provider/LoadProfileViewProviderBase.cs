@@ -244,7 +244,7 @@ namespace ValreNex.Reporting.View.Provider
             int timestampUtcColumnIndex = dt.Columns.IndexOf("TimestampUtc");
             int timestampColumnIndex    = dt.Columns.IndexOf("Timestamp");
 
-            String      selectedTimeZone  = m_DateRange.SelectedTimeZone;
+            DateRangeArgument.TimeZoneType selectedTimeZone = m_DateRange.SelectedTimeZone;
             TimeZoneInfo localTimeZoneInfo = GetReportTimeZone(m_DateRange);
 
             TimeProcessor processor = new TimeProcessor(selectedTimeZone,

@@ -68,7 +68,7 @@ namespace ValreNex.Reporting.View.Provider
                 !string.IsNullOrEmpty(Arguments[argumentName].ArgumentData))
             {
                 var dateRangeArgument = new DateRangeArgument();
-                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, ref dateRangeArgument))
+                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, out dateRangeArgument))
                 {
                     m_selectedTimeZoneInfo = GetReportTimeZone(dateRangeArgument);
                     m_selectedTimeZoneType = dateRangeArgument.SelectedTimeZone;
@@ -81,7 +81,7 @@ namespace ValreNex.Reporting.View.Provider
                 !string.IsNullOrEmpty(Arguments[argumentName].ArgumentData))
             {
                 var periodOverPeriodArgument = new PeriodOverPeriodArgument();
-                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, ref periodOverPeriodArgument))
+                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, out periodOverPeriodArgument))
                 {
                     m_selectedTimeZoneInfo =
                         DateRangeArgument.GetTimeZoneInfo(periodOverPeriodArgument.SelectedTimeZone,
@@ -95,9 +95,9 @@ namespace ValreNex.Reporting.View.Provider
                 !string.IsNullOrEmpty(Arguments[argumentName].ArgumentData))
             {
                 string timezoneId = "";
-                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, ref timezoneId))
+                if (Serializer.TryDeserialize(Arguments[argumentName].ArgumentData, out timezoneId))
                 {
-                    m_selectedTimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timezoneId);
+                    m_selectedTimeZoneInfo = TimeZoneConverter.TZConvert.GetTimeZoneInfo(timezoneId);
                     m_selectedTimeZoneType = DateRangeArgument.TimeZoneType.ReportTimeZone;
                 }
             }

@@ -107,7 +107,7 @@ namespace ValreNex.Reporting.View.Provider
                         return dataTable;
                     }
                     
-                    managedResources = teamService.GetResourcesForTeams(teams, CommonRelationshipType.Manager, CommonResourceType.DataSource).ToInt64();
+                    managedResources = teamService.GetResourcesForTeams(teams, CommonRelationshipType.ResponsibleFor, CommonResourceType.Device).ToInt64();
                 }
                 
                 // Get all Devices the user has access to from the CMDM 

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Data;
 using ValreNex.Configuration;
+using ValreNex.Data;
 using ValreNex.Reporting.View.Definition;
 using ValreNex.Reporting.View.Factory;
 using ValreNex.Reporting.View.Platform;

@@ -11,6 +11,8 @@ namespace ValreNex.Reporting.View.Provider
 {
   public static class Common
   {
+    public const string c_MultipleSourcesArgumentName = ViewArgumentConstants.SourceIdListArgumentName;
+    public const string c_DateRangeArgumentName = ViewArgumentConstants.DateRangeArgumentName;
     /// <summary>
     /// Inspects an argument envelope, attempts to deserialize the contents into
     /// a SourceIdListArgument

@@ -1,0 +1,43 @@
+// Stand-in for the reporting platform's date range argument (ValreNex.Reporting.View.ViewArguments): start and end as
+// ticks of the local time of the selected time zone; their local dates and UTC times. Windows time-zone ids (as the
+// product stores them) are read with TimeZoneConverter, which also takes IANA ids.
+using System;
+using TimeZoneConverter;
+
+namespace ValreNex.Reporting.View.ViewArguments
+{
+    public class DateRangeArgument
+    {
+        /// <summary>Local: the server's time zone; ReportTimeZone and Custom: the time zone the id names.</summary>
+        public enum TimeZoneType
+        {
+            Local,
+            ReportTimeZone,
+            Custom
+        }
+
+        public long StartDateTicks { get; set; }
+
+        public long EndDateTicks { get; set; }
+
+        public TimeZoneType SelectedTimeZone { get; set; }
+
+        /// <summary>The time zone's id for ReportTimeZone and Custom (e.g. "Eastern Standard Time").</summary>
+        public string CustomTimeZoneName { get; set; }
+
+        public DateTime StartDate => new DateTime(StartDateTicks);
+
+        public DateTime EndDate => new DateTime(EndDateTicks);
+
+        public DateTime StartDateUtc => TimeZoneInfo.ConvertTimeToUtc(StartDate, GetTimeZoneInfo());
+
+        public DateTime EndDateUtc => TimeZoneInfo.ConvertTimeToUtc(EndDate, GetTimeZoneInfo());
+
+        public TimeZoneInfo GetTimeZoneInfo() => GetTimeZoneInfo(SelectedTimeZone, CustomTimeZoneName);
+
+        public static TimeZoneInfo GetTimeZoneInfo(TimeZoneType timeZoneType, string timeZoneId)
+        {
+            return timeZoneType == TimeZoneType.Local || string.IsNullOrEmpty(timeZoneId) ? TimeZoneInfo.Local : TZConvert.GetTimeZoneInfo(timeZoneId);
+        }
+    }
+}
