@@ -50,7 +50,11 @@ namespace Framework.Services
 
         public IEnumerable<Team> GetTeams() => throw new NotSupportedException();
 
-        public IEnumerable<Team> GetTeams(string pmeIdentity) => throw new NotSupportedException();
+        public IEnumerable<Team> GetTeams(string pmeIdentity)
+        {
+            if (pmeIdentity == null) throw new ArgumentNullException(nameof(pmeIdentity));
+            return _teamsByIdentity.Where(entry => PmeIdentity.AreEqual(entry.Key, pmeIdentity)).SelectMany(entry => entry.Value).ToList();
+        }
 
         public Dictionary<string, IEnumerable<UserTeamRole>> GetAllUsersWithTeamInfo() => throw new NotSupportedException();
 

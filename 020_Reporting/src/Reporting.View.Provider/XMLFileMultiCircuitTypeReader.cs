@@ -11,7 +11,7 @@ namespace ValreNex.Reporting.View.Provider
     {
         public List<string> GetAllMultiCircuitTypes()
         {
-            string filePath = Path.Combine(Path.GetDirectoryName(typeof(XMLFileMultiCircuitTypeReader).Assembly.Location), "MultiCircuitTypes.xml");
+            string filePath = Path.Combine(AppDomain.CurrentDomain.RelativeSearchPath ?? AppDomain.CurrentDomain.BaseDirectory, "MultiCircuitTypes.xml");
             var result = new List<string>();
             if (File.Exists(filePath))
             {
