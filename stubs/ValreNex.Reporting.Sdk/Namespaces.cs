@@ -7,3 +7,6 @@ namespace ValreNex.Reporting.View.Argument { internal static class NamespaceMark
 namespace ValreNex.Reporting.View.Common { internal static class NamespaceMarker { } }
 namespace ValreNex.Reporting.View.Exceptions { internal static class NamespaceMarker { } }
 namespace ValreNex.Reporting.View.Factory { internal static class NamespaceMarker { } }
+namespace ValreNex.Framework.Common.ExtensionMethods { internal static class NamespaceMarker { } }
+namespace ValreNex.Reporting.View.ArgumentParser { internal static class NamespaceMarker { } }
+namespace ValreNex.Reporting.View.Platform.Factory { internal static class NamespaceMarker { } }

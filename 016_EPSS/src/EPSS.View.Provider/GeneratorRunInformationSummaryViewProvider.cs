@@ -7,7 +7,6 @@ using ValreNex.Data;
 using ValreNex.Reporting.Common;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 using JaldeMex.Power.Solutions.EPSS.View.Argument;
-using ValreNex.Reporting.Serialization;
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
 using ValreNex.Reporting.View.Platform;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;

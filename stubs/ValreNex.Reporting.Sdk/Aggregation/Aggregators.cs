@@ -1,5 +1,5 @@
-// Stand-in for the reporting platform's aggregation (ValreNex.Reporting.Aggregation): sums and peaks of a value column per
-// group of rows, and the rollup periods (day, week, month, year) of shift data.
+// Stand-in for the reporting platform's aggregation (ValreNex.Reporting.Aggregation): sums, means, lows and peaks of a value
+// column per group of rows, the rollup periods (day, week, month, year) of shift data and the aggregation periods of rows.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -35,7 +35,32 @@ namespace ValreNex.Reporting.Aggregation
             return Aggregate(input, columns, groups.Select(g => g.ToList()).ToList(), output);
         }
 
+        /// <summary>One row per source and measurement (by their columns' indexes).</summary>
+        public DataTable Aggregate(DataTable input, int sourceIdColumn, int measurementIdColumn) => Aggregate(input, new[] { sourceIdColumn, measurementIdColumn });
+
         protected abstract DataTable Aggregate(DataTable input, List<DataColumn> groupByColumns, List<List<DataRow>> groups, DataTable output);
+
+        /// <summary>One output row per group: the group-by columns and the value the selector gives from the group's values (null when it has none).</summary>
+        protected DataTable AggregateValues(List<DataColumn> groupByColumns, List<List<DataRow>> groups, DataTable output, Func<List<double>, double> selector)
+        {
+            groupByColumns.ForEach(c => output.Columns.Add(c.ColumnName, c.DataType));
+            output.Columns.Add(ValueColumnName, typeof(double));
+            foreach (var rows in groups)
+            {
+                var values = rows.Where(r => !r.IsNull(ValueColumnName)).Select(r => Convert.ToDouble(r[ValueColumnName])).ToList();
+                output.Rows.Add(groupByColumns.Select(c => rows[0][c]).Concat(new[] { values.Count > 0 ? (object)selector(values) : DBNull.Value }).ToArray());
+            }
+            return output;
+        }
+    }
+
+    /// <summary>The mean of the value column per group (null when the group has no value).</summary>
+    public class AverageAggregator : AggregatorBase
+    {
+        public AverageAggregator(string valueColumnName) : base(valueColumnName) { }
+
+        protected override DataTable Aggregate(DataTable input, List<DataColumn> groupByColumns, List<List<DataRow>> groups, DataTable output) =>
+            AggregateValues(groupByColumns, groups, output, values => values.Average());
     }
 
     /// <summary>The sum of the value column per group (null when the group has no value).</summary>
@@ -43,17 +68,8 @@ namespace ValreNex.Reporting.Aggregation
     {
         public SumAggregator(string valueColumnName) : base(valueColumnName) { }
 
-        protected override DataTable Aggregate(DataTable input, List<DataColumn> groupByColumns, List<List<DataRow>> groups, DataTable output)
-        {
-            groupByColumns.ForEach(c => output.Columns.Add(c.ColumnName, c.DataType));
-            output.Columns.Add(ValueColumnName, typeof(double));
-            foreach (var rows in groups)
-            {
-                var values = rows.Where(r => !r.IsNull(ValueColumnName)).Select(r => Convert.ToDouble(r[ValueColumnName])).ToList();
-                output.Rows.Add(groupByColumns.Select(c => rows[0][c]).Concat(new[] { values.Count > 0 ? (object)values.Sum() : DBNull.Value }).ToArray());
-            }
-            return output;
-        }
+        protected override DataTable Aggregate(DataTable input, List<DataColumn> groupByColumns, List<List<DataRow>> groups, DataTable output) =>
+            AggregateValues(groupByColumns, groups, output, values => values.Sum());
     }
 
     /// <summary>
@@ -65,6 +81,12 @@ namespace ValreNex.Reporting.Aggregation
         private readonly string m_TimestampColumnName;
         private readonly AggregationSortOrder m_SortOrder;
         private readonly bool m_IncludeAllColumns;
+
+        /// <summary>The earliest highest value, with the group-by, value and timestamp columns.</summary>
+        public MaximumAggregator(string valueColumnName, string timestampColumnName)
+            : this(valueColumnName, timestampColumnName, AggregationSortOrder.Ascending, false)
+        {
+        }
 
         public MaximumAggregator(string valueColumnName, string timestampColumnName, AggregationSortOrder sortOrder, bool includeAllColumns)
             : base(valueColumnName)
@@ -81,13 +103,24 @@ namespace ValreNex.Reporting.Aggregation
             columns.ForEach(c => output.Columns.Add(c.ColumnName, c.DataType));
             foreach (var rows in groups)
             {
-                var candidates = rows.Where(r => !r.IsNull(ValueColumnName)).OrderByDescending(r => Convert.ToDouble(r[ValueColumnName]));
+                var candidates = Order(rows.Where(r => !r.IsNull(ValueColumnName)), r => Convert.ToDouble(r[ValueColumnName]));
                 var ordered = m_SortOrder == AggregationSortOrder.Ascending ? candidates.ThenBy(r => r[m_TimestampColumnName]) : candidates.ThenByDescending(r => r[m_TimestampColumnName]);
                 var peak = ordered.FirstOrDefault();
                 if (peak != null) output.Rows.Add(columns.Select(c => peak[c]).ToArray());
             }
             return output;
         }
+
+        /// <summary>The rows, highest value first.</summary>
+        protected virtual IOrderedEnumerable<DataRow> Order(IEnumerable<DataRow> rows, Func<DataRow, double> value) => rows.OrderByDescending(value);
+    }
+
+    /// <summary>The lowest value per group: the earliest row of it by the timestamp column, with the group-by, value and timestamp columns.</summary>
+    public class MinimumAggregator : MaximumAggregator
+    {
+        public MinimumAggregator(string valueColumnName, string timestampColumnName) : base(valueColumnName, timestampColumnName) { }
+
+        protected override IOrderedEnumerable<DataRow> Order(IEnumerable<DataRow> rows, Func<DataRow, double> value) => rows.OrderBy(value);
     }
 
     /// <summary>Writes the start of the rollup period of a row's local time; time after midnight in the shift that crosses midnight counts for the day before.</summary>
@@ -142,5 +175,29 @@ namespace ValreNex.Reporting.Aggregation
         public AnnualShiftAggregationPeriod(int timestampColumn, int rollupValueColumn) : base(timestampColumn, rollupValueColumn) { }
 
         protected override DateTime GetPeriodStart(DateTime day) => new DateTime(day.Year, 1, 1);
+    }
+
+    /// <summary>Writes the end of the day of a row's time (the start of the next day).</summary>
+    public class DailyAggregationPeriod : ShiftAggregationPeriod
+    {
+        public DailyAggregationPeriod(int timestampColumn, int aggregationPeriodColumn) : base(timestampColumn, aggregationPeriodColumn) { }
+
+        protected override DateTime GetPeriodStart(DateTime day) => day.AddDays(1);
+    }
+
+    /// <summary>Writes the end of the week of a row's time (weeks start on the current culture's first day of the week).</summary>
+    public class WeeklyAggregationPeriod : WeeklyShiftAggregationPeriod
+    {
+        public WeeklyAggregationPeriod(int timestampColumn, int aggregationPeriodColumn) : base(timestampColumn, aggregationPeriodColumn) { }
+
+        protected override DateTime GetPeriodStart(DateTime day) => base.GetPeriodStart(day).AddDays(7);
+    }
+
+    /// <summary>Writes the end of the month of a row's time (the first of the next month).</summary>
+    public class MonthlyAggregationPeriod : MonthlyShiftAggregationPeriod
+    {
+        public MonthlyAggregationPeriod(int timestampColumn, int aggregationPeriodColumn) : base(timestampColumn, aggregationPeriodColumn) { }
+
+        protected override DateTime GetPeriodStart(DateTime day) => base.GetPeriodStart(day).AddMonths(1);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the reporting platform's common types (ValreNex.Reporting.Common): the licensable feature a view belongs to
-// (the host checks its licence) and the display region of the user interface.
+// (the host checks its licence) and the display region and language of the user interface.
 using System.Globalization;
 
 namespace ValreNex.Reporting.Common
@@ -14,5 +14,8 @@ namespace ValreNex.Reporting.Common
     {
         /// <summary>The culture name of the display region (the current culture's, e.g. "en-US").</summary>
         public static string GetDisplayRegionSpecifier() => CultureInfo.CurrentCulture.Name;
+
+        /// <summary>The language code of the display language (the current UI culture's, e.g. "en").</summary>
+        public static string GetDisplayLanguageSpecifier() => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
     }
 }

@@ -15,6 +15,9 @@ namespace ValreNex.Data
             }
         }
 
+        /// <summary>The parameters as an array (as SqlParameterCollection.AddRange takes them).</summary>
+        public static implicit operator SqlParameter[](ParameterCollection parameters) => new System.Collections.Generic.List<SqlParameter>(parameters).ToArray();
+
         public void AddInputParameter(string name, object value)
         {
             Add(new SqlParameter(name, value) { Direction = ParameterDirection.Input });

@@ -23,11 +23,18 @@ using ValreNex.Reporting.View.ViewArguments;
 
 namespace ValreNex.Reporting.View.Platform
 {
-    /// <summary>Which logged data points are left out: none, or the repeated records of a source, measurement and time.</summary>
+    /// <summary>
+    /// Which logged data points are left out or replaced: none; the repeated records of a source, measurement and time; the
+    /// points without a value (Exclude); or those points given the value before them in their series (Substitute, NaN when
+    /// there is none) or NaN (SubstituteNaN).
+    /// </summary>
     public enum DataPointExclusionMethod
     {
         None,
-        Duplicates
+        Duplicates,
+        Exclude,
+        Substitute,
+        SubstituteNaN
     }
 
     public static class PlatformDataAccessFactory
@@ -37,6 +44,12 @@ namespace ValreNex.Reporting.View.Platform
 
     public class PlatformDataAccess
     {
+        /// <summary>The seconds a command of the product database may take.</summary>
+        public int CommandTimeout { get; set; } = 30;
+
+        /// <summary>The connection string of the logical data store ("ReportData"): the program's setting of that name (null when there is none).</summary>
+        public string GetConnectionString(string dataStore) => System.Configuration.ConfigurationManager.ConnectionStrings[dataStore]?.ConnectionString;
+
         #region Stored procedures
 
         public DataTable ExecuteTableProcedure(string dataStore, string procedureName, ParameterCollection parameters)
@@ -239,13 +252,25 @@ namespace ValreNex.Reporting.View.Platform
             {
                 points = points.GroupBy(p => new { p.Source, p.Measurement, p.Time }).Select(g => g.First()).ToList();
             }
+            if (exclusion == DataPointExclusionMethod.Exclude)
+            {
+                points = points.Where(p => p.Value != null).ToList();
+            }
 
             var table = GetLoggedDataSchema();
-            foreach (var point in points)
+            object last = null;
+            for (int i = 0; i < points.Count; i++)
             {
+                var point = points[i];
                 var second = new DateTime(point.Time.Ticks - point.Time.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
-                table.Rows.Add(point.Source, int.Parse(point.Measurement), second, (float)(point.Time - second).TotalSeconds,
-                    point.Value == null ? (object)DBNull.Value : Convert.ToDouble(point.Value));
+                bool sameSeries = i > 0 && points[i - 1].Source == point.Source && points[i - 1].Measurement == point.Measurement;
+                object value = point.Value == null ? (object)DBNull.Value : Convert.ToDouble(point.Value);
+                if (point.Value == null && (exclusion == DataPointExclusionMethod.SubstituteNaN || exclusion == DataPointExclusionMethod.Substitute))
+                {
+                    value = exclusion == DataPointExclusionMethod.Substitute && sameSeries && last is double ? last : double.NaN;
+                }
+                table.Rows.Add(point.Source, int.Parse(point.Measurement), second, (float)(point.Time - second).TotalSeconds, value);
+                last = value;
             }
             return table;
         }

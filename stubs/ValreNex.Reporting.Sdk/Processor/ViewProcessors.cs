@@ -96,7 +96,7 @@ namespace ValreNex.Reporting.View.Processor
 
         public MeasurementMetaDataProcessor(IdentityMappingCollection measurementIdentityMappings, int oldSystemIdColumn, int newSystemIdColumn,
             int oppIdColumn, int idColumn, int nameColumn, int descriptionColumn, int urnColumn, int physicalQuantityColumn,
-            int measurementTypeColumn, int unitNameColumn, int unitShortNameColumn, bool useEngineeringNames)
+            int measurementTypeColumn, int unitNameColumn, int unitShortNameColumn, bool useEngineeringNames = false)
         {
             MeasurementIdentityMappings = measurementIdentityMappings;
             IdColumnIndex = idColumn;
@@ -253,6 +253,23 @@ namespace ValreNex.Reporting.View.Processor
             var local = TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind((DateTime)row[m_TimestampUtcColumn], DateTimeKind.Utc), m_TimeZone);
             var period = m_Periods.Find(p => p.IsTimeInShift(local));
             if (period != null) row[m_TouPeriodColumn] = period.Name;
+        }
+    }
+
+    /// <summary>Writes a row's UTC time as the local time of the target time zone.</summary>
+    public class TimestampUtcConverter : IRowProcessor
+    {
+        public TimeZoneInfo TargetTimeZone { get; set; } = TimeZoneInfo.Local;
+
+        public int TimestampUtcColumnIndex { get; set; } = -1;
+
+        public int TimestampOutputColumnIndex { get; set; } = -1;
+
+        public void Process(DataRow row)
+        {
+            if (TimestampUtcColumnIndex < 0 || TimestampOutputColumnIndex < 0 || row.IsNull(TimestampUtcColumnIndex)) return;
+            var utc = DateTime.SpecifyKind((DateTime)row[TimestampUtcColumnIndex], DateTimeKind.Utc);
+            row[TimestampOutputColumnIndex] = DateTime.SpecifyKind(TimeZoneInfo.ConvertTimeFromUtc(utc, TargetTimeZone), DateTimeKind.Unspecified);
         }
     }
 }

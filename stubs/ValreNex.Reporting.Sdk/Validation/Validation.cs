@@ -1,5 +1,5 @@
 // Stand-in for the reporting platform's data validation (ValreNex.Reporting.View.Validation): the source/measurement pairs
-// a view expects data for, and the rows with missing values.
+// a view expects data for, whether a table holds data, and the rows with missing values.
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -24,6 +24,12 @@ namespace ValreNex.Reporting.View.Validation
         public string MeasurementId { get; }
 
         public string MeasurementName { get; }
+    }
+
+    public class DataPresenceValidator
+    {
+        /// <summary>Whether the table holds a row.</summary>
+        public bool ValidateTable(DataTable table) => table != null && table.Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Deleted);
     }
 
     public class NullDetectionValidator

@@ -40,6 +40,12 @@ namespace ValreNex.Reporting.View
             MessageType = messageType;
         }
 
+        /// <summary>A message without a code.</summary>
+        public ViewMessageHandlerArgs(string description, string messageType)
+            : this(null, description, messageType)
+        {
+        }
+
         public string MessageId { get; }
 
         public string Description { get; }
@@ -64,7 +70,7 @@ namespace ValreNex.Reporting.View
 
         public string ArgumentName { get; }
 
-        public string ArgumentData { get; }
+        public string ArgumentData { get; set; }
 
         /// <summary>The name of the argument's type, when the sender gives it.</summary>
         public string ArgumentDataType { get; }
@@ -100,5 +106,14 @@ namespace ValreNex.Reporting.View
             : base(message)
         {
         }
+    }
+}
+
+namespace ValreNex.Reporting.View.Resources
+{
+    /// <summary>The types of a view's messages.</summary>
+    public static class MessageTypes
+    {
+        public const string Warning = "Warning";
     }
 }

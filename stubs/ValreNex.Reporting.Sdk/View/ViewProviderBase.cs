@@ -152,7 +152,7 @@ namespace ValreNex.Reporting.View
         #region Data checks
 
         /// <summary>False, and a warning posted, when the table holds no rows.</summary>
-        protected bool CheckForNoData(DataTable dataTable)
+        protected virtual bool CheckForNoData(DataTable dataTable)
         {
             if (dataTable != null && dataTable.Rows.Count > 0) return true;
             PostWarning("NODATA", "No data was found for the report's arguments.");

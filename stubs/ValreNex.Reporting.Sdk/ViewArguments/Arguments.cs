@@ -21,6 +21,8 @@ namespace ValreNex.Reporting.View.ViewArguments
         public void AddSourceId(int sourceId) => SourceIdList.Add(sourceId.ToString());
 
         public void AddSourceIdRange(IEnumerable<string> sourceIds) => SourceIdList.AddRange(sourceIds);
+
+        public void ClearSourceIdList() => SourceIdList.Clear();
     }
 
     /// <summary>Measurements by control id, and whether their engineering names are shown.</summary>
@@ -31,11 +33,25 @@ namespace ValreNex.Reporting.View.ViewArguments
         public bool UseEngineeringNames { get; set; }
 
         public void AddMeasurementIdRange(IEnumerable<int> measurementIds) => MeasurementIdList.AddRange(measurementIds);
+
+        public void AddMeasurementId(int measurementId) => MeasurementIdList.Add(measurementId);
+
+        public void ClearMeasurementIdList() => MeasurementIdList.Clear();
     }
 
     /// <summary>A range of alarm priorities (both bounds included).</summary>
     public class PriorityRange
     {
+        public PriorityRange()
+        {
+        }
+
+        public PriorityRange(int lowerBound, int upperBound)
+        {
+            LowerBound = lowerBound;
+            UpperBound = upperBound;
+        }
+
         public int LowerBound { get; set; }
 
         public int UpperBound { get; set; }

@@ -8,12 +8,32 @@ namespace ValreNex.Reporting.View.ViewArguments
 {
     public class DateRangeArgument
     {
-        /// <summary>Local: the server's time zone; ReportTimeZone and Custom: the time zone the id names.</summary>
+        /// <summary>
+        /// Local, ServerLocalTime: the server's time zone; UTC; ReportTimeZone, Custom: the time zone the id names; Device,
+        /// UserLocal, GroupLocal: the zone of the device, user or group, which the id names (the server's when none is given).
+        /// </summary>
         public enum TimeZoneType
         {
             Local,
             ReportTimeZone,
-            Custom
+            Custom,
+            Device,
+            UserLocal,
+            GroupLocal,
+            UTC,
+            ServerLocalTime
+        }
+
+        public DateRangeArgument()
+        {
+        }
+
+        public DateRangeArgument(DateRangeArgument other)
+        {
+            StartDateTicks = other.StartDateTicks;
+            EndDateTicks = other.EndDateTicks;
+            SelectedTimeZone = other.SelectedTimeZone;
+            CustomTimeZoneName = other.CustomTimeZoneName;
         }
 
         public long StartDateTicks { get; set; }
@@ -33,11 +53,19 @@ namespace ValreNex.Reporting.View.ViewArguments
 
         public DateTime EndDateUtc => TimeZoneInfo.ConvertTimeToUtc(EndDate, GetTimeZoneInfo());
 
+        public bool IsServerLocal => SelectedTimeZone == TimeZoneType.Local || SelectedTimeZone == TimeZoneType.ServerLocalTime;
+
+        public bool IsCustomTimeZone => SelectedTimeZone == TimeZoneType.Custom;
+
+        public bool IsUtc => SelectedTimeZone == TimeZoneType.UTC;
+
         public TimeZoneInfo GetTimeZoneInfo() => GetTimeZoneInfo(SelectedTimeZone, CustomTimeZoneName);
 
         public static TimeZoneInfo GetTimeZoneInfo(TimeZoneType timeZoneType, string timeZoneId)
         {
-            return timeZoneType == TimeZoneType.Local || string.IsNullOrEmpty(timeZoneId) ? TimeZoneInfo.Local : TZConvert.GetTimeZoneInfo(timeZoneId);
+            if (timeZoneType == TimeZoneType.UTC) return TimeZoneInfo.Utc;
+            return timeZoneType == TimeZoneType.Local || timeZoneType == TimeZoneType.ServerLocalTime || string.IsNullOrEmpty(timeZoneId)
+                ? TimeZoneInfo.Local : TZConvert.GetTimeZoneInfo(timeZoneId);
         }
     }
 }

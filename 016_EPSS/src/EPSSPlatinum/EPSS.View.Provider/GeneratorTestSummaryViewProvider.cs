@@ -366,7 +366,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             {
                 string errorMessage = string.Format(View.Provider.Resources.EPSSViewProviderResources.GenTestSummaryTestInfoNotFoundWithName, generator.LogicalSourceName);
 
-                PostMessage(new ViewMessageHandlerArgs(View.Provider.Resources.EPSSViewProviderResources.MessageId_GenTestSummaryTestInfoNotFound, errorMessage, Reporting.View.Resources.MessageTypes.Warning));
+                PostMessage(new ViewMessageHandlerArgs(View.Provider.Resources.EPSSViewProviderResources.MessageId_GenTestSummaryTestInfoNotFound, errorMessage, ValreNex.Reporting.View.Resources.MessageTypes.Warning));
 
                 return false;
             }
@@ -398,7 +398,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             if ((dataRowWithTestLoadType == null) || (dataRowWithTestTypeEngine == null) || (dataRowWithTestExhaustGas == null))
             {
                 string errorMessage = string.Format(View.Provider.Resources.EPSSViewProviderResources.GenTestSummaryTestResultsNotFoundWithName, generator.LogicalSourceName);
-                PostMessage(new ViewMessageHandlerArgs(View.Provider.Resources.EPSSViewProviderResources.MessageId_GenTestSummaryTestResultsNotFound, errorMessage, Reporting.View.Resources.MessageTypes.Warning));
+                PostMessage(new ViewMessageHandlerArgs(View.Provider.Resources.EPSSViewProviderResources.MessageId_GenTestSummaryTestResultsNotFound, errorMessage, ValreNex.Reporting.View.Resources.MessageTypes.Warning));
 
                 return false;
             }

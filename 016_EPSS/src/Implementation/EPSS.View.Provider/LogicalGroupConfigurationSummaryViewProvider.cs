@@ -4,6 +4,7 @@ using ValreNex.Reporting.View.Platform;
 using ValreNex.Reporting.View.Provider;
 using ValreNex.Reporting.View.ViewArguments;
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
+using LogicalMeasurement = JaldeMex.Power.Solutions.EPSS.Configuration.Business.LogicalMeasurement;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Argument;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
@@ -66,7 +67,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                     this.m_LogicalGroupArgument = this.Serializer.Deserialize<LogicalGroupArgument>(argument.ArgumentData);
                     break;
                 case "DateRange":
-                    this.m_ReportDateRange = Common.DeserializeDateRangeArgument(argument);
+                    this.m_ReportDateRange = ValreNex.Reporting.View.Provider.Common.DeserializeDateRangeArgument(argument);
                     break;
                 default:
                     break;

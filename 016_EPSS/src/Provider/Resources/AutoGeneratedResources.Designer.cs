@@ -166,6 +166,24 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to GenTestSummaryTestInfoNotFound.
+        /// </summary>
+        internal static string MessageId_GenTestSummaryTestInfoNotFound {
+            get {
+                return ResourceManager.GetString("MessageId_GenTestSummaryTestInfoNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GenTestSummaryTestResultsNotFound.
+        /// </summary>
+        internal static string MessageId_GenTestSummaryTestResultsNotFound {
+            get {
+                return ResourceManager.GetString("MessageId_GenTestSummaryTestResultsNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Min. EGT:.
         /// </summary>
         internal static string MinEGT {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using ValreNex.Reporting.View;
 using ValreNex.Data;
+using ValreNex.Serialization;
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Argument;

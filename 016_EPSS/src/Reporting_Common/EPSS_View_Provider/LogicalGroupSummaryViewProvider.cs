@@ -68,7 +68,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
         {
             switch (argument.ArgumentName)
             {
-                case RunInformationName:
+                case RunInformationArgument.ArgumentName:
                     _RunInformationArgument = new RunInformationArgument();
                     DeserializeArgument(argument, ref _RunInformationArgument);
                     break;

@@ -104,7 +104,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             if (_reportGroup != null)
             {
                 m_NoDataMessageCode = string.Format(EPSSViewProviderResources.NoATSConfigured, _reportGroup.GroupName);
-                if (Licensing.IsFeatureActivated("IE7_EPSS"))
+                if (Licensing.LicenseManagerFactory.Instance.IsFeatureActivated("IE7_EPSS"))
                 {
                     foreach (LogicalSource logicalSource in _reportGroup.TransferSwitches)
                     {

@@ -136,7 +136,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
 
                                     DateRangeArgument localDateArgument = new DateRangeArgument()
                                     {
-                                        SelectedTimeZone = DateRangeArgument.TimeZoneType.CustomTimeZone,
+                                        SelectedTimeZone = DateRangeArgument.TimeZoneType.Custom,
                                         CustomTimeZoneName = m_selectedGroup.TimeZone.StandardName
                                     };
                                     row["EPSSGroup"] = selectedGroup.GroupName;
@@ -183,7 +183,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
 
                                 DateRangeArgument localDateArgument = new DateRangeArgument()
                                 {
-                                    SelectedTimeZone = DateRangeArgument.TimeZoneType.CustomTimeZone,
+                                    SelectedTimeZone = DateRangeArgument.TimeZoneType.Custom,
                                     CustomTimeZoneName = m_selectedGroup.TimeZone.StandardName,
                                     StartDateTicks = generatorGroupDateTimeStart.Ticks,                                    
                                     EndDateTicks = generatorGroupDateTimeEnd.Ticks,

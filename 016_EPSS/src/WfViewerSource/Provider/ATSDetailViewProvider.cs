@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Data;
 using System.Linq;
+using TimeUtility;
 
 namespace JaldeMex.Power.Solutions.EPSS.View.Provider
 {
@@ -57,7 +58,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             switch (argument.ArgumentName)
             {
                 case RunInformationArgument.ArgumentName:
-                    DeserializeArgument(argument, out _RunInformation);
+                    DeserializeArgument(argument, ref _RunInformation);
                     break;
                 case ATSSummaryArgument.ArgumentName:
                     _ATSSummaryArgument = Serializer.Deserialize<ATSSummaryArgument>(argument.ArgumentData);
@@ -124,10 +125,10 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                         if (!_RunInformation.GroupArgument.IsTransferSwitchExcluded(transferSwitch.LogicalSourceID))
                         {
                             DataView transferSwitchEvents = new DataView(eventsDataTable);
-                            transferSwitchEvents.RowFilter = string.Format("{0} = '{1}'", EventStatesTransferSwitchViewSchema.LogicalSourceId,
+                            transferSwitchEvents.RowFilter = string.Format("{0} = '{1}'", EventStatesTransferSwitchViewSchema.LogicalSourceID,
                                 transferSwitch.LogicalSourceID);
-                            transferSwitchEvents.Sort = string.Format("{0}, {1} ASC", EventStatesTransferSwitchViewSchema.TimeStampUtc,
-                                EventStatesTransferSwitchViewSchema.FractionOfASecond);
+                            transferSwitchEvents.Sort = string.Format("{0}, {1} ASC", EventStatesTransferSwitchViewSchema.TimestampUtcColumn,
+                                EventStatesTransferSwitchViewSchema.FractionOfASecondColumn);
 
                             // handle the transfer switch
                             DataRow dataRow = data.NewRow();
@@ -271,14 +272,14 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 GetGeneratorEvents(_RunInformation, reportBusinessLogic);
 
             DataRow[] epsAvailableTransitions =
-                generatorEvents.Select(string.Format("{0}={1}", EventStatesTransferSwitchViewSchema.EventStateId, (int)EventStates.EpsAvailable),
-                string.Format("{0} DESC, {1} DESC", EventStatesTransferSwitchViewSchema.TimeStampUtc, EventStatesTransferSwitchViewSchema.FractionOfASecond));
+                generatorEvents.Select(string.Format("{0}={1}", EventStatesTransferSwitchViewSchema.EventStateIDColumn, (int)EventStates.EpsAvailable),
+                string.Format("{0} DESC, {1} DESC", EventStatesTransferSwitchViewSchema.TimestampUtcColumn, EventStatesTransferSwitchViewSchema.FractionOfASecondColumn));
             
             if (epsAvailableTransitions.Length > 0)
             {
                 foreach (DataRow row in epsAvailableTransitions)
                 {
-                    Generator generator = reportBusinessLogic.GetGenerator((int)row[EventStatesTransferSwitchViewSchema.LogicalSourceId]);
+                    Generator generator = reportBusinessLogic.GetGenerator((int)row[EventStatesTransferSwitchViewSchema.LogicalSourceID]);
                     DataRow dataRow = ATSDetailsTable.NewRow();
                     dataRow[ATSDetailViewSchema.ATSID] = generator.LogicalSourceID;
                     dataRow[ATSDetailViewSchema.ATSName] = generator.LogicalSourceName;
@@ -311,7 +312,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 // verify if there are any generators not represented here in the data, then set the flag so a message can be displayed in the view
                 foreach (Generator includedGenerator in includedGeneratorsWithEpsAvailableSupport)
                 {
-                    if (!epsAvailableTransitions.Any(row => row.Field<int>(EventStatesTransferSwitchViewSchema.LogicalSourceId) == includedGenerator.LogicalSourceID))
+                    if (!epsAvailableTransitions.Any(row => row.Field<int>(EventStatesTransferSwitchViewSchema.LogicalSourceID) == includedGenerator.LogicalSourceID))
                     {
                         // included Generator not represented in data. Post an message to let the user know this Generator has no data. 
                         PostMessage(new ViewMessageHandlerArgs(
@@ -346,25 +347,25 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 DataTable transitionData = rbl.GetLogicalSourceEvents(run);
                 foreach (DataRow row in transitionData.Rows)
                 {
-                    int logicalSourceId = (int)row[EventStatesTransferSwitchViewSchema.LogicalSourceId];
+                    int logicalSourceId = (int)row[EventStatesTransferSwitchViewSchema.LogicalSourceID];
                     TransferSwitch ts = run.ActiveTransferSwitches.FirstOrDefault(s => s.LogicalSourceID == logicalSourceId);
 
                     if (ts != null)
                     {
                         // ok to add
                         DataRow dataRow = table.NewRow();
-                        dataRow[EventStatesTransferSwitchViewSchema.LogicalSourceId] = logicalSourceId;
+                        dataRow[EventStatesTransferSwitchViewSchema.LogicalSourceID] = logicalSourceId;
                         dataRow[EventStatesTransferSwitchViewSchema.LogicalSourceName] = ts.LogicalSourceName;
-                        int eventStateId = (int)row[EventStatesTransferSwitchViewSchema.EventStateId];
-                        dataRow[EventStatesTransferSwitchViewSchema.EventStateId] = eventStateId;
-                        dataRow[EventStatesTransferSwitchViewSchema.EventState] =
-                            EventStateHelpers.GetEventStateLabel(eventStateId, !(bool)row[EventStatesTransferSwitchViewSchema.PowerOutage]);
-                        DateTime timeStampUtc = (DateTime)row[EventStatesTransferSwitchViewSchema.TimeStampUtc];
+                        int eventStateId = (int)row[EventStatesTransferSwitchViewSchema.EventStateIDColumn];
+                        dataRow[EventStatesTransferSwitchViewSchema.EventStateIDColumn] = eventStateId;
+                        dataRow[EventStatesTransferSwitchViewSchema.EventStateColumn] =
+                            EventStateHelpers.GetEventStateLabel(eventStateId, !(bool)row["PowerOutage"]);
+                        DateTime timeStampUtc = (DateTime)row[EventStatesTransferSwitchViewSchema.TimestampUtcColumn];
                         double fractionOfASecond = 0;
                         TimeCalculations.SplitDateTimeIntoFractionOfASecond(ref timeStampUtc, out fractionOfASecond);
-                        dataRow[EventStatesTransferSwitchViewSchema.TimeStampUtc] = timeStampUtc;
-                        dataRow[EventStatesTransferSwitchViewSchema.FractionOfASecond] = fractionOfASecond;
-                        dataRow[EventStatesTransferSwitchViewSchema.TimeStamp] = timeStampUtc.ToLocalTime();
+                        dataRow[EventStatesTransferSwitchViewSchema.TimestampUtcColumn] = timeStampUtc;
+                        dataRow[EventStatesTransferSwitchViewSchema.FractionOfASecondColumn] = fractionOfASecond;
+                        dataRow[EventStatesTransferSwitchViewSchema.TimestampColumn] = timeStampUtc.ToLocalTime();
                         table.Rows.Add(dataRow);
                     }
                 }

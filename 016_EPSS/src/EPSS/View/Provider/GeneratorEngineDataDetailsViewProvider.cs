@@ -2,6 +2,7 @@ using System.Data;
 using System.ComponentModel.Composition;
 
 using ValreNex.Reporting.View;
+using ValreNex.Data;
 using ValreNex.Reporting.View.Platform;
 using ValreNex.Reporting.View.Processor;
 

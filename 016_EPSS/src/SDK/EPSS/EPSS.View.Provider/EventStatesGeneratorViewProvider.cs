@@ -7,6 +7,7 @@ using ValreNex.Reporting.View;
 using ValreNex.Reporting.View.Processor;
 using ValreNex.Reporting.View.Platform;
 using ValreNex.Data;
+using ValreNex.Serialization;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;

@@ -10,6 +10,7 @@ using ValreNex.Reporting.View.Provider;
 using ValreNex.Reporting.View.ViewArguments;
 
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
+using LogicalMeasurement = JaldeMex.Power.Solutions.EPSS.Configuration.Business.LogicalMeasurement;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 

@@ -30,7 +30,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
         {
             List<ColumnGenerator> columns = new List<ColumnGenerator>()
                                                 {
-                                                    new ValreNex.Reporting.View.TimestampUtcColumnGenerator(),
+                                                    new TimestampUtcColumnGenerator(),
                                                     ValreNex.Reporting.View.Processor.TimeProcessor.GetTimestampOutputColumnGenerator(TimestampLocalColumn),
                                                     new ColumnGenerator(LogicalMeasurementIdColumn, typeof(int)),
                                                     new StringColumnGenerator(LogicalMeasurementNameColumn),

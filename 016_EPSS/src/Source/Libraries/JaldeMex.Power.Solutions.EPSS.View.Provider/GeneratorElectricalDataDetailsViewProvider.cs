@@ -12,6 +12,7 @@ using ValreNex.Reporting.View.Platform;
 using ValreNex.Reporting.View.ViewArguments;
 
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
+using LogicalMeasurement = JaldeMex.Power.Solutions.EPSS.Configuration.Business.LogicalMeasurement;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 
@@ -84,8 +85,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             foreach (DataRow r in loadRows)
             {
                 DataRow row = table.NewRow();
-                row[GeneratorDataDetailsViewSchema.TimestampColumn] = r[GeneratorDataDetailsViewSchema.TimestampColumn];
-                row[GeneratorDataDetailsViewSchema.TimestampUtcColumn] = r[GeneratorDataDetailsViewSchema.TimestampUtcColumn];
+                row[GeneratorDataDetailsViewSchema.TimestampLocalColumn] = r[GeneratorDataDetailsViewSchema.TimestampLocalColumn];
+                row[GeneratorDataDetailsViewSchema.TimestampUTCColumn] = r[GeneratorDataDetailsViewSchema.TimestampUTCColumn];
                 row[GeneratorDataDetailsViewSchema.LoggedDataValueColumn] = 100.0 * ((double)r[GeneratorDataDetailsViewSchema.LoggedDataValueColumn] / nameplateRating);
                 row[GeneratorDataDetailsViewSchema.LogicalMeasurementIdColumn] = load.LogicalMeasurementID;
                 row[GeneratorDataDetailsViewSchema.LogicalMeasurementNameColumn] = load.LogicalMeasurementName;

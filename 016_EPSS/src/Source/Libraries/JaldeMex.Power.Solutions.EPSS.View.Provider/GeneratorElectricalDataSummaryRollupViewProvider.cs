@@ -12,6 +12,7 @@ using ValreNex.Reporting.View.Platform;
 using ValreNex.Reporting.View.ViewArguments;
 
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
+using LogicalMeasurement = JaldeMex.Power.Solutions.EPSS.Configuration.Business.LogicalMeasurement;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 using JaldeMex.Power.Solutions.EPSS.View.Processor;

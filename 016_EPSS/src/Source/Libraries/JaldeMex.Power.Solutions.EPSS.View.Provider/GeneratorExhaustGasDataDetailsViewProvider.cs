@@ -11,6 +11,7 @@ using ValreNex.Reporting.View.Platform;
 using ValreNex.Reporting.View.ViewArguments;
 
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
+using LogicalMeasurement = JaldeMex.Power.Solutions.EPSS.Configuration.Business.LogicalMeasurement;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 

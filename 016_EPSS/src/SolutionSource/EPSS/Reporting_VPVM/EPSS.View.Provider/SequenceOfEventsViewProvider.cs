@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using TimeUtility;
 using JaldeMex.Power.Solutions.EPSS.Configuration.Business;
 using JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess;
 using ValreNex.Data;
@@ -154,7 +155,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                         DataRow row = sequenceOfEventsDataTable.NewRow();
                         DateTime timestamp = (DateTime)dr["TimeStampUtc"];
                         double fraction = 0;
-                        TimeCalculations.SplitDateTimeIntoFractionOfASecond(ref timestamp, ref fraction);
+                        TimeCalculations.SplitDateTimeIntoFractionOfASecond(ref timestamp, out fraction);
 
                         row["TimestampUtc"] = timestamp;
                         row["Timestamp"] = timestamp.ToLocalTime();

@@ -12,7 +12,6 @@ using ValreNex.Reporting.View.ViewArguments;
 using JaldeMex.Power.Solutions.EPSS.View.Argument;
 using JaldeMex.Power.Solutions.EPSS.View.Definition;
 using JaldeMex.Power.Solutions.EPSS.View.Provider.Resources;
-using GroupArgument = JaldeMex.Power.Solutions.EPSS.View.Argument.GroupArgument;
 
 namespace JaldeMex.Power.Solutions.EPSS.View.Provider
 {
