@@ -66,7 +66,7 @@ namespace ReportingHost
                 }
                 catch (Exception error)
                 {
-                    Console.WriteLine($"{view.Name} failed: {error.GetType().Name}: {error.Message}");
+                    Console.WriteLine($"{view.Name} failed: {error}");
                     return 3;
                 }
 
