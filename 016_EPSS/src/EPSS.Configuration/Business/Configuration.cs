@@ -31,9 +31,9 @@ namespace JaldeMex.Power.Solutions.EPSS.Configuration.Business
     public enum TestTypes
     {
         Test_Minimum = 1,
-        Test_EngineTemperature = 2,
+        Test_EngineTemperature = 4,
         Test_Transient = 3,
-        Test_ExhaustGas = 4,
+        Test_ExhaustGas = 2,
         Test_TransferTime = 5,
         Test_TimeToEpsAvailable = 6
     }
