@@ -21,6 +21,12 @@ namespace ValreNex.Configuration
             return m_Connections.GetConnectionString(storageIdentifier);
         }
 
+        /// <summary>The command timeout of the storage identifier: appSetting "&lt;identifier&gt;.CommandTimeoutSeconds"; throws ConfigurationProviderException when none is configured.</summary>
+        public int GetTimeoutSeconds(string storageIdentifier)
+        {
+            return m_Connections.GetTimeoutSeconds(storageIdentifier);
+        }
+
         /// <summary>The whole number of the item in the section: appSetting "section.item"; throws ConfigurationProviderException when none is configured.</summary>
         public int GetInt32(string section, string item)
         {

@@ -115,7 +115,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeSourceXIdListArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@XDeviceID") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref sourceX))
+                !Serializer.TryDeserialize(argument.ArgumentData, out sourceX))
             {
                 throw new ArgumentDeserializationException("@XDeviceID", typeof(SourceIdListArgument));
             }
@@ -124,7 +124,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeMeasurementXIdListArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@XMeasurementID") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref measurementX))
+                !Serializer.TryDeserialize(argument.ArgumentData, out measurementX))
             {
                 throw new ArgumentDeserializationException("@XMeasurementID", typeof(MeasurementIdListArgument));
             }
@@ -133,7 +133,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeSourceYIdListArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@YDeviceID") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref sourceY))
+                !Serializer.TryDeserialize(argument.ArgumentData, out sourceY))
             {
                 throw new ArgumentDeserializationException("@YDeviceID", typeof(SourceIdListArgument));
             }
@@ -142,7 +142,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeMeasurementYIdListArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@YMeasurementID") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref measurementY))
+                !Serializer.TryDeserialize(argument.ArgumentData, out measurementY))
             {
                 throw new ArgumentDeserializationException("@YMeasurementID", typeof(MeasurementIdListArgument));
             }
@@ -151,7 +151,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeDateRangeArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@DateRange") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref dateRange))
+                !Serializer.TryDeserialize(argument.ArgumentData, out dateRange))
             {
                 throw new ArgumentDeserializationException("@DateRange", typeof(DateRangeArgument));
             }
@@ -161,7 +161,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeXAxisCalculationMethodArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@XAxisCalculationMethod") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref xCalculationMethod))
+                !Serializer.TryDeserialize(argument.ArgumentData, out xCalculationMethod))
             {
                 throw new ArgumentDeserializationException("@XAxisCalculationMethod", typeof(string));
             }
@@ -170,7 +170,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeDegreeDaysArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@DegreeDaysPivotPoint") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref pivotPoint))
+                !Serializer.TryDeserialize(argument.ArgumentData, out pivotPoint))
             {
                 throw new ArgumentDeserializationException("@DegreeDaysPivotPoint", typeof(string));
             }
@@ -179,7 +179,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeYAxisCalculationMethodArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@YAxisCalculationMethod") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref yCalculationMethod))
+                !Serializer.TryDeserialize(argument.ArgumentData, out yCalculationMethod))
             {
                 throw new ArgumentDeserializationException("@YAxisCalculationMethod", typeof(string));
             }
@@ -188,7 +188,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeAggregationMethodArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@AggregationMethod") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref aggregationPeriod))
+                !Serializer.TryDeserialize(argument.ArgumentData, out aggregationPeriod))
             {
                 throw new ArgumentDeserializationException("@AggregationMethod", typeof(string));
             }
@@ -197,7 +197,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeRegressionTypeArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@RegressionType") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref regressionType))
+                !Serializer.TryDeserialize(argument.ArgumentData, out regressionType))
             {
                 throw new ArgumentDeserializationException("@RegressionType", typeof(string));
             }
@@ -206,7 +206,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeExcludeDaysWithLessThan80percentArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@ExcludeDaysWithLessThan80percent") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref excludeIncompleteDays))
+                !Serializer.TryDeserialize(argument.ArgumentData, out excludeIncompleteDays))
             {
                 throw new ArgumentDeserializationException("@ExcludeDaysWithLessThan80percent", typeof(bool));
             }
@@ -215,7 +215,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeDaysWithStopLesserThanStartArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@ExcludeDaysWithStopLesserThanStart") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref excludeDaysWithRollOver))
+                !Serializer.TryDeserialize(argument.ArgumentData, out excludeDaysWithRollOver))
             {
                 throw new ArgumentDeserializationException("@ExcludeDaysWithStopLesserThanStart", typeof(bool));
             }
@@ -224,7 +224,7 @@ namespace JaldeMex.Power.Solutions.Regression.View.Provider
         private void DeserializeExcludeWeeksArgument(ArgumentEnvelope argument)
         {
             if ((argument.ArgumentName == "@ExcludeIncompleteWeeks") &&
-                !Serializer.TryDeserialize(argument.ArgumentData, ref excludeWeeks))
+                !Serializer.TryDeserialize(argument.ArgumentData, out excludeWeeks))
             {
                 throw new ArgumentDeserializationException("@ExcludeIncompleteWeeks", typeof(bool));
             }

@@ -49,7 +49,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
             switch (argument.ArgumentName)
             {
                 case "DateTimeStamp":
-                    if (!Serializer.TryDeserialize<DateRangeArgument>(argument.ArgumentData, ref m_DateRange))
+                    if (!Serializer.TryDeserialize<DateRangeArgument>(argument.ArgumentData, out m_DateRange))
                     {
                         // Raw DateRange
                         m_RawDateRange = argument.ArgumentData;
