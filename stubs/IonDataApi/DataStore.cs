@@ -139,7 +139,7 @@ namespace IonDataApi
             lock (SyncRoot)
             {
                 Sources.AddRange(sources);
-                IonSource Source(IonSource source) => source == null ? null : Sources.FirstOrDefault(s => s.SourceId == source.SourceId) ?? source;
+                IonSource Source(IonSource source) => source == null ? null : IonSourceFactory.Instance.GetSource(source.SourceId) ?? source;
                 rawEvents.ForEach(e => e.Source = Source(e.Source));
                 alarms.ForEach(a => a.Source = Source(a.Source));
                 incidents.ForEach(i => i.Source = Source(i.Source));

@@ -75,7 +75,7 @@ namespace IonDataApi.Core.Incidents
         /// <summary>The incident the alarm is in, else the latest starting one whose grouping window it starts in; null when none.</summary>
         public Incident FindMatchingIncidentInstance(Alarm alarm)
         {
-            return _incidents.FirstOrDefault(i => alarm.Id > 0 && (i.Id > 0 && i.Id == alarm.AssociatedIncidentId || i.Alarms.Any(a => a.Id == alarm.Id)))
+            return _incidents.FirstOrDefault(i => i.Holds(alarm))
                 ?? _incidents.Where(i => i.IsInGroupingWindow(alarm)).OrderByDescending(i => i.StartTimeUtc).FirstOrDefault();
         }
 

@@ -68,14 +68,15 @@ namespace IonDataApi.Core.Incidents.Data
             return string.Format("{0}::{1}", Type, alarm.Source.SourceId);
         }
 
-        /// <summary>True when the alarm is one of the incident's or starts inside its grouping window.</summary>
+        /// <summary>True when the (saved) alarm is one of the incident's.</summary>
+        public bool Holds(Alarm alarm)
+        {
+            return alarm.Id > 0 && (alarm.AssociatedIncidentId == Id && Id > 0 || Alarms.Any(a => a.Id == alarm.Id));
+        }
+
+        /// <summary>True when the alarm starts inside the incident's grouping window.</summary>
         public bool IsInGroupingWindow(Alarm alarm)
         {
-            if (alarm.Id > 0 && (alarm.AssociatedIncidentId == Id && Id > 0 || Alarms.Any(a => a.Id == alarm.Id)))
-            {
-                return true;
-            }
-
             var window = GroupingWindow;
             return alarm.StartTimeUtc >= StartTimeUtc - window &&
                    (IsActive || EndTimeUtc == DateTime.MaxValue || alarm.StartTimeUtc <= EndTimeUtc + window);
