@@ -1,13 +1,8 @@
 // The message bus (ValreNex.Messaging) has no program of its own; this one does a host's part on the queues of
-// host "localhost": it starts a Router, a client QueueListener that registers with it, and a DataMessengerBase
-// sender, sends a few data messages through the router, prints what the client receives, and stops everything.
-//
-// Under Mono, System.Messaging runs over RabbitMQ and cannot send through the "FORMATNAME:DIRECT=OS:" paths that
-// QueueWriter opens (MessageHelper.OpenQueue); such a send also breaks the process's broker connection. So every
-// send here goes through LocalQueueWriter (a QueueWriter whose SendMessageInternal opens the plain path), fitted at
-// the library's seams: the QueueListener constructor that takes an IMessageWriter, MessengerBase.SetMessageWriter,
-// and RouterClient.ConfigureMessageWriters in the clients that Router.CreateRouterClient makes. (The Router's
-// keep-alive pings would still go through QueueWriters, but the first is due 2 minutes after Start.)
+// host "localhost": it provisions the router's and the client's queues, starts a Router, a client QueueListener
+// that registers with it and sets its own filter (inserts and updates only), and a DataMessengerBase sender,
+// sends an insert, an update and a delete through the router, prints what the client receives, and stops everything.
+// Every send goes through the library's own QueueWriters.
 
 using System;
 using System.Messaging;
@@ -31,18 +26,13 @@ namespace MessageBus
             string host = MessageHelper.GetServiceSetup(args).QueueHost;
             var routerId = new QueueIdentity("ExampleRouter", host);
             var clientId = new QueueIdentity("ExampleClient", host);
-            string[] paths =
-            {
-                routerId.GetPath(QueueType.Data), routerId.GetPath(QueueType.Control),
-                clientId.GetPath(QueueType.Data), clientId.GetPath(QueueType.Control)
-            };
-            foreach (string path in paths)
-                CreateEmptyQueue(path);
+            routerId.InitializeStandardQueues();
+            clientId.InitializeStandardQueues();
 
-            var received = new CountdownEvent(3);
+            int received = 0;
             int exitCode = 1;
-            using (var router = new ExampleRouter(routerId))
-            using (var client = new QueueListener(clientId, routerId, null, new LocalQueueWriter()) { UnregisterOnShutdown = true })
+            using (var router = new ExampleRouter(routerId, clientId))
+            using (var client = new QueueListener(clientId, routerId) { UnregisterOnShutdown = true })
             using (var meter = new MeterMessenger(routerId))
             {
                 router.Start();
@@ -51,27 +41,30 @@ namespace MessageBus
                 client.InitializeClient(message =>
                 {
                     Console.WriteLine($"Client {clientId.Identity} received: {message.Operation} {message.Payload}");
-                    received.Signal();
+                    Interlocked.Increment(ref received);
                 });
+                client.SetFilter(new DataMessageFilter { UpdateType = OperationType.Insert | OperationType.Update });
                 client.Listen();
-                if (!router.ClientAdded.WaitOne(TimeSpan.FromSeconds(10)))
+                if (!router.ClientFilterReceived.WaitOne(TimeSpan.FromSeconds(10)))
                     Console.WriteLine("The client did not register.");
 
-                meter.SetMessageWriter(new LocalQueueWriter(meter.Settings.GetQueuePath()));
-                foreach (string reading in new[] { "meter 1: 230.4 V", "meter 2: 229.8 V", "meter 3: 231.0 V" })
+                var readings = new[] { OperationType.Insert, OperationType.Update, OperationType.Delete };
+                for (int i = 0; i < readings.Length; i++)
                 {
-                    bool sent = meter.Send(new DataMessage(new QueueIdentity("ExampleMeter", host), OperationType.Insert) { Payload = reading });
-                    Console.WriteLine($"Sender sent '{reading}' to {routerId.Identity}: {sent}");
+                    string reading = $"meter {i + 1}: {229.8 + i * 0.6:0.0} V";
+                    bool sent = meter.Send(new DataMessage(new QueueIdentity("ExampleMeter", host), readings[i]) { Payload = reading });
+                    Console.WriteLine($"Sender sent {readings[i]} '{reading}' to {routerId.Identity}: {sent}");
                 }
 
-                if (received.Wait(TimeSpan.FromSeconds(10)))
+                // the two it accepts, and no third after them
+                if (SpinWait.SpinUntil(() => received == 2, 10000) && !SpinWait.SpinUntil(() => received > 2, 1000))
                 {
-                    Console.WriteLine("The client received all 3 messages through the router.");
+                    Console.WriteLine("The client received the insert and the update through the router; its filter kept the delete out.");
                     exitCode = 0;
                 }
                 else
                 {
-                    Console.WriteLine($"The client received {3 - received.CurrentCount} of 3 messages.");
+                    Console.WriteLine($"The client received {received} messages, not the 2 its filter accepts.");
                 }
 
                 client.Shutdown(); // unregisters with the router, which removes it from its registry
@@ -82,60 +75,38 @@ namespace MessageBus
                 Console.WriteLine("Router and client stopped.");
             }
 
-            foreach (string path in paths)
-                MessageQueue.Delete(path);
+            foreach (QueueIdentity identity in new[] { routerId, clientId })
+            {
+                MessageQueue.Delete(identity.GetPath(QueueType.Data));
+                MessageQueue.Delete(identity.GetPath(QueueType.Control));
+            }
 
             // A process that used a queue must end with Environment.Exit (the broker client's threads stay up).
             Environment.Exit(exitCode);
             return exitCode;
         }
-
-        private static void CreateEmptyQueue(string path)
-        {
-            try
-            {
-                MessageQueue.Delete(path); // a queue a former run left behind
-            }
-            catch (Exception)
-            {
-                // none was left
-            }
-            MessageQueue.Create(path).Dispose();
-        }
     }
 
     /// <summary>
-    /// The library's Router, whose routing table holds LocalRouterClients (seam: Router.CreateRouterClient).
+    /// The library's Router; it tells when the client's filter arrives, which the client sends when the router asks
+    /// for it after putting the client in its routing table.
     /// </summary>
     internal sealed class ExampleRouter : Router
     {
-        public ExampleRouter(QueueIdentity identity) : base(identity)
+        private readonly QueueIdentity _client;
+
+        public ExampleRouter(QueueIdentity identity, QueueIdentity client) : base(identity)
         {
+            _client = client;
         }
 
-        /// <summary>Set when the Router puts a client in its routing table (it does so under the table's lock, so a
-        /// data message that arrives after this is routed to that client).</summary>
-        public AutoResetEvent ClientAdded { get; } = new AutoResetEvent(false);
+        public ManualResetEvent ClientFilterReceived { get; } = new ManualResetEvent(false);
 
-        protected override RouterClient CreateRouterClient(QueueIdentity clientIdentity)
+        protected override bool OnReceiveControlMessage(ControlMessage controlMessage)
         {
-            var client = new LocalRouterClient(clientIdentity);
-            ClientAdded.Set();
-            return client;
-        }
-    }
-
-    /// <summary>A router client whose queues are written by plain path.</summary>
-    internal sealed class LocalRouterClient : RouterClient
-    {
-        public LocalRouterClient(QueueIdentity client) : base(client)
-        {
-        }
-
-        protected override void ConfigureMessageWriters()
-        {
-            DataQueue = new LocalQueueWriter(Identity.GetPath(QueueType.Data));
-            ControlQueue = new LocalQueueWriter(Identity.GetPath(QueueType.Control));
+            if (controlMessage.Action == ControlAction.Filter && _client.Equals(controlMessage.Sender))
+                ClientFilterReceived.Set();
+            return false;
         }
     }
 
@@ -149,24 +120,6 @@ namespace MessageBus
         public bool Send(DataMessage message)
         {
             return SendMessage(message);
-        }
-    }
-
-    /// <summary>A QueueWriter that sends through a MessageQueue opened on the plain queue path (see the top).</summary>
-    internal sealed class LocalQueueWriter : QueueWriter
-    {
-        public LocalQueueWriter()
-        {
-        }
-
-        public LocalQueueWriter(string queuePath) : base(queuePath)
-        {
-        }
-
-        protected override void SendMessageInternal(Message message)
-        {
-            using (var queue = new MessageQueue(QueuePath))
-                queue.Send(message);
         }
     }
 }

@@ -137,13 +137,13 @@ namespace CloudAgent.Tests
 
                     var immediate = new ImmediateDataCommand();
                     var ping = new PingCommand { Message = "HELLO-" + immediate.CorrelationId };
-                    var message = LocalCommandMessage.Create(immediate, ping);
-                    SendByPlainPath(CloudDataForwarder.QueueIdentity.GetPath(QueueType.Control), message);
+                    using (var messenger = new CloudCommandMessenger()) // what the data utility sends with
+                        messenger.SendCommands(immediate, ping);
 
                     var answer = sender.NextResponse(r => r.CorrelationId == immediate.CorrelationId);
                     var pinged = sender.NextResponse(r => r.CorrelationId == ping.CorrelationId);
                     systemLog.WaitFor("Received ping command. Message: " + ping.Message);
-                    return new[] { answer.Name, answer.Status, answer.Details, pinged.Name, pinged.Status, user == message.User ? "same user" : user };
+                    return new[] { answer.Name, answer.Status, answer.Details, pinged.Name, pinged.Status, user == ExtensionMethods.GetUserName() ? "same user" : user };
                 }
             }
         }
@@ -338,22 +338,6 @@ namespace CloudAgent.Tests
         private static BulkDataRequest Request(string tag, string contentType)
         {
             return new BulkDataRequest { Tag = tag, ContentType = contentType, StartTime = "2024-05-01T09:00:00", EndTime = "2024-05-01T11:00:00" };
-        }
-
-        /// <summary>
-        /// Puts a message body on a queue as QueueWriter does (binary formatter) but by the queue's plain path:
-        /// QueueWriter opens "FORMATNAME:DIRECT=OS:&lt;path&gt;", which Mono's queues (over RabbitMQ) cannot parse.
-        /// System.Messaging is reached by reflection, as this project does not reference it.
-        /// </summary>
-        private static void SendByPlainPath(string path, MessageBody body)
-        {
-            var messaging = Assembly.Load("System.Messaging, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
-            var formatter = Activator.CreateInstance(messaging.GetType("System.Messaging.BinaryMessageFormatter"));
-            var message = Activator.CreateInstance(messaging.GetType("System.Messaging.Message"), body, formatter);
-            using (var queue = (IDisposable)Activator.CreateInstance(messaging.GetType("System.Messaging.MessageQueue"), path))
-            {
-                queue.GetType().GetMethod("Send", new[] { typeof(object) }).Invoke(queue, new[] { message });
-            }
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Messaging;
 
 using DraveDex.Cloud.Agent.Pme;
 using DraveDex.Cloud.Agent.Pme.DataUtility;
@@ -36,8 +36,6 @@ namespace CloudAgent.Tests
         /// <summary>
         /// -cloudreg stores the site identifier and the encrypted connection string and allows the connection;
         /// -cloudunreg clears the connection string and disallows it, keeping the site identifier.
-        /// (Under Mono -cloudreg then fails creating the queues: MessageHelper.InitializeStandardQueues reaches
-        /// MessageQueue.SetPermissions, which Mono does not implement, so its exit code is not asserted.)
         /// </summary>
         [Fact]
         public void CloudReg_StoresTheRegistration_AndCloudUnreg_ClearsIt()
@@ -47,7 +45,10 @@ namespace CloudAgent.Tests
             using (var registry = new ChildRegistry())
             {
                 using (var run = CloudPrograms.Run(CloudPrograms.Service, registry, "-cloudreg", connection, siteUrn))
+                {
                     Assert.Contains("Initializing message queues.", run.Output);
+                    Assert.Equal(0, run.ExitCode);
+                }
 
                 Assert.Equal(siteUrn, registry.Get(ChildRegistry.AgentKey, "SiteIdentifier"));
                 Assert.Equal("1", registry.Get(ChildRegistry.AgentKey, "AllowConnection"));
@@ -87,14 +88,11 @@ namespace CloudAgent.Tests
         public void Started_RefusesWithoutLicence_AndItsForwarderConsumesTheQueues()
         {
             string token = "E1-" + Guid.NewGuid().ToString("N");
-            // The service's queues: this machine's, on the host its configuration names (LocalQueueHost).
-            string host = System.Configuration.ConfigurationManager
-                .OpenExeConfiguration(Path.Combine(CloudPrograms.Folder, CloudPrograms.Service))
-                .AppSettings.Settings["LocalQueueHost"].Value;
-            var queues = new QueueIdentity(CloudDataForwarder.QueueIdentity.Component, host);
-            PlainQueue.Send(queues.GetPath(QueueType.Data),
-                new DataMessage { Payload = new CloudDataQualityMessage { Details = token }, Operation = OperationType.Insert });
-            PlainQueue.Send(queues.GetPath(QueueType.Control), LocalCommandMessage.Create(new PingCommand { Message = token }));
+            QueueIdentity queues = ServiceQueues();
+            using (var writer = new QueueWriter(queues.GetPath(QueueType.Data)))
+                writer.SendMessage(new DataMessage { Payload = new CloudDataQualityMessage { Details = token }, Operation = OperationType.Insert });
+            using (var writer = new QueueWriter(queues.GetPath(QueueType.Control)))
+                writer.SendMessage(LocalCommandMessage.Create(new PingCommand { Message = token }));
 
             using (var registry = new ChildRegistry())
             {
@@ -117,10 +115,38 @@ namespace CloudAgent.Tests
                 Assert.Null(registry.Get(ChildRegistry.AgentKey, "RegistrationData"));
             }
 
-            Assert.DoesNotContain(PlainQueue.Drain(queues.GetPath(QueueType.Data)),
+            Assert.DoesNotContain(Drain(queues.GetPath(QueueType.Data)),
                 body => ((body as DataMessage)?.Payload as CloudDataQualityMessage)?.Details == token);
-            Assert.DoesNotContain(PlainQueue.Drain(queues.GetPath(QueueType.Control)),
+            Assert.DoesNotContain(Drain(queues.GetPath(QueueType.Control)),
                 body => ((body as LocalCommandMessage)?.Payload as string)?.Contains(token) == true);
+        }
+
+        /// <summary>
+        /// The data utility's cloud commands go to the service's control queue as one local command message each.
+        /// </summary>
+        [Fact]
+        public void DataUtilityCloudCommands_ReachTheServicesControlQueue()
+        {
+            string token = "E1-" + Guid.NewGuid().ToString("N");
+            string control = ServiceQueues().GetPath(QueueType.Control);
+            Drain(control);
+            using (var registry = new ChildRegistry())
+            {
+                using (var run = CloudPrograms.Run(CloudPrograms.DataUtility, registry, "ping", token))
+                    Assert.Equal((int)DataUtilityResult.Success, run.ExitCode);
+                using (var run = CloudPrograms.Run(CloudPrograms.DataUtility, registry, "bulk", "TimeSeries", "kW@" + token))
+                {
+                    Assert.Equal((int)DataUtilityResult.Success, run.ExitCode);
+                    Assert.Contains("Requesting TimeSeries for [kW@" + token + "]", run.Output);
+                }
+            }
+
+            string[] commands = Drain(control).Select(body => (string)((LocalCommandMessage)body).Payload).ToArray();
+            Assert.Equal(2, commands.Length);
+            Assert.Contains("\"Ping\"", commands[0]);
+            Assert.Contains(token, commands[0]);
+            Assert.Contains("\"BulkData\"", commands[1]);
+            Assert.Contains("kW@" + token, commands[1]);
         }
 
         /// <summary>
@@ -233,62 +259,45 @@ namespace CloudAgent.Tests
             }
         }
 
-        /// <summary>
-        /// A queue opened by its plain path, through System.Messaging (reached by reflection: the test project does not
-        /// reference it). Under Mono only plain paths work; QueueWriter's FORMATNAME path would break this process's
-        /// connection to the queue server.
-        /// </summary>
-        private static class PlainQueue
+        /// <summary>The service's queues: this machine's, on the host its configuration names (LocalQueueHost).</summary>
+        private static QueueIdentity ServiceQueues()
         {
-            private const string Messaging = ", System.Messaging, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
-            private static readonly Type QueueType = Type.GetType("System.Messaging.MessageQueue" + Messaging, true);
-            private static readonly Type FormatterType = Type.GetType("System.Messaging.BinaryMessageFormatter" + Messaging, true);
+            string host = System.Configuration.ConfigurationManager
+                .OpenExeConfiguration(Path.Combine(CloudPrograms.Folder, CloudPrograms.Service))
+                .AppSettings.Settings["LocalQueueHost"].Value;
+            return new QueueIdentity(CloudDataForwarder.QueueIdentity.Component, host);
+        }
 
-            public static void Send(string path, MessageBody body)
+        /// <summary>Takes every waiting message of a queue and gives their bodies (null for one that cannot be read).</summary>
+        private static IList<object> Drain(string path)
+        {
+            var bodies = new List<object>();
+            using (var queue = new MessageQueue(path) { Formatter = new BinaryMessageFormatter() })
             {
-                using (var queue = Open(path))
-                    QueueType.GetMethod("Send", new[] { typeof(object) }).Invoke(queue, new object[] { body });
-            }
-
-            /// <summary>Takes every waiting message and gives their bodies (null for one that cannot be read).</summary>
-            public static IList<object> Drain(string path)
-            {
-                var bodies = new List<object>();
-                using (var queue = Open(path))
+                while (true)
                 {
-                    MethodInfo receive = QueueType.GetMethod("Receive", new[] { typeof(TimeSpan) });
-                    while (true)
+                    try
                     {
-                        object message;
-                        try
-                        {
-                            message = receive.Invoke(queue, new object[] { TimeSpan.FromMilliseconds(300) });
-                        }
-                        catch (TargetInvocationException)
-                        {
-                            return bodies; // the receive timed out: the queue is empty
-                        }
-
-                        using ((IDisposable)message)
-                        {
-                            try
-                            {
-                                bodies.Add(message.GetType().GetProperty("Body").GetValue(message));
-                            }
-                            catch (TargetInvocationException)
-                            {
-                                bodies.Add(null);
-                            }
-                        }
+                        using (Message message = queue.Receive(TimeSpan.FromMilliseconds(300)))
+                            bodies.Add(Body(message));
+                    }
+                    catch (MessageQueueException)
+                    {
+                        return bodies; // the receive timed out: the queue is empty
                     }
                 }
             }
+        }
 
-            private static IDisposable Open(string path)
+        private static object Body(Message message)
+        {
+            try
             {
-                var queue = (IDisposable)Activator.CreateInstance(QueueType, path);
-                QueueType.GetProperty("Formatter").SetValue(queue, Activator.CreateInstance(FormatterType));
-                return queue;
+                return message.Body;
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
     }

@@ -23,8 +23,7 @@ namespace CloudAgent.Tests
     /// Job 4: CloudAgentDataProcessor, the log pipeline's plug-in, turns log data into cloud messages for the tags that
     /// tags.json (the registry's ExtractFilePath) requests. Its own sender (CloudDataValueSender) sends only while cloud
     /// services are active, which the licence keeps them from being; so the data is followed past that check through
-    /// the processor's sender seam. (Past it, CloudDataMessenger would write to the cloudagent transmit queue through
-    /// QueueWriter's "FORMATNAME:DIRECT=OS:" path, which Mono's queues cannot open.)
+    /// the processor's sender seam (past it, CloudDataMessenger writes to the cloudagent transmit queue).
     /// </summary>
     [Collection(CloudStaticCollection.Name)]
     public class DataProcessorTests

@@ -83,21 +83,5 @@ namespace CloudAgent.Tests
                 File.Delete(Path.Combine(folder, "PAL_Extract.zip"));
             }
         }
-
-        /// <summary>
-        /// `bulk` only sends the request (no answer is awaited), so it succeeds even though, under Mono, writing to the
-        /// cloud agent's control queue fails and is logged.
-        /// </summary>
-        [Fact]
-        public void Bulk_SendsTheRequestWithoutWaiting_AndUnderMonoOnlyLogsTheFailedWrite()
-        {
-            using (var registry = new ChildRegistry())
-            using (var run = CloudPrograms.Run(CloudPrograms.DataUtility, registry, "bulk", "TimeSeries", "Voltage A-N@Feeder_1"))
-            {
-                Assert.True((int)DataUtilityResult.Success == run.ExitCode, run.Output);
-                Assert.Contains("Requesting TimeSeries for [Voltage A-N@Feeder_1]", run.Output);
-                Assert.Contains("Message Write Failure: Error sending message on queue 'localhost\\private$\\cloudagent_Control'", run.Output);
-            }
-        }
     }
 }

@@ -36,9 +36,9 @@ namespace Messaging.Tests
             CreateQueues(client, router);
             var data = new ConcurrentQueue<string>();
             var control = new ConcurrentQueue<ControlMessage>();
-            // the listener sends its registration through the writer it is given (seam: a QueueWriter cannot send here);
-            // the first send fails as when the router's queue is away
-            var writer = new LocalQueueWriter();
+            // the listener sends its registration through the writer it is given; the first send fails as when the
+            // router's queue is away
+            var writer = new FailingQueueWriter();
             writer.FailNext(1);
             try
             {
@@ -84,7 +84,6 @@ namespace Messaging.Tests
             var control = new ConcurrentQueue<string>();
             try
             {
-                // no router: a router's filter request would make the client answer through a QueueWriter
                 using (var listener = new QueueListener(client))
                 {
                     listener.InitializeClient(m => data.Enqueue((string)m.Payload), m => control.Enqueue((string)m.Payload))
@@ -109,6 +108,40 @@ namespace Messaging.Tests
             finally
             {
                 MessagingFixture.DeleteQueues(client);
+            }
+        }
+
+        [Fact]
+        public void ClientsOwnFilterReachesTheRouter_WhichThenSendsItOnlyMatchingMessages()
+        {
+            QueueIdentity client = MessagingFixture.NewIdentity("Cli");
+            QueueIdentity routerId = MessagingFixture.NewIdentity("Rtr");
+            CreateQueues(client, routerId);
+            MessagingFixture.CreateQueue(routerId, QueueType.Data).Dispose();
+            var data = new ConcurrentQueue<string>();
+            try
+            {
+                using (var router = new Router(routerId))
+                using (var listener = new QueueListener(client, routerId))
+                {
+                    router.Start();
+                    listener.InitializeClient(m => data.Enqueue(m.Payload + (m.Filtered ? "/filtered" : "")))
+                        .SetFilter(new DataMessageFilter { UpdateType = OperationType.Update })
+                        .Listen();
+                    Assert.True(MessagingFixture.WaitUntil(() =>
+                        MessagingFixture.Log.Find(MessageLogPriority.Diagnostic, "Updated filter for client " + client.Identity + ".").Count > 0, Wait));
+
+                    MessagingFixture.Put(routerId, QueueType.Data, new DataMessage(routerId, OperationType.Insert) { Payload = "insert" });
+                    MessagingFixture.Put(routerId, QueueType.Data, new DataMessage(routerId, OperationType.Update) { Payload = "update" });
+
+                    Assert.True(MessagingFixture.WaitUntil(() => data.Count == 1, Wait));
+                    Thread.Sleep(Nothing);
+                    Assert.Equal(new[] { "update/filtered" }, data);
+                }
+            }
+            finally
+            {
+                MessagingFixture.DeleteQueues(client, routerId);
             }
         }
 
@@ -152,13 +185,13 @@ namespace Messaging.Tests
         {
             QueueIdentity router = MessagingFixture.NewIdentity("Rtr");
             MessagingFixture.CreateQueue(router, QueueType.Control).Dispose();
-            LocalQueueWriter Failing(int count)
+            FailingQueueWriter Failing(int count)
             {
-                var writer = new LocalQueueWriter();
+                var writer = new FailingQueueWriter();
                 writer.FailNext(count);
                 return writer;
             }
-            LocalQueueWriter retried = Failing(2), unregistered = Failing(100), disabled = Failing(100);
+            FailingQueueWriter retried = Failing(2), unregistered = Failing(100), disabled = Failing(100);
             try
             {
                 using (var retrying = new ClientQueueRegister(router, MessagingFixture.NewIdentity("Cli"), retried) { RetryIntervalMinutes = 0 })

@@ -14,12 +14,9 @@ namespace Messaging.Tests
     /// comes back negatively acknowledged (KeepAliveState holds each partner's ping and retry state).
     /// </summary>
     /// <remarks>
-    /// Under Mono two things are done for the code: KeepAliveState builds its own QueueWriter, which sends through a
-    /// "FORMATNAME:DIRECT=OS:" path that Mono cannot send on (and such a send breaks the process's pooled broker
-    /// connection), and it has no seam for another writer, so <see cref="UseLocalWriters"/> swaps each partner's
-    /// writer for a <see cref="LocalQueueWriter"/>; and RabbitMQ never returns MSMQ acknowledgements, so
-    /// <see cref="Acknowledgement"/> builds the message MSMQ would put on the administration queue.
-    /// The ping rounds run on QueueKeepAlive's own timer: an interval of 0 minutes makes Start() fire one round now.
+    /// RabbitMQ never returns MSMQ acknowledgements, so <see cref="Acknowledgement"/> builds the message MSMQ would put
+    /// on the administration queue. The ping rounds run on QueueKeepAlive's own timer: an interval of 0 minutes makes
+    /// Start() fire one round now.
     /// </remarks>
     public class KeepAliveTests
     {
@@ -45,7 +42,6 @@ namespace Messaging.Tests
                     keepAlive.AddQueue(a);
                     keepAlive.AddQueue(b);
                     keepAlive.AddQueue(b); // a partner is pinged once however often it is added
-                    UseLocalWriters(keepAlive);
 
                     // Round 1: both partners get a ping that asks for a negative acknowledgement.
                     keepAlive.Start();
@@ -108,8 +104,7 @@ namespace Messaging.Tests
                 {
                     keepAlive.AddQueue(down);
                     keepAlive.AddQueue(up); // "up" is pinged after "down" in each round: its ping marks the round done
-                    Dictionary<string, LocalQueueWriter> writers = UseLocalWriters(keepAlive);
-                    LocalQueueWriter downWriter = writers[down.GetPath(QueueType.Control)];
+                    FailingQueueWriter downWriter = UseFailingWriter(keepAlive, down);
                     downWriter.FailNext(1);
 
                     for (int round = 1; round <= 3; round++)
@@ -149,23 +144,19 @@ namespace Messaging.Tests
         }
 
         /// <summary>
-        /// Gives each partner of the keep-alive a <see cref="LocalQueueWriter"/> on its control queue path in place of
-        /// the QueueWriter that KeepAliveState made (it has no seam for it); returns them by path.
+        /// Gives a partner of the keep-alive a <see cref="FailingQueueWriter"/> on its control queue path in place of the
+        /// QueueWriter that KeepAliveState made (it has no seam for another writer).
         /// </summary>
-        private static Dictionary<string, LocalQueueWriter> UseLocalWriters(QueueKeepAlive keepAlive)
+        private static FailingQueueWriter UseFailingWriter(QueueKeepAlive keepAlive, QueueIdentity partner)
         {
             const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
             var states = (IDictionary)typeof(QueueKeepAlive).GetField("_keepaliveQueues", Private).GetValue(keepAlive);
+            var state = (KeepAliveState)states[partner.GetPath(QueueType.Control)];
             FieldInfo writerField = typeof(KeepAliveState).GetField("_writer", Private);
-            var writers = new Dictionary<string, LocalQueueWriter>();
-            foreach (KeepAliveState state in states.Values)
-            {
-                ((IDisposable)writerField.GetValue(state)).Dispose();
-                var writer = new LocalQueueWriter(state.Path);
-                writerField.SetValue(state, writer);
-                writers.Add(state.Path, writer);
-            }
-            return writers;
+            ((IDisposable)writerField.GetValue(state)).Dispose();
+            var writer = new FailingQueueWriter(state.Path);
+            writerField.SetValue(state, writer);
+            return writer;
         }
 
         /// <summary>

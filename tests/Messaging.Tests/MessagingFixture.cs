@@ -59,14 +59,11 @@ namespace Messaging.Tests
             return new QueueIdentity(prefix + Guid.NewGuid().ToString("N").Substring(0, 10), "localhost");
         }
 
-        /// <summary>Creates a queue with <see cref="MessageQueue.Create(string)"/> (MessageHelper's creation sets
-        /// permissions, which Mono lacks), so that MessageQueue.Exists knows it. Use a new identity per test: under
-        /// Mono the broker declares the queue only at its first send or read, and Purge before that fails.</summary>
+        /// <summary>Creates a queue through the library's provisioning (<see cref="MessageHelper.CreateLocalQueue(string)"/>).
+        /// Use a new identity per test: under Mono MessageQueue.Exists knows only the queues of its own process.</summary>
         public static MessageQueue CreateQueue(QueueIdentity identity, QueueType type)
         {
-            MessageQueue queue = MessageQueue.Create(identity.GetPath(type));
-            queue.Formatter = new BinaryMessageFormatter();
-            return queue;
+            return MessageHelper.CreateLocalQueue(identity.GetPath(type));
         }
 
         /// <summary>Opens a queue by its plain path for the test's own reads and writes.</summary>
@@ -78,7 +75,7 @@ namespace Messaging.Tests
         /// <summary>Puts a message body on a queue, as a <see cref="QueueWriter"/> would.</summary>
         public static void Put(QueueIdentity identity, QueueType type, MessageBody body)
         {
-            using (var writer = new LocalQueueWriter(identity.GetPath(type)))
+            using (var writer = new QueueWriter(identity.GetPath(type)))
                 writer.SendMessage(body);
         }
 
@@ -199,33 +196,18 @@ namespace Messaging.Tests
         }
     }
 
-    /// <summary>
-    /// A <see cref="QueueWriter"/> that sends through a <see cref="MessageQueue"/> opened on the plain queue path:
-    /// QueueWriter itself opens a "FORMATNAME:DIRECT=OS:" path, on which Mono's System.Messaging cannot send
-    /// (the seam is QueueWriter.SendMessageInternal). It can also fail its next sends, as when the queue is away.
-    /// </summary>
-    /// <remarks>
-    /// No test may let a plain QueueWriter (or any FORMATNAME path) send: under Mono that send closes the process's
-    /// one broker connection, and every later queue operation of the test process fails ("Connection close forced").
-    /// Code that news a QueueWriter itself and sends: RouterClient (use LocalRouterClient), QueueListener and
-    /// ClientQueueRegister without a writer, MessengerBase without SetMessageWriter, DataMessengerBase's throttle
-    /// message, ClientControlMessageProcessor's filter answer, KeepAliveState (QueueKeepAlive's 2-minute timer).
-    /// </remarks>
-    public class LocalQueueWriter : QueueWriter
+    /// <summary>A <see cref="QueueWriter"/> that can fail its next sends, as when the queue is away, and counts them.</summary>
+    public class FailingQueueWriter : QueueWriter
     {
         private int _failuresLeft;
-        private int _sent;
 
-        public LocalQueueWriter()
+        public FailingQueueWriter()
         {
         }
 
-        public LocalQueueWriter(string queuePath) : base(queuePath)
+        public FailingQueueWriter(string queuePath) : base(queuePath)
         {
         }
-
-        /// <summary>How many messages went out.</summary>
-        public int Sent => _sent;
 
         /// <summary>How many send attempts were made, failed ones included.</summary>
         public int Attempts { get; private set; }
@@ -245,10 +227,7 @@ namespace Messaging.Tests
             if (Interlocked.Decrement(ref _failuresLeft) >= 0)
                 throw MessagingFixture.QueueException(FailureCode);
             Interlocked.Exchange(ref _failuresLeft, 0);
-
-            using (var queue = new MessageQueue(QueuePath) { Formatter = new BinaryMessageFormatter() })
-                queue.Send(message);
-            Interlocked.Increment(ref _sent);
+            base.SendMessageInternal(message);
         }
     }
 

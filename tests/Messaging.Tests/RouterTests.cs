@@ -8,33 +8,6 @@ using Xunit;
 
 namespace Messaging.Tests
 {
-    /// <summary>A router client whose writers send through <see cref="LocalQueueWriter"/> (seam: ConfigureMessageWriters).</summary>
-    public sealed class LocalRouterClient : RouterClient
-    {
-        public LocalRouterClient(QueueIdentity client) : base(client)
-        {
-        }
-
-        protected override void ConfigureMessageWriters()
-        {
-            DataQueue = new LocalQueueWriter(Identity.GetPath(QueueType.Data));
-            ControlQueue = new LocalQueueWriter(Identity.GetPath(QueueType.Control));
-        }
-    }
-
-    /// <summary>
-    /// A <see cref="Router"/> whose routing table holds <see cref="LocalRouterClient"/>s (seam: CreateRouterClient), so
-    /// that its forwarding reaches the clients' queues under Mono.
-    /// </summary>
-    public sealed class LocalRouter : Router
-    {
-        public LocalRouter(QueueIdentity routerIdentity) : base(routerIdentity)
-        {
-        }
-
-        protected override RouterClient CreateRouterClient(QueueIdentity clientIdentity) => new LocalRouterClient(clientIdentity);
-    }
-
     public class RouterTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
@@ -56,7 +29,7 @@ namespace Messaging.Tests
 
         private static ClientQueueRegister Register(QueueIdentity router, QueueIdentity client)
         {
-            var register = new ClientQueueRegister(router, client, new LocalQueueWriter());
+            var register = new ClientQueueRegister(router, client);
             register.Register();
             Assert.True(register.Registered);
             return register;
@@ -109,7 +82,7 @@ namespace Messaging.Tests
             CreateQueues(routerId, inserts, deletes, all);
             try
             {
-                using (var router = new LocalRouter(routerId))
+                using (var router = new Router(routerId))
                 {
                     router.Start();
                     Register(routerId, inserts).Dispose();
@@ -147,7 +120,7 @@ namespace Messaging.Tests
             CreateQueues(routerId, stays, leaves);
             try
             {
-                using (var router = new LocalRouter(routerId))
+                using (var router = new Router(routerId))
                 {
                     router.Start();
                     using (ClientQueueRegister leaving = Register(routerId, leaves))
@@ -170,7 +143,7 @@ namespace Messaging.Tests
                 Assert.Equal(2, FilterRequests(routerId, leaves));
 
                 // a new router for the same queues reloads it: it asks the client that stayed for its filter, and routes to it
-                using (var router = new LocalRouter(new QueueIdentity(routerId)))
+                using (var router = new Router(new QueueIdentity(routerId)))
                 {
                     router.Start();
                     Assert.Equal(1, FilterRequests(routerId, stays));

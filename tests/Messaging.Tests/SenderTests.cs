@@ -11,14 +11,9 @@ namespace Messaging.Tests
 {
     public sealed class TestDataMessenger : DataMessengerBase
     {
-        /// <summary>A data messenger to the router that sends through a <see cref="LocalQueueWriter"/> (seam: SetMessageWriter).</summary>
         public TestDataMessenger(QueueIdentity router) : base(router)
         {
-            Writer = new LocalQueueWriter(Settings.GetQueuePath());
-            SetMessageWriter(Writer);
         }
-
-        public LocalQueueWriter Writer { get; }
 
         public bool Send(MessageBody body) => SendMessage(body);
     }
@@ -27,7 +22,6 @@ namespace Messaging.Tests
     {
         public TestControlMessenger(QueueIdentity router) : base(router)
         {
-            SetMessageWriter(new LocalQueueWriter(Settings.GetQueuePath()));
         }
 
         public bool Send(MessageBody body) => SendMessage(body);
@@ -117,8 +111,9 @@ namespace Messaging.Tests
             {
                 using (var messenger = new TestDataMessenger(router))
                 {
-                    messenger.Writer.FailureCode = MessageQueueErrorCode.InsufficientResources;
-                    messenger.Writer.FailNext(1);
+                    var writer = new FailingQueueWriter(messenger.Settings.GetQueuePath()) { FailureCode = MessageQueueErrorCode.InsufficientResources };
+                    writer.FailNext(1);
+                    messenger.SetMessageWriter(writer);
                     Assert.False(messenger.Send(new DataMessage(router, OperationType.Insert)));
                     Assert.False(messenger.Send(null));
                     Assert.True(messenger.Send(new DataMessage(router, OperationType.Insert)));
@@ -144,9 +139,6 @@ namespace Messaging.Tests
             {
                 using (var messenger = new TestDataMessenger(router))
                 {
-                    // its own throttle message goes out through a QueueWriter, whose send would break the test process's
-                    // broker connection under Mono (see SenderTests.ThrottleControlMessageReachesTheRoutersClients)
-                    messenger.SendThrottleControlMessage = false;
                     var throttle = new LevelThrottle(router);
                     throttle.ThrottleStateChanged += (s, e) => changes++;
                     messenger.Throttle = throttle;
@@ -213,17 +205,19 @@ namespace Messaging.Tests
             var throttleStates = new ConcurrentQueue<bool>();
             try
             {
-                using (var router = new LocalRouter(routerId))
-                using (var listener = new QueueListener(client, routerId, null, new LocalQueueWriter()))
+                using (var router = new Router(routerId))
+                using (var listener = new QueueListener(client, routerId))
+                using (var messenger = new TestDataMessenger(routerId))
                 {
                     router.Start();
                     listener.InitializeClient(m => { }, m => throttleStates.Enqueue(((ThrottleControlMessage)m).ThrottleActive)).Listen();
                     Assert.True(MessagingFixture.WaitUntil(() => new Registrar(routerId).GetRegisteredClientIdentities().Contains(client), Wait));
 
-                    // what DataMessengerBase.OnThrottleStateChanged sends to the router when the throttle turns on, then off
-                    // (it sends through a QueueWriter of its own, which cannot send under Mono)
-                    MessagingFixture.Put(routerId, QueueType.Control, new ThrottleControlMessage(routerId, true));
-                    MessagingFixture.Put(routerId, QueueType.Control, new ThrottleControlMessage(routerId, false));
+                    // the messenger tells the router when its throttle turns on, then off
+                    var throttle = new LevelThrottle(routerId);
+                    messenger.Throttle = throttle;
+                    throttle.Check(100);
+                    throttle.Check(50);
 
                     Assert.True(MessagingFixture.WaitUntil(() => throttleStates.Count == 2, Wait));
                     Assert.Equal(new[] { true, false }, throttleStates);
@@ -258,7 +252,6 @@ namespace Messaging.Tests
                 {
                     Assert.True(data.Inhibit);
                     Assert.False(data.Send(new DataMessage(router, OperationType.Insert)));
-                    Assert.Equal(0, data.Writer.Attempts);
                     Assert.True(control.Send(new ControlMessage(router, router, ControlAction.None)));
                 }
                 Assert.Null(MessagingFixture.Take(router, QueueType.Data, TimeSpan.FromMilliseconds(300)));

@@ -18,11 +18,6 @@ namespace Messaging.Tests
     /// </summary>
     /// <remarks>
     /// These tests set RouterHost and replace Console.In/Out, which the whole process shares, so they run apart.
-    /// The service's PreListen (a hook the base calls before it initializes the listener) swaps the listener for one
-    /// whose register writer is a <see cref="LocalQueueWriter"/> (QueueListener's constructor seam for an
-    /// IMessageWriter; its own QueueWriter sends through "FORMATNAME:DIRECT=OS:", which Mono cannot) and the router
-    /// monitor for one over a plain-path queue that is not started (the base's pings, every 2 minutes, would go out
-    /// through such a QueueWriter too).
     /// </remarks>
     [Collection(SharedSettingsCollection.Name)]
     public class ServiceBaseTests
@@ -183,21 +178,6 @@ namespace Messaging.Tests
             protected override void PreQueueSetup()
             {
                 Started = true;
-            }
-
-            protected override void PreListen()
-            {
-                QueueListener made = Listener;
-                var router = new QueueIdentity(Setup.RouterIdentity, Setup.QueueHost);
-                Listener = new QueueListener(made.Identity, router, null, new LocalQueueWriter())
-                {
-                    RegisterOnListen = made.RegisterOnListen,
-                    UnregisterOnShutdown = made.UnregisterOnShutdown
-                };
-                made.Dispose();
-
-                RouterMonitor.Dispose();
-                RouterMonitor = new QueueKeepAlive(new MessageQueue(made.Identity.GetPath(QueueType.Control)));
             }
 
             protected override void ProcessDataMessage(DataMessage message)

@@ -240,7 +240,8 @@ namespace ValreNex.Messaging
         /// <returns>MessageQueue reference open and ready for use.</returns>
         public static MessageQueue OpenQueue(string queuePath)
         {
-            string qn = BuildFormatNamePath(queuePath);
+            // Off Windows (Mono's System.Messaging) a format name path cannot be sent to: the plain path is opened.
+            string qn = Environment.OSVersion.Platform == PlatformID.Unix ? queuePath : BuildFormatNamePath(queuePath);
 
             try
             {
@@ -288,9 +289,14 @@ namespace ValreNex.Messaging
                 step = "create queue";
                 MessageQueue queue = MessageQueue.Create(queuePath);
 
-                step = "set permissions";
-                string groupName = GetLocalizedAdministratorsGroupName();
-                queue.SetPermissions(groupName, MessageQueueAccessRights.FullControl);
+                // Off Windows (Mono's System.Messaging) queues have no permissions or labels to set.
+                bool windows = Environment.OSVersion.Platform != PlatformID.Unix;
+                if (windows)
+                {
+                    step = "set permissions";
+                    string groupName = GetLocalizedAdministratorsGroupName();
+                    queue.SetPermissions(groupName, MessageQueueAccessRights.FullControl);
+                }
 
                 step = "set encryption";
                 queue.EncryptionRequired = EncryptionRequired.Optional;
@@ -304,7 +310,7 @@ namespace ValreNex.Messaging
                     queue.MaximumQueueSize = queueQuotaKilobytes;
                 }
 
-                if (!string.IsNullOrEmpty(queueLabel))
+                if (windows && !string.IsNullOrEmpty(queueLabel))
                 {
                     step = "set label";
                     queue.Label = queueLabel;

@@ -22,6 +22,14 @@ namespace DraveDex.Cloud.Agent.Pme.DataUtility
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "System.Console.WriteLine(System.String)")]
         private static int Main(string[] args)
         {
+            // A process that opened a message queue ends with Environment.Exit (Mono's queue client keeps threads up).
+            int result = Run(args);
+            Environment.Exit(result);
+            return result;
+        }
+
+        private static int Run(string[] args)
+        {
             Logger.Initialize(LogTarget, "Utility", Logger.LoggingMode.Diagnostic | Logger.LoggingMode.Console, LogCategory.CloudAgent);
             Logger.SetThreshold(LogPriority.Warning);
             // Allow the PME bridge to also share the console logging, etc.

@@ -203,16 +203,11 @@ namespace ValreNex.Messaging
 
         private void InitializeRoutingTable(IEnumerable<QueueIdentity> clientIdentities)
         {
-            IEnumerable<RouterClient> clients = clientIdentities.Select(CreateRouterClient);
+            IEnumerable<RouterClient> clients = clientIdentities.Select(id => new RouterClient(id));
             _routerCore.SetClients(clients);
 
             Logger.WriteDiagnostic(LogTarget, $"Finished setting up {_routerCore.ClientCount} clients.");
         }
-
-        /// <summary>
-        /// Creates the routing table entry of a client - to support other message writers (<see cref="RouterClient.ConfigureMessageWriters"/>) in unit tests.
-        /// </summary>
-        protected virtual RouterClient CreateRouterClient(QueueIdentity clientIdentity) => new RouterClient(clientIdentity);
 
         private void SetupKeepalives()
         {
