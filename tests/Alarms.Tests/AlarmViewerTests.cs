@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
+using Applications.Web.AlarmViewer;
 using Applications.Web.Models;
 using Applications.Web.Mvc.Filters;
+using Framework.Common.ClientServices;
 using Framework.Common.Factory;
 using Framework.Common.Factory.Test;
 using Framework.Interfaces.Configuration;
@@ -163,6 +166,20 @@ namespace Alarms.Tests
             new ViewerRequest("DELETE", "view/delete?ids=my-view");
             Assert.Empty(List(new ViewerRequest("GET", "view/all")));
             Assert.Equal(404, new ViewerRequest("GET", "view/my-view").StatusCode);
+        }
+
+        [Fact]
+        public void SavedAlarmViews_StillAnswer_WhenTheServiceInventoryIsReloadedAfterItsMinute()
+        {
+            MvcApplication.RegisterServiceInventory(AppDomain.CurrentDomain.BaseDirectory);
+            // what each new service factory finds once the inventory is a minute old: it reloads it
+            typeof(ServiceInventoryLoader).GetField("_lastInventoryUpdateTicks", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, DateTime.UtcNow.AddMinutes(-2).Ticks);
+
+            var all = new ViewerRequest("GET", "view/all");
+            Assert.Equal(200, all.StatusCode);
+            Assert.Empty(List(all));
+            Assert.True(ServiceInventoryLoader.InventoryAge < TimeSpan.FromMinutes(1));
         }
 
         [Fact]
