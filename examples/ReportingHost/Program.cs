@@ -55,7 +55,8 @@ namespace ReportingHost
                 foreach (var argument in args.Skip(1))
                 {
                     int equals = argument.IndexOf('=');
-                    arguments.Add(new ArgumentEnvelope(equals < 0 ? argument : argument.Substring(0, equals), equals < 0 ? string.Empty : argument.Substring(equals + 1)));
+                    string value = equals < 0 ? string.Empty : argument.Substring(equals + 1);
+                    arguments.Add(new ArgumentEnvelope(equals < 0 ? argument : argument.Substring(0, equals), value, ArgumentTypeName(value)));
                 }
 
                 view.Message += (sender, message) => Console.WriteLine("Message: " + message);
@@ -78,6 +79,18 @@ namespace ReportingHost
 
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// The name of the argument's type, as the platform hands it with the argument: the type an XML value was
+        /// serialized from (its root element), String for plain text; JSON names no type.
+        /// </summary>
+        private static string ArgumentTypeName(string value)
+        {
+            string text = value.Trim();
+            if (text.StartsWith("<", StringComparison.Ordinal))
+                return System.Xml.Linq.XElement.Parse(text).Name.LocalName;
+            return text.StartsWith("{", StringComparison.Ordinal) || text.StartsWith("[", StringComparison.Ordinal) ? null : "String";
         }
     }
 }

@@ -99,5 +99,16 @@ namespace Reporting.Tests
                     "R1 Title _ North building"),
                 result.Rows("aReportID", "aName", "aProperty", "aValue"));
         }
+
+        [Fact]
+        public void StoredProcedure_SavesADateRangeGivenInJson_AsOneGivenInXml()
+        {
+            string json = $"{{\"StartDateTicks\":{new DateTime(2026, 1, 12).Ticks},\"EndDateTicks\":{new DateTime(2026, 1, 13, 6, 30, 0).Ticks},\"SelectedTimeZone\":\"Custom\",\"CustomTimeZoneName\":\"Eastern Standard Time\"}}";
+
+            var result = Run(new StoredProcedureViewProvider(), ("ProcedureName", "spRVW_SprocViewProvider_Argument"), ("ReportId", "R1"), ("DateRange", json));
+
+            Assert.Equal("R1 DateRange StartDate 2026-01-12 00:00:00|R1 DateRange EndDate 2026-01-13 06:30:00|R1 DateRange TimeZone Eastern Standard Time",
+                result.Rows("aReportID", "aName", "aProperty", "aValue"));
+        }
     }
 }

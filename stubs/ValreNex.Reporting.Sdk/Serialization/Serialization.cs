@@ -1,6 +1,7 @@
 // Stand-in for the maker's serialization library (ValreNex.Serialization) as the reporting platform uses it: argument
 // objects serialized to text by their type. The view serializer writes XML (XmlSerializer) and reads XML or JSON
-// (Newtonsoft.Json; text not starting with '<'); a text argument may also be given as the plain text.
+// (Newtonsoft.Json; text not starting with '<'), each refusing members the type does not have, as a typed
+// deserializer does; a text argument may also be given as the plain text.
 using System;
 using System.IO;
 using System.Xml;
@@ -64,7 +65,7 @@ namespace ValreNex.Serialization
                 {
                     return (T)(object)text;
                 }
-                var value = JsonConvert.DeserializeObject<T>(trimmed);
+                var value = JsonConvert.DeserializeObject<T>(trimmed, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error });
                 if (value == null && default(T) == null) throw new JsonSerializationException("The text holds no value.");
                 return value;
             }
