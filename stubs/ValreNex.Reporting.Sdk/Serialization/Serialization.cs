@@ -1,7 +1,7 @@
 // Stand-in for the maker's serialization library (ValreNex.Serialization) as the reporting platform uses it: argument
 // objects serialized to text by their type. The view serializer writes XML (XmlSerializer) and reads XML or JSON
-// (Newtonsoft.Json; text not starting with '<'), each refusing members the type does not have, as a typed
-// deserializer does; a text argument may also be given as the plain text.
+// (Newtonsoft.Json, for text not starting with '<', refusing members the type does not have, as a typed deserializer
+// does); a text argument may also be given as the plain text.
 using System;
 using System.IO;
 using System.Xml;
