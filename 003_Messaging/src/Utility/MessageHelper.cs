@@ -26,6 +26,9 @@ namespace ValreNex.Messaging
 
         private const string MSMQ_FORMAT_NAME_PREFIX = @"DIRECT=OS:";
 
+        // Off Windows (Mono's System.Messaging) format name paths cannot be sent to, and queues have no permissions or labels.
+        private static readonly bool IsWindowsMessageQueuing = Environment.OSVersion.Platform != PlatformID.Unix;
+
         private const int MQ_OK = 0;
         private const int MQ_ERROR = unchecked((int)0xC00E0001);
         private const int MQ_ERROR_QUEUE_NOT_ACTIVE = unchecked((int)0xC00E0004);
@@ -240,8 +243,7 @@ namespace ValreNex.Messaging
         /// <returns>MessageQueue reference open and ready for use.</returns>
         public static MessageQueue OpenQueue(string queuePath)
         {
-            // Off Windows (Mono's System.Messaging) a format name path cannot be sent to: the plain path is opened.
-            string qn = Environment.OSVersion.Platform == PlatformID.Unix ? queuePath : BuildFormatNamePath(queuePath);
+            string qn = IsWindowsMessageQueuing ? BuildFormatNamePath(queuePath) : queuePath;
 
             try
             {
@@ -289,9 +291,7 @@ namespace ValreNex.Messaging
                 step = "create queue";
                 MessageQueue queue = MessageQueue.Create(queuePath);
 
-                // Off Windows (Mono's System.Messaging) queues have no permissions or labels to set.
-                bool windows = Environment.OSVersion.Platform != PlatformID.Unix;
-                if (windows)
+                if (IsWindowsMessageQueuing)
                 {
                     step = "set permissions";
                     string groupName = GetLocalizedAdministratorsGroupName();
@@ -310,7 +310,7 @@ namespace ValreNex.Messaging
                     queue.MaximumQueueSize = queueQuotaKilobytes;
                 }
 
-                if (windows && !string.IsNullOrEmpty(queueLabel))
+                if (IsWindowsMessageQueuing && !string.IsNullOrEmpty(queueLabel))
                 {
                     step = "set label";
                     queue.Label = queueLabel;
