@@ -307,7 +307,8 @@ namespace CloudAgent.Tests
         public void LostConnection_ReportedByTheHeartbeat_IsReconnectedByTheRecoveryManager()
         {
             // Messages were sent, but the last confirmation is two hours old: the connection is lost.
-            var sender = new RecordingSender { MessagesSent = 10, MessagesConfirmed = 10, LastConfirmTime = DateTime.UtcNow.AddHours(-2) };
+            // The first beat runs at once: it reads the counts only after the handler is attached.
+            var sender = new RecordingSender { MessagesSent = 10, MessagesConfirmed = 10, LastConfirmTime = DateTime.UtcNow.AddHours(-2), CountsHeld = new ManualResetEventSlim() };
             var calls = new List<string>();
             var reopened = new ManualResetEventSlim();
             DspConnectionHeartbeat next = null;
@@ -329,6 +330,7 @@ namespace CloudAgent.Tests
             using (var heartbeat = new DspConnectionHeartbeat(sender))
             {
                 heartbeat.ConnectionFailed += (s, e) => recovery.RecoverConnection();
+                sender.CountsHeld.Set();
                 Assert.True(reopened.Wait(TimeSpan.FromSeconds(10)), "reconnected");
                 Assert.False(heartbeat.ConnectionAlive);
             }
@@ -547,7 +549,13 @@ namespace CloudAgent.Tests
 
             public DateTime LastSendTime { get; set; }
             public DateTime LastConfirmTime { get; set; }
-            public long MessagesSent { get; set; }
+            public ManualResetEventSlim CountsHeld { get; set; }
+            private long _messagesSent;
+            public long MessagesSent
+            {
+                get { CountsHeld?.Wait(); return _messagesSent; }
+                set { _messagesSent = value; }
+            }
             public long MessagesConfirmed { get; set; }
         }
     }
