@@ -4,7 +4,8 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using Cloud.Agent.Pme.Manager;
@@ -85,7 +86,7 @@ namespace CloudAgent.Tests
     public sealed class DisplayFactAttribute : FactAttribute
     {
         private const string Xvfb = "/usr/bin/Xvfb";
-        private static readonly Lazy<bool> HasDisplay = new Lazy<bool>(EnsureDisplay);
+        private static readonly Lazy<string> StartFailure = new Lazy<string>(EnsureDisplay);
 
         public DisplayFactAttribute()
         {
@@ -97,22 +98,34 @@ namespace CloudAgent.Tests
         /// <summary>Called by the test before its first control: starts Xvfb when DISPLAY is not set.</summary>
         public static void Ensure()
         {
-            Assert.True(HasDisplay.Value, "Xvfb did not start.");
+            Assert.True(StartFailure.Value == null, StartFailure.Value);
         }
 
-        private static bool EnsureDisplay()
+        /// <summary>
+        /// Xvfb picks a free display itself and writes its number to standard output once it accepts connections
+        /// (-displayfd 1). Answers null when there is a display, else what Xvfb printed.
+        /// </summary>
+        private static string EnsureDisplay()
         {
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                return true;
-            int number = Enumerable.Range(90, 100).First(n => !File.Exists("/tmp/.X" + n + "-lock"));
-            Process server = Process.Start(new ProcessStartInfo(Xvfb, ":" + number + " -nolisten tcp") { UseShellExecute = false });
+                return null;
+            var printed = new StringBuilder();
+            Process server = Process.Start(new ProcessStartInfo(Xvfb, "-displayfd 1 -nolisten tcp")
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            server.ErrorDataReceived += (s, e) => printed.AppendLine(e.Data);
+            server.BeginErrorReadLine();
             EventHandler stop = (s, e) => { try { server.Kill(); } catch (InvalidOperationException) { } };
             AppDomain.CurrentDomain.DomainUnload += stop;
             AppDomain.CurrentDomain.ProcessExit += stop;
-            for (int wait = 0; wait < 100 && !File.Exists("/tmp/.X11-unix/X" + number); ++wait)
-                Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + number);
-            return File.Exists("/tmp/.X11-unix/X" + number);
+            Task<string> display = server.StandardOutput.ReadLineAsync();
+            if (display.Wait(TimeSpan.FromSeconds(30)) && int.TryParse(display.Result, out int number))
+            {
+                Environment.SetEnvironmentVariable("DISPLAY", ":" + number);
+                return null;
+            }
+            stop(null, EventArgs.Empty);
+            server.WaitForExit(); // and for the end of what it printed
+            return "Xvfb gave no display (exit code " + server.ExitCode + "); it printed:\n" + printed;
         }
     }
 }
