@@ -68,11 +68,10 @@ namespace Framework.Common.Calculation.Requests
                 var numberFormat = CultureInfo.InvariantCulture.NumberFormat;
                 var numberStyle = NumberStyles.Float;
                 dataColumnWeight = dataColumnWeight.Replace(numberFormat.NumberGroupSeparator, numberFormat.NumberDecimalSeparator);
-                if (!Decimal.TryParse(dataColumnWeight, numberStyle, CultureInfo.InvariantCulture, out weight))
+                if (Decimal.TryParse(dataColumnWeight, numberStyle, CultureInfo.InvariantCulture, out weight))
                 {
-                    weight = Decimal.One;
+                    dataColumnWeight = weight.ToString(CultureInfo.InvariantCulture);
                 }
-                dataColumnWeight = weight.ToString(CultureInfo.InvariantCulture);
             }
             _dataColumnNamesWeights.Add(new Tuple<string, string>(dataColumnName, dataColumnWeight));
         }
