@@ -19,7 +19,9 @@ namespace Framework.Common.ServiceModel
 
         private readonly HostedService _hostedService;
 
-        private readonly IServiceBinding _serviceBinding;
+        private IServiceBinding _serviceBinding;
+
+        private bool _useAuthentication = true;
 
         #endregion
 
@@ -28,7 +30,19 @@ namespace Framework.Common.ServiceModel
         /// <summary>
         /// Gets a value indicating whether the service endpoint requires Windows authentication.
         /// </summary>
-        public bool UseAuthentication { get; set; } = true;
+        public bool UseAuthentication
+        {
+            get
+            {
+                return _useAuthentication;
+            }
+
+            set
+            {
+                _useAuthentication = value;
+                _serviceBinding = GetServiceBinding();
+            }
+        }
 
         #endregion
 
