@@ -125,6 +125,8 @@ namespace Framework.Common.Exceptions
             FaultException handledException = null;
             if (HandlerMap.TryGetValue(exception.GetType(), out handler))
                 handledException = handler(string.Empty, exception);
+            else
+                return true;
 
             return handledException != null &&
                 handledException is FaultException<SystemFault> ? true : false;
