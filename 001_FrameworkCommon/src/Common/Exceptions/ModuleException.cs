@@ -8,7 +8,7 @@ namespace Framework.Common.Exceptions
     {
         private const string EXCEPTION_IDENTIFIER_KEY = "ExceptionIdentifier";
 
-        private readonly Guid _errorIdentifier;
+        private readonly Guid _errorIdentifier = Guid.NewGuid();
         public string ErrorIdentifier
         {
             get { return _errorIdentifier.ToString(); }
