@@ -11,7 +11,7 @@ namespace Framework.Common.Exceptions
 
         public ModuleException Wrap(Exception inner, string format, params object[] arg)
         {
-            return (new ModuleException(string.Format(format, arg), inner));
+            return (inner is ModuleException ? new ModuleException(string.Format(format, arg), (ModuleException)inner) : new ModuleException(string.Format(format, arg), inner));
         }
     }
 }
