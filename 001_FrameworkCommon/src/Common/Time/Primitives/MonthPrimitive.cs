@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 
 namespace Framework.Common.Time.Primitives
 {
@@ -29,9 +30,9 @@ namespace Framework.Common.Time.Primitives
         {
           // Create the dimension instances. One per month.
           var monthNames = DateTimeFormatInfo.InvariantInfo.MonthNames;
-          _instances = new DimensionInstance[monthNames.Length];
+          _instances = new DimensionInstance[monthNames.Length - 1];
           var i = 0;
-          foreach (var month in monthNames)
+          foreach (var month in monthNames.Take(_instances.Length))
           {
             _instances[i] = new DimensionInstance(month, i);
             i++;
