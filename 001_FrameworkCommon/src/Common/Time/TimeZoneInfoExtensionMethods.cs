@@ -490,7 +490,7 @@ namespace Framework.Common.Time
 
     private static DateTime GetFloatingDateRuleDate(TimeZoneInfo.TransitionTime transitionTime, int year)
     {
-      var calendar = System.Globalization.CultureInfo.CurrentCulture.Calendar;
+      var calendar = System.Globalization.CultureInfo.InvariantCulture.Calendar;
 
       int daysInMonth = calendar.GetDaysInMonth(year, transitionTime.Month);
       var day0OfWeekInMonth = calendar.GetDayOfWeek(new DateTime(year, transitionTime.Month, 1));
