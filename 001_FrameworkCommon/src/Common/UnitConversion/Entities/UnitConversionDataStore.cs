@@ -47,7 +47,7 @@ namespace Framework.Common.UnitConversion.Entities
             }
 
             if (unit.UnitId == 0)
-                unit.UnitId = _units.Max(p => p.UnitId) + 1;
+                unit.UnitId = (_units.Max(p => (int?)p.UnitId) ?? 0) + 1;
 
             _units.AddObject(unit);
             return unit;
