@@ -29,7 +29,7 @@ namespace Framework.Common.Time.GroupingClasses
 
         protected override string DetermineBinName(DateTimeOffset dateTimeOffset)
         {
-            return GetWeekNumber(dateTimeOffset.LocalDateTime, CultureInfo.DateTimeFormat.CalendarWeekRule,
+            return GetWeekNumber(dateTimeOffset.DateTime, CultureInfo.DateTimeFormat.CalendarWeekRule,
                                  CultureInfo.DateTimeFormat.FirstDayOfWeek).ToString(CultureInfo);
         }
 
