@@ -97,7 +97,7 @@ namespace Framework.Common.DataAccess
 			if (!record.IsDBNull(index))
 			{
 				// Extract the value from the record
-				fieldValue = (T)Convert.ChangeType(record[index], typeof(T));
+				fieldValue = (T)Convert.ChangeType(record[index], Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
 			}
 
 			// Return the result
