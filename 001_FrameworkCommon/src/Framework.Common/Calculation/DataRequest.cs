@@ -472,6 +472,12 @@ namespace Framework.Common.Calculation
             {
                 if (ResultTable.Rows[i][columnAtIndex] != DBNull.Value)
                 {
+                    if (matchRow[columnAtIndex] == DBNull.Value)
+                    {
+                        matchRow = ResultTable.Rows[i];
+                        resultIndex = i;
+                    }
+
                     var currentItemValue = Convert.ToDouble(ResultTable.Rows[i][columnAtIndex]);
                     var matchItemValue = Convert.ToDouble(matchRow[columnAtIndex]);
 
