@@ -40,7 +40,7 @@ namespace Framework.Common.Calculation.HyperCubePipeline
 
             string[] keyColumns = string.IsNullOrWhiteSpace(groupBy) ? new string[0] : groupBy.Split(',').Select(c => c.Trim()).ToArray();
             DataRow[] rows = string.IsNullOrEmpty(rowFilter) ? sourceTable.Select() : sourceTable.Select(rowFilter);
-            var groups = rows.GroupBy(r => string.Join("\u0001", keyColumns.Select(c => Convert.ToString(r[c], CultureInfo.InvariantCulture))));
+            var groups = rows.GroupBy(r => keyColumns.Select(c => r[c]).ToArray(), new KeyEqualityComparer());
             if (orderByGroup)
             {
                 groups = groups.OrderBy(g => keyColumns.Select(c => g.First()[c]).ToArray(), new KeyComparer());
@@ -118,6 +118,19 @@ namespace Framework.Common.Calculation.HyperCubePipeline
             public Type ResultType { get; private set; }
 
             public Func<List<DataRow>, object> Aggregate { get; private set; }
+        }
+
+        private sealed class KeyEqualityComparer : IEqualityComparer<object[]>
+        {
+            public bool Equals(object[] x, object[] y)
+            {
+                return x.SequenceEqual(y);
+            }
+
+            public int GetHashCode(object[] key)
+            {
+                return key.Aggregate(17, (h, v) => unchecked(h * 31 + (v == null ? 0 : v.GetHashCode())));
+            }
         }
 
         private sealed class KeyComparer : IComparer<object[]>
