@@ -47,7 +47,7 @@ namespace Framework.Common.ClientServices
         private IEnumerable<TService> FindHostedServices<TService>()
             where TService : class
         {
-            List<TService> list = null;
+            List<TService> list = new List<TService>();
             var services = ObjectFactory.Resolve<IServiceLocator>().FindAll(typeof(TService));
             if (services != null)
             {
