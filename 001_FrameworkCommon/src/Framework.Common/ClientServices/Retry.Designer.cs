@@ -270,6 +270,7 @@ namespace Framework.Common.ClientServices
             if (action == null) throw new ArgumentNullException("action");
             
             bool continueRetry = false;
+            CurrentRetryAttempt = 0;
             ActionDescription = action.Target != null ? action.Target.ToString() : action.Method.ToString();
 
             do
