@@ -65,7 +65,7 @@ namespace Framework.Common.ManagedExtensibilityFramework
 					{
 						if (predicate(currentExport.Metadata))
 						{
-							exports.Add((T)definition.CreatePart().GetExportedValue(currentExport));
+							exports.AddRange(container.GetExports(new ImportDefinition(ed => ed == currentExport, currentExport.ContractName, ImportCardinality.ZeroOrMore, false, false)).Select(export => (T)export.Value));
 						}
 					}
 				}
