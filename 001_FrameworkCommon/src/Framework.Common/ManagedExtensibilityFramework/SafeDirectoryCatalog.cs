@@ -49,7 +49,7 @@ namespace Framework.Common.ManagedExtensibilityFramework
 		[SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope")]
 		private void ComposeLoadableAssembliesCatalog()
 		{
-			using (DirectoryCatalog subCatalog = new DirectoryCatalog(AssemblyConfiguration.GetAssemblyLocatedPath(".")))
+			using (DirectoryCatalog subCatalog = new DirectoryCatalog(AssemblyConfiguration.GetAssemblyLocatedPath(Path)))
 			{
 				Dictionary<string, Exception> collectedExceptions = new Dictionary<string, Exception>();
 
