@@ -67,7 +67,7 @@ namespace Framework.Common.Calculation
 
             if ( allPossibleRequestFieldNames.Length <= 0 ) return new RequestColumnCollection();
 
-            string fieldRegex = allPossibleRequestFieldNames.Remove( allPossibleRequestFieldNames.Length - 1, 1 ).ToString();
+            string fieldRegex = @"(?<!\w)(?:" + allPossibleRequestFieldNames.Remove( allPossibleRequestFieldNames.Length - 1, 1 ).ToString() + @")(?!\w)";
 
 
             foreach ( var column in GetCalculatedRequests() )
