@@ -441,7 +441,7 @@ namespace Framework.Common.Calculation
                     {
                         int processedRowIndex = processedRowIndices[ resultSetIdx ];
 
-                        while ( processedRowIndex > 0 && rollbackToTimestamp < Convert.ToDateTime( currentResultTable.Rows[ processedRowIndex ][ TIMESTAMP_COLUMN_INDEX ] ) )
+                        while ( processedRowIndex > 0 && ( processedRowIndex >= currentResultTable.Rows.Count || rollbackToTimestamp < Convert.ToDateTime( currentResultTable.Rows[ processedRowIndex ][ TIMESTAMP_COLUMN_INDEX ] ) ) )
                         {
                             processedRowIndex--;
                         }
