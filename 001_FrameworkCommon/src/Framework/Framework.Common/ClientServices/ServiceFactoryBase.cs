@@ -106,6 +106,7 @@ namespace Framework.Common.ClientServices
                 if (channel != null)
                 {
                     if (channel.State != CommunicationState.Faulted) channel.Close();
+                    else channel.Abort();
                     channel.Dispose();
                 }
             }
