@@ -524,7 +524,7 @@ namespace Framework.Common.Security
 					{
 						if (!WindowsAuthenticationUtilities.TryParseUserName(u, out string domainName, out string netbiosSamAccountName))
 						{
-							return null;
+							continue;
 						}
 
 						var userIdentity = new UserIdentity(new PmeIdentity(
