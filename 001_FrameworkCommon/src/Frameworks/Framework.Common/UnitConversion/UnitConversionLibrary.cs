@@ -173,6 +173,12 @@ namespace Framework.Common.UnitConversion
                             (double) unitConversionEntry.Multiplier,
                             (double) unitConversionEntry.Offset);
                     }
+                    else
+                    {
+                        nextFunction = new LinearConversion(
+                            (double) unitConversionEntry.Multiplier,
+                            0.0);
+                    }
                 }
             }
             return nextFunction;
