@@ -66,8 +66,8 @@ namespace Framework.Common.Web
                 fileStream.Seek(0, SeekOrigin.Begin);
 
                 // check the first N bytes - image cannot be < N bytes and should not contain invalid characters
-                byte[] imageBytes = new byte[DEFAULT_IMAGE_MINIMUM_BYTES];
-                if (fileStream.Read(imageBytes, 0, DEFAULT_IMAGE_MINIMUM_BYTES) < DEFAULT_IMAGE_MINIMUM_BYTES)
+                byte[] imageBytes = new byte[MinimumImageSize];
+                if (fileStream.Read(imageBytes, 0, MinimumImageSize) < MinimumImageSize)
                 {
                     throw new ArgumentException("File size is too small to be a valid image.");
                 }
