@@ -297,7 +297,7 @@ namespace Framework.Common.Time
                 return null;
             }
 
-            string[] expressions = Regex.Split(expressionString, "(AND|OR)");
+            string[] expressions = Regex.Split(expressionString, "(AND|OR|(?<=\\})(?i:and|or)(?=\\{))");
             var invertedExpressions = new Stack<object>();
             for (int i = expressions.Length - 1; i >= 0; i--)
             {
@@ -307,7 +307,7 @@ namespace Framework.Common.Time
             while (invertedExpressions.Count > 1)
             {
                 Expression left = BuildOperationExpression(invertedExpressions.Pop(), innerExpressions);
-                string op = (string)invertedExpressions.Pop();
+                string op = ((string)invertedExpressions.Pop()).ToUpperInvariant();
                 Expression right = BuildOperationExpression(invertedExpressions.Pop(), innerExpressions);
 
                 Expression operationStatement = BuildOperationStatement(left, right, op);
