@@ -53,13 +53,13 @@ namespace Framework.Common.Security
             lock (_lockPrivilegesLock)
             {
                 LoadPrivileges();
+
+                IEnumerable<String> privileges = GetAllPrivileges(userRoles, _rolePrivilege);
+                IEnumerable<String> exclusions = GetAllPrivileges(userRoles, _rolePrivilegeExclusion);
+                IEnumerable<String> allowedPrivileges = privileges.Except(exclusions);
+
+                return FilterPrivilegesByTeams(allowedPrivileges, teamIds).ToList();
             }
-
-            IEnumerable<String> privileges = GetAllPrivileges(userRoles, _rolePrivilege);
-            IEnumerable<String> exclusions = GetAllPrivileges(userRoles, _rolePrivilegeExclusion);
-            IEnumerable<String> allowedPrivileges = privileges.Except(exclusions);
-
-            return FilterPrivilegesByTeams(allowedPrivileges, teamIds).ToList();
         }
 
         /// <summary>
@@ -82,9 +82,9 @@ namespace Framework.Common.Security
             lock (_lockPrivilegesLock)
             {
                 LoadPrivileges();
-            }
 
-            return _teamPrivilege.Keys;
+                return _teamPrivilege.Keys.ToList();
+            }
         }
 
         private IEnumerable<String> FilterPrivilegesByTeams(IEnumerable<String> privileges, ICollection<Guid> teamIds)
@@ -202,6 +202,9 @@ namespace Framework.Common.Security
                 {
                     logger.LogError(exception, null, "Could not retrieve privileges: {0}", exception.Message);
                 }
+
+                _privilegesCacheExpiry = DateTimeOffset.MinValue;
+                throw;
             }
         }
 
