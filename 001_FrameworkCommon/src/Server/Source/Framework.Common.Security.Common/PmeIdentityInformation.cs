@@ -55,8 +55,11 @@ namespace Framework.Common.Security
             IDictionary<PmeIdentity, String[]> standardUserEmails =
                 GetStandardUserEmailAddresses(pmeIdentities.Where(i => i.AuthenticationType == "internal"));
 
-            IDictionary<PmeIdentity, String[]> standardGroupEmails =
-                GetStandardGroupEmailAddresses(pmeIdentities.Where(i => i.AuthenticationType == "internalgroup"));
+            IDictionary<PmeIdentity, String[]> standardGroupEmails = splitGroupsIntoIndividualUsers
+                ? GetStandardGroupEmailAddresses(pmeIdentities.Where(i => i.AuthenticationType == "internalgroup"))
+                : pmeIdentities.Where(i => i.AuthenticationType == "internalgroup").Distinct()
+                    .ToDictionary(g => g, g => GetStandardGroupEmailAddresses(new[] {g}).Values
+                        .SelectMany(v => v).Where(e => !String.IsNullOrWhiteSpace(e)).Distinct().ToArray());
 
             IDictionary<PmeIdentity, String[]> windowsUserEmails =
                 GetWindowsUsersEmailAddresses(pmeIdentities.Where(i => i.AuthenticationType == "windowsuser"));
