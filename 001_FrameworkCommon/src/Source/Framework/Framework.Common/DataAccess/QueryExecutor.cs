@@ -92,7 +92,7 @@ namespace Framework.Common.DataAccess
         {
             IDbCommand command = CreateCommand(query);
             command.Connection.OpenIfClosed();
-            return command.ExecuteReader(CommandBehavior.CloseConnection);
+            return command.ExecuteReader(IsTransactionQuery ? CommandBehavior.Default : CommandBehavior.CloseConnection);
         }
 		
 		public virtual object GetScalar(Query query)
