@@ -44,6 +44,7 @@ namespace Framework.Common.Configuration
 
                 // open the file for access
                 _file = new FileInfo(_configFilePath);
+                _document = null;
 
                 // load the file into memory
                 LoadFile(_file);
@@ -213,6 +214,10 @@ namespace Framework.Common.Configuration
             }
 
             var sectionRoot = GetSectionRootElement(CONFIGURATION_SECTION, false);
+            if (sectionRoot == null)
+            {
+                return;
+            }
             var targetXML =
                 sectionRoot.Elements().Where(
                     x => 
@@ -233,6 +238,10 @@ namespace Framework.Common.Configuration
             }
 
             var sectionRoot = GetSectionRootElement(CONFIGURATION_SECTION, false);
+            if (sectionRoot == null)
+            {
+                return;
+            }
             var targetXML =
                 sectionRoot.Elements().Where(
                     x =>
@@ -262,6 +271,10 @@ namespace Framework.Common.Configuration
             var configurationItemConfigurationElement = 
                 GetConfigurationElement(itemTypeName, itemIdentifier, key, false);
 
+            if (configurationItemConfigurationElement == null)
+            {
+                return;
+            }
             configurationItemConfigurationElement.Remove();
             SaveFile();
         }
