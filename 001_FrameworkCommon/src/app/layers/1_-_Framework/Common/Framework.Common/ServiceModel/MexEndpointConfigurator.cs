@@ -95,16 +95,16 @@ namespace Framework.Common.ServiceModel
             
             if (_binding.IsHttp)
             {
-                behavior.HttpGetEnabled = true;
-
                 // Gotta use a Uri to validate the URL
                 var address = new Uri(GetAddress());
                 if (address.Scheme == Uri.UriSchemeHttp)
                 {
+                    behavior.HttpGetEnabled = true;
                     behavior.HttpGetUrl = address;
                 }
                 else if (address.Scheme == Uri.UriSchemeHttps)
                 {
+                    behavior.HttpsGetEnabled = true;
                     behavior.HttpsGetUrl = address;
                 }
             }
