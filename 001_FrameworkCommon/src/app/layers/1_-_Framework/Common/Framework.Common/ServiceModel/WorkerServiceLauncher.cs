@@ -98,7 +98,10 @@ namespace Framework.Common.ServiceModel
             {
                 LogLocation.LogError(null, FrameworkCommonResources.ErrorStartingWorkerService_3,
                     Definition.Id, Definition.ServiceContractAssemblyQualifiedName, exc.Message);
-                throw;
+                if (NotificationEvent != null)
+                {
+                    NotificationEvent.Set();
+                }
             }
         }
         private void WorkerServiceStatusChange(object sender, WorkerServiceStatusEventArgs e)
