@@ -58,7 +58,12 @@ namespace Framework.Interfaces.CommonDataStructures
 		/// </summary>
 		/// <returns>A hash code for being used in hash tables.</returns>
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			unchecked {
+				int hash = Quality.GetHashCode();
+				hash = ( hash * 397 ) ^ System.Collections.Generic.EqualityComparer<Timestamp>.Default.GetHashCode( TimestampUtc );
+				hash = ( hash * 397 ) ^ Value.GetHashCode();
+				return hash;
+			}
 		}
 
 		/// <summary>
