@@ -68,7 +68,7 @@ namespace Framework.Interfaces.DataSourceDrivers
         /// <returns></returns>
         public DsdQueryItem CreateCopy()
         {
-            return new DsdQueryItem(DataSourceId, DeviceId, LogicalDeviceId, TopicId, StreamId, StartDate, EndDate);
+            return new DsdQueryItem(this);
         }
 
         #endregion
@@ -125,7 +125,16 @@ namespace Framework.Interfaces.DataSourceDrivers
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 23 + DataSourceId;
+                hash = hash * 23 + DeviceId.GetHashCode();
+                hash = hash * 23 + LogicalDeviceId.GetHashCode();
+                hash = hash * 23 + TopicId.GetHashCode();
+                hash = hash * 23 + StreamId.GetHashCode();
+                return hash;
+            }
         }
 
         /// <summary>
