@@ -263,7 +263,8 @@ namespace Framework.Interfaces.Security
         /// <returns>true if eqaul, otherwise false.</returns>
         public static bool operator ==(PmeIdentity identity1, PmeIdentity identity2)
         {
-            return (identity1?.GetHashCode() ?? -1) == (identity2?.GetHashCode() ?? -1);
+            return ReferenceEquals(identity1, identity2) ||
+                   (!ReferenceEquals(identity1, null) && !ReferenceEquals(identity2, null) && identity1.Equals(identity2));
         }
 
         /// <summary>
@@ -289,7 +290,7 @@ namespace Framework.Interfaces.Security
             if (identity1 == (PmeIdentity)null || identity2 == (PmeIdentity)null) return false;
 
             // Check equality
-            if (identity1 == identity2) return true;
+            if (identity1 == identity2) return false;
 
             return string.Compare(identity1.Value, identity2.Value, StringComparison.Ordinal) > 0;
         }
@@ -306,7 +307,7 @@ namespace Framework.Interfaces.Security
             if (identity1 == (PmeIdentity)null || identity2 == (PmeIdentity)null) return false;
 
             // Check equality
-            if (identity1 == identity2) return true;
+            if (identity1 == identity2) return false;
 
             return string.Compare(identity1.Value, identity2.Value, StringComparison.Ordinal) < 0;
         }
