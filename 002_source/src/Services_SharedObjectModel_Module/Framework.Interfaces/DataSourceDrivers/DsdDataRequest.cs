@@ -74,7 +74,10 @@ namespace Framework.Interfaces.DataSourceDrivers
 		/// </returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				return (DataSourceId * 397) ^ QueryItems.Count;
+			}
 		}
 
 		/// <summary>
