@@ -69,7 +69,7 @@ namespace Framework.Interfaces.Faults
 				throw new ArgumentNullException("fault");
 			}
 
-			fault.Message = string.Format(messageFormat, messageArgs);
+			fault.Message = messageFormat == null ? null : string.Format(messageFormat, messageArgs);
 			return CreateException(fault);
 		}
 
