@@ -27,7 +27,7 @@ namespace Framework.Interfaces.CommonDataStructures
                 return;
             }
 
-            var distinctGroupsByName = dsbTopicInformation.Select(dsbTopicInfo => new { dsbTopicInfo.GroupKey, dsbTopicInfo.GroupName }).Distinct();
+            var distinctGroupsByName = dsbTopicInformation.GroupBy(dsbTopicInfo => dsbTopicInfo.GroupKey).Select(g => new { GroupKey = g.Key, g.First().GroupName });
 
             foreach (var topicGroup in distinctGroupsByName)
             {
