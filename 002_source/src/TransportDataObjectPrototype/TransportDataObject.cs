@@ -38,6 +38,7 @@ namespace Framework.Interfaces.CommonDataStructures
 		private void Initialize()
 		{
 			_addDeviceSyncLock = new object();
+			_sampleCount = COUNT_RECALCULATION_REQUIRED;
 		}
 
 		private long _sampleCount = COUNT_RECALCULATION_REQUIRED;
