@@ -139,6 +139,8 @@ namespace ValreNex.Messaging
                         throw;
                     }
                 }
+
+                Registered = false;
             }
             else
             {
