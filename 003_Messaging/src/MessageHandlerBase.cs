@@ -149,7 +149,7 @@ namespace ValreNex.Messaging
 
             dataMessage.RetryCount++;
 
-            bool resent = (dataMessage.RetryCount < MESSAGE_RETRY_LIMIT);
+            bool resent = (dataMessage.RetryCount <= MESSAGE_RETRY_LIMIT);
             if (resent)
             {
                 RetryMessageCount++;

@@ -10,7 +10,8 @@ namespace Messaging.Tests
 {
     /// <summary>
     /// Job 7, retry: a data message whose processing asks for a retry is handled as
-    /// MessageHandlerBase.RetryDataMessage says (with MESSAGE_RETRY_LIMIT = 1 it is abandoned and logged at once),
+    /// MessageHandlerBase.RetryDataMessage says (with MESSAGE_RETRY_LIMIT = 1 it is put on the Retry queue once, then
+    /// abandoned and logged),
     /// consecutive retries throttle the handler, and MessageHandlerBase.ProcessRetryMessages hands what stands on the
     /// Retry queue, through a MessageRetryReader, to the data processor again.
     /// </summary>
@@ -29,7 +30,7 @@ namespace Messaging.Tests
         }
 
         [Fact]
-        public void AMessageWhoseProcessingAsksForARetry_IsTakenOffTheQueue_AbandonedAndLogged()
+        public void AMessageWhoseProcessingAsksForARetry_IsRequeuedOnce_ThenAbandonedAndLogged()
         {
             QueueIdentity id = MessagingFixture.NewIdentity("Retry");
             string marker = "transient failure " + id.Component;
@@ -41,11 +42,17 @@ namespace Messaging.Tests
                     handler.Start();
                     MessagingFixture.Put(id, QueueType.Data, new DataMessage(id, OperationType.Update));
 
+                    var requeued = (DataMessage)MessagingFixture.Take(id, QueueType.Retry, Wait);
+                    Assert.Equal(1, requeued.RetryCount);
+                    Assert.Equal(1, handler.RetryMessageCount);
+                    Assert.Null(Abandoned(marker));
+
+                    handler.Handle(requeued);
                     Assert.True(MessagingFixture.WaitUntil(() => Abandoned(marker) != null, Wait));
                     LogEntry abandoned = Abandoned(marker);
                     Assert.Equal(nameof(TestHandler), abandoned.Target);
-                    Assert.Contains("Operation [Update]; Filtered [False] Retry [1]", abandoned.Message);
-                    Assert.Equal(0, handler.RetryMessageCount);
+                    Assert.Contains("Operation [Update]; Filtered [False] Retry [2]", abandoned.Message);
+                    Assert.Equal(1, handler.RetryMessageCount);
                     Assert.Equal(0, handler.FailedMessageCount);
                     handler.Stop();
                 }
