@@ -19,7 +19,10 @@ namespace ValreNex.Messaging.Concurrent
                 return; // Shouldn't happen, but just in case.
 
             bool shouldContinue = true;
-            foreach (IProcessingContext item in e.Item.Items)
+            List<IProcessingContext> items = new List<IProcessingContext>(e.Item.Items);
+            if (e.Item.Current != null)
+                items.Insert(0, e.Item.Current);
+            foreach (IProcessingContext item in items)
             {
                 WorkerExceptionEventArgs<IProcessingContext> args = new WorkerExceptionEventArgs<IProcessingContext>(e.Exception, item);
                 if (WorkerException != null)
@@ -125,12 +128,24 @@ namespace ValreNex.Messaging.Concurrent
 
         private void ProcessSequence(ContextSequence sequence)
         {
-            for (IProcessingContext context = GetNextContext(sequence); context != null; context = GetNextContext(sequence))
+            try
             {
-                if (ItemAction != null)
-                    ItemAction(context);
+                for (IProcessingContext context = GetNextContext(sequence); context != null; context = GetNextContext(sequence))
+                {
+                    sequence.Current = context;
+                    if (ItemAction != null)
+                        ItemAction(context);
 
-                OnProcessingFinished(context);
+                    OnProcessingFinished(context);
+                }
+            }
+            catch
+            {
+                lock (_locker)
+                {
+                    _sequences.Remove(sequence.Key);
+                }
+                throw;
             }
         }
 
@@ -167,6 +182,8 @@ namespace ValreNex.Messaging.Concurrent
             public Queue<IProcessingContext> Items { get; } = new Queue<IProcessingContext>();
 
             public string Key { get; }
+
+            public IProcessingContext Current { get; set; }
 
             public override string ToString()
             {
