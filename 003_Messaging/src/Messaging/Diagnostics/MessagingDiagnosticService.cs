@@ -42,6 +42,16 @@ namespace ValreNex.Messaging.Diagnostics
 		/// </summary>
 		private bool _firstRateUpdateComplete;
 
+		/// <summary>
+		/// Size in bytes recorded by the most recent successful size update.
+		/// </summary>
+		private long _previousSize;
+
+		/// <summary>
+		/// Timestamp of the most recent successful size update.
+		/// </summary>
+		private DateTime _previousCheckUtc;
+
 		#region Public Interface
 
 		/// <summary>
@@ -122,11 +132,14 @@ namespace ValreNex.Messaging.Diagnostics
 		/// <param name="size">Actual size in bytes.</param>
 		private void ProcessSizeInformation(long size)
 		{
-			long previousSize = _diagnostics.TotalSize;
-			DateTime previousCheck = _diagnostics.TimestampUtc;
+			long previousSize = _previousSize;
+			DateTime previousCheck = _previousCheckUtc;
 
 			_diagnostics.TotalSize = size;
 			_diagnostics.TimestampUtc = DateTime.UtcNow;
+
+			_previousSize = _diagnostics.TotalSize;
+			_previousCheckUtc = _diagnostics.TimestampUtc;
 
 			TimeSpan elapsed = (_diagnostics.TimestampUtc - previousCheck);
 
