@@ -153,5 +153,6 @@ namespace AgentWrapper.AgentStructs
         public IotHubAgentCertType certificateType;
     }
 
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate IotHubAgentError GetCertificateCallback(ref CertificateConfiguration conf);
 }
