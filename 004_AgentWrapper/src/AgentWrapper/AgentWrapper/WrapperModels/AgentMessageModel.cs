@@ -46,9 +46,13 @@ namespace AgentWrapper.WrapperModels
             }
             finally
             {
-                if (message.properties != IntPtr.Zero)
+                IntPtr nodePtr = message.properties;
+                while (nodePtr != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(message.properties);
+                    IntPtr nextPtr = ((AgentMessagePropertyNode)Marshal.PtrToStructure(nodePtr, typeof(AgentMessagePropertyNode))).next;
+                    Marshal.DestroyStructure(nodePtr, typeof(AgentMessagePropertyNode));
+                    Marshal.FreeHGlobal(nodePtr);
+                    nodePtr = nextPtr;
                 }
 
                 if (message.payload != IntPtr.Zero)
