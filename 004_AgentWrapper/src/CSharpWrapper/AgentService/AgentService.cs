@@ -597,6 +597,14 @@ namespace AgentWrapper
 
             IotHubAgentError upload_result = Wrapper.UploadMultipleBlocksToBlobAsync(remoteName, getDataCallback, uploadContextPtr);
 
+            if (upload_result != IotHubAgentError.IOTHUBAGENT_OK)
+            {
+                lock (streamsAccess)
+                {
+                    Streams.Remove(remoteName);
+                }
+            }
+
             return upload_result;
         }
 
