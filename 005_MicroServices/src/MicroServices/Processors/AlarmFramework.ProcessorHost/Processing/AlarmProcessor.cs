@@ -538,22 +538,25 @@ namespace AlarmFramework.Processing
 
             var oldKey = GetSourceAwareRepresentationKey(originalAlarm.Source.SourceId, originalAlarm.RepresentationKey);
             var isPQAlarm = PowerQualityHelper.IsPowerQualityAlarm(originalAlarm);
-            if (!isPQAlarm)
+            lock (_stateLock)
             {
-                _alarmDefinitions.Remove(oldKey);
-            }
-
-            if (!bulkMode)
-            {
-                if (isPQAlarm)
+                if (!isPQAlarm)
                 {
-                    _alarmDefinitions[oldKey].RemoveById(originalAlarm.Id);
+                    _alarmDefinitions.Remove(oldKey);
                 }
 
-                var newKey = GetSourceAwareRepresentationKey(updatedAlarm.Source.SourceId, updatedAlarm.RepresentationKey);
-                var newCacheEntry = _alarmDefinitions.ContainsKey(newKey);
+                if (!bulkMode)
+                {
+                    if (isPQAlarm)
+                    {
+                        _alarmDefinitions[oldKey].RemoveById(originalAlarm.Id);
+                    }
 
-                AddAlarmToCache(updatedAlarm, updatedAlarm.Source, newKey, newCacheEntry);
+                    var newKey = GetSourceAwareRepresentationKey(updatedAlarm.Source.SourceId, updatedAlarm.RepresentationKey);
+                    var newCacheEntry = _alarmDefinitions.ContainsKey(newKey);
+
+                    AddAlarmToCache(updatedAlarm, updatedAlarm.Source, newKey, newCacheEntry);
+                }
             }
 
             if (_alarmFactory.UpdateAlarmClassification(updatedAlarm, bulkMode))
