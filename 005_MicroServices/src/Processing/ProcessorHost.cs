@@ -248,7 +248,14 @@ namespace AlarmFramework.Processing
                         //  Rebuilding indexes could chew up a bunch of processing.. "Just in case"
                         if(_contiguousErrorCount%5 == 0)
                         {
-                            RebuildIndexes();
+                            try
+                            {
+                                RebuildIndexes();
+                            }
+                            catch (Exception)
+                            {
+                                // RebuildIndexes has already logged the failure; keep retrying.
+                            }
                         }
 
                         // remove whats in the queue that presumably caused the error - it probably won't fix itself...
