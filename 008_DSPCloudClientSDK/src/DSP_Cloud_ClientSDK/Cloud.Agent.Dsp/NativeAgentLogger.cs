@@ -266,10 +266,11 @@ namespace DraveDex.Cloud.Agent.Dsp
             if (_logFileInfo.Length > MaxLogSize)
             {
                 string tempFileName = "starting trim operation";
+                string tempFile = null;
                 try
                 {
                     string logFileName = _logFileInfo.FullName;
-                    string tempFile = Path.GetTempFileName();
+                    tempFile = Path.GetTempFileName();
 
                     var linesToKeep = File.ReadLines(logFileName).Skip(NumberOfLinesToTrim);
 
@@ -295,6 +296,16 @@ namespace DraveDex.Cloud.Agent.Dsp
                 }
                 finally
                 {
+                    if (tempFile != null && File.Exists(tempFile))
+                    {
+                        try
+                        {
+                            File.Delete(tempFile);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                     _logFileInfo.Refresh();
                 }
             }
