@@ -56,6 +56,7 @@ namespace DraveDex.Cloud.Agent.Dsp
             _timer = StartHeartbeat();
 
             TriggerAction = trigger;
+            _timer.Change(TimeSpan.Zero, Timeout.InfiniteTimeSpan);
         }
 
         private Timer StartHeartbeat()
@@ -67,7 +68,7 @@ namespace DraveDex.Cloud.Agent.Dsp
             CloudLog.WriteVerbose(LOG_TARGET, $"Starting connection heartbeat with interval of {_intervalMinutes} minutes and timeout of {MaximumConfirmationAge.TotalMinutes} minutes.");
 
             StartTimeUtc = DateTime.UtcNow;
-            return new Timer(ProcessHeartbeat, null, TimeSpan.Zero, Timeout.InfiniteTimeSpan);
+            return new Timer(ProcessHeartbeat, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
         }
 
         private void ConfigureHeartbeat()
