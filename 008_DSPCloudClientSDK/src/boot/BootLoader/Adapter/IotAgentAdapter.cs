@@ -162,8 +162,9 @@ namespace DraveDex.Cloud.Agent.Dsp.Adapter
             lock (AgentLock)
             {
                 if (_agentServiceConfiguration != null) return;  // Already initialized.
-                _agentServiceConfiguration = GetAgentServiceConfiguration();
-                CheckDspAgentResult(AgentService.Init(_agentServiceConfiguration), "Initialize Agent Service");
+                var config = GetAgentServiceConfiguration();
+                CheckDspAgentResult(AgentService.Init(config), "Initialize Agent Service");
+                _agentServiceConfiguration = config;
             }
         }
 
