@@ -139,7 +139,7 @@ namespace DraveDex.Cloud.Agent.Pme
         {
             string directoryName = Path.GetDirectoryName(outputPathAndFileName);
 
-            if (directoryName == null)
+            if (string.IsNullOrEmpty(directoryName))
             {
                 directoryName = Directory.GetCurrentDirectory();
             }
