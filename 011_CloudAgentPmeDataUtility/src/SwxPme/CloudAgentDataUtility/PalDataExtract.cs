@@ -155,7 +155,7 @@ namespace DraveDex.Cloud.Agent.Pme.DataUtility
                                 signalPayload.Readings.Add(new TimeSeriesReading()
                                 {
                                     Timestamp = recordNode.Attributes["Timestamp"].Value,
-                                    Value = Convert.ToDouble(recordNode.Attributes["OriginalValue"].Value)
+                                    Value = Convert.ToDouble(recordNode.Attributes["OriginalValue"].Value, System.Globalization.CultureInfo.InvariantCulture)
                                 });
 
                                 historyPayload.Payload.Add(signalPayload);
