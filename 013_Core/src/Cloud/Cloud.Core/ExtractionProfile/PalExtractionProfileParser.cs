@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Linq;
@@ -98,7 +99,7 @@ namespace DraveDex.Cloud.Core.ExtractionProfile
                             {
                                 OriginId = node["StartName"].InnerText,
                                 TargetId = node["EndName"].InnerText,
-                                ScalingFactor = Convert.ToDouble(node["ScalingFactor"].InnerText)
+                                ScalingFactor = Convert.ToDouble(node["ScalingFactor"].InnerText, CultureInfo.InvariantCulture)
                             };
 
                             values.Add(qm);
