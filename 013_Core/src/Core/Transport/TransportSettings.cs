@@ -6,7 +6,7 @@ namespace DraveDex.Cloud.Core.Transport
 	{
 		public static string GenerateDataMessageSequenceSet()
 		{
-			return DateTime.UtcNow.ToString("yyyyMMddhhmmss");
+			return DateTime.UtcNow.ToString("yyyyMMddHHmmss");
 		}
 	}
 }
