@@ -168,11 +168,11 @@ namespace DraveDex.Cloud.Core
 
             _periodicLogger.Dispose();
 
-            _generalProcessingTask.Wait(SHUTDOWN_WAIT_MILLISECONDS);
-            _generalProcessingTask.Dispose();
+            if (_generalProcessingTask.Wait(SHUTDOWN_WAIT_MILLISECONDS))
+                _generalProcessingTask.Dispose();
 
-            _bulkDataProcessingTask.Wait(SHUTDOWN_WAIT_MILLISECONDS);
-            _bulkDataProcessingTask.Dispose();
+            if (_bulkDataProcessingTask.Wait(SHUTDOWN_WAIT_MILLISECONDS))
+                _bulkDataProcessingTask.Dispose();
 
             if (_generalCommandQueue.Count > 0 || _bulkDataCommandQueue.Count > 0)
             {
