@@ -405,7 +405,13 @@ namespace DraveDex.Cloud.Core.Configuration
                 this._singleLogger.WriteInformation($"Problem updating settings: {ex.Message}", ex);
             }
 
-            this._settingUpdateTimer.Change(this._settingUpdatePeriod, Timeout.InfiniteTimeSpan);
+            try
+            {
+                this._settingUpdateTimer.Change(this._settingUpdatePeriod, Timeout.InfiniteTimeSpan);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>
@@ -657,6 +663,7 @@ namespace DraveDex.Cloud.Core.Configuration
         /// </remarks>
         private sealed class EventGuard : IDisposable
         {
+            [ThreadStatic]
             private static object _ownerToken;
 
             private readonly object _token;
