@@ -186,7 +186,8 @@ namespace DraveDex.Cloud.Core
         /// </returns>
         public static bool IsCompressed(this string payload)
         {
-            return payload?.StartsWith("{", StringComparison.Ordinal) == false;
+            // compressed payloads are base-64 encoded gzip data, which always begins with the gzip header
+            return payload?.StartsWith("H4sI", StringComparison.Ordinal) == true;
         }
     }
 }
