@@ -158,7 +158,7 @@ namespace DraveDex.Cloud.Core
                     {
                         if (_tracker[key] != 0)
                         {
-                            WriteInformation($"The message '{key}' has been repeated {_tracker[key]} times.");
+                            CloudLog.Write(CloudLogPriority.Information, Target, $"The message '{key}' has been repeated {_tracker[key]} times.", null);
                             _tracker[key] = 0;
                         }
                     }
@@ -171,7 +171,14 @@ namespace DraveDex.Cloud.Core
                 // being logged
             }
 
-            _timer.Change(Period, Timeout.InfiniteTimeSpan);
+            try
+            {
+                _timer.Change(Period, Timeout.InfiniteTimeSpan);
+            }
+            catch (ObjectDisposedException)
+            {
+                // the logger has been disposed; no further entries are scheduled
+            }
         }
 
         /// <summary>
