@@ -66,7 +66,7 @@ namespace DraveDex.Cloud.Core.Transport
             if (contentType == null)
                 throw new ArgumentException("Message does not have a content type property.", nameof(message));
 
-            if (contentType.Value<string>() == "Fragment")
+            if (contentType.Value.Value<string>() == "Fragment")
                 throw new ArgumentException("Fragment message type cannot be fragmented.", nameof(message));
 
             _messageData = MessageSerializer.Serialize(message);
