@@ -150,8 +150,8 @@ namespace JaldeMex.Power.Solutions.EPSS.Configuration.Business
                 {
                     RunId = row.Field<int>("RunID"),
                     Name = row.Field<string>("RunName"),
-                    Start = new DateTimeOffset(row.Field<DateTime>("StartUtc")),
-                    End = new DateTimeOffset(row.Field<DateTime>("EndUtc")),
+                    Start = new DateTimeOffset(DateTime.SpecifyKind(row.Field<DateTime>("StartUtc"), DateTimeKind.Utc)),
+                    End = new DateTimeOffset(DateTime.SpecifyKind(row.Field<DateTime>("EndUtc"), DateTimeKind.Utc)),
                     RunReason = (RunReason)(row.Field<int?>("RunReasonID") ?? 0),
                     Group = group
                 };
