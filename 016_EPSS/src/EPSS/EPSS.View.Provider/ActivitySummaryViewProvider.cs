@@ -112,9 +112,10 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             // Create the report business logic class for use in talking to the EPSS data access.
             ReportBusinessLogic rbl = new ReportBusinessLogic(new EPSSConfigurationDataAccess());
 
-            if (s_TimeToRefreshTheRunHistory < DateTimeOffset.Now)
+            if (s_TimeToRefreshTheRunHistory < DateTimeOffset.Now && !m_RefreshRunHistoryBackgroundWorker.IsBusy)
             {
                 //Refresh the Run history Cache only once in 10 minutes.
+                m_RefreshRunHistoryBackgroundWorker.DoWork -= DoWork;
                 m_RefreshRunHistoryBackgroundWorker.DoWork += DoWork;
                 m_RefreshRunHistoryBackgroundWorker.RunWorkerAsync(rbl);
 
