@@ -66,7 +66,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                         DeserializeArgument(argument, ref _RunInformation);
                         var busLogic = new ReportBusinessLogic(new EPSSConfigurationDataAccess());
                         m_selectedGroup = busLogic.GetGroup(_RunInformation.GroupArgument.LogicalGroupId);
-                        Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
+                        if (m_selectedGroup != null)
+                            Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
                         break;
                     }
                 case EventSummaryArgument.ArgumentName:
