@@ -152,7 +152,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                         break;
                     case GeneratorEvalutionMethod.EngineAndExhaustGasTest:
                     case GeneratorEvalutionMethod.EngineAndExhaustGasAndACTest:
-                        RunLoadTest(generator, evaluationName, resultsTable);
+                        RunEngineTest(generator, evaluationName, resultsTable);
                         RunExhaustGasTest(generator, evaluationName, resultsTable);
                         break;
                     case GeneratorEvalutionMethod.LoadAndEngineTest:
@@ -209,7 +209,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                         break;
                     case GeneratorEvalutionMethod.EngineAndExhaustGasTest:
                     case GeneratorEvalutionMethod.EngineAndExhaustGasAndACTest:
-                        RunEngineTest(generator, ReportBusinessLogicAccess.GetEvaluationMethodName((int)GeneratorEvalutionMethod.EngineTestOnly), resultsTable);
+                        RunLoadTest(generator, ReportBusinessLogicAccess.GetEvaluationMethodName((int)GeneratorEvalutionMethod.LoadBankTestOnly), resultsTable);
                         break;
 
                 }
@@ -410,13 +410,13 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 case GeneratorEvalutionMethod.LoadAndExhaustGasTestNonA:
                     if ((lclTestTypeStatus || lclTestTypeEngineStatus) && (lclTestTypeExhaustGasStatus))
                     {
-                        return (EvaluateLCLOverlap(new DataRow[] { dataRowWithTestLoadType, dataRowWithTestExhaustGas })) || (EvaluateLCLOverlap(new DataRow[] { dataRowWithTestTypeEngine, dataRowWithTestExhaustGas }));
+                        return (lclTestTypeStatus && EvaluateLCLOverlap(new DataRow[] { dataRowWithTestLoadType, dataRowWithTestExhaustGas })) || (lclTestTypeEngineStatus && EvaluateLCLOverlap(new DataRow[] { dataRowWithTestTypeEngine, dataRowWithTestExhaustGas }));
                     }
                     break;
                 case GeneratorEvalutionMethod.EngineAndExhaustGasTestNonA:
                     if ((lclTestTypeStatus && lclTestTypeEngineStatus) || lclTestTypeExhaustGasStatus)
                     {
-                        return EvaluateLCLOverlap(new DataRow[] { dataRowWithTestLoadType, dataRowWithTestTypeEngine });
+                        return lclTestTypeExhaustGasStatus || EvaluateLCLOverlap(new DataRow[] { dataRowWithTestLoadType, dataRowWithTestTypeEngine });
                     }
                     break;
             }
