@@ -266,7 +266,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 using (SqlDataAdapter adapter = new SqlDataAdapter(cmd))
                 {
                     adapter.Fill(ds);
-                    if (ds.Tables.Count > 0 && ds.Tables[2].Rows.Count > 0)
+                    if (ds.Tables.Count > 2 && ds.Tables[2].Rows.Count > 0)
                     {
                         DataTable waveformDataTable = ds.Tables[2];
                         if (this._optionalNumberOfRecentWaveforms > 0)
