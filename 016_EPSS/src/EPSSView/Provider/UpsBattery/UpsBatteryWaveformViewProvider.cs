@@ -177,7 +177,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                   dataRow["LogicalSourceName"] = sourceName;
                   dataRow["TimeStamp"] = TimeZoneInfo.ConvertTime(timestampValuePair.Timestamp, timeZoneInfo);
                   dataRow["Value"] = timestampValuePair.Value;
-                  dataRow["Offset"] = new TimeSpan(timestampValuePair.Offset).Milliseconds;
+                  dataRow["Offset"] = (int)new TimeSpan(timestampValuePair.Offset).TotalMilliseconds;
                   dataRow["IsReference"] = waveform.IsReferenceWaveform;
                   dataRow.EndEdit();
 
