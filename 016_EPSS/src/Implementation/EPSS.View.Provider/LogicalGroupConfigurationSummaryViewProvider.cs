@@ -397,6 +397,23 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                     if (!MeasurementIDs.Contains((int)status_measurement.MeasurementID))
                         MeasurementIDs.Add((int)status_measurement.MeasurementID);
                 }
+
+                if (transfer_switch.SupportsLoadData)
+                {
+                    var load_measurements = new List<LogicalMeasurement>();
+                    if (transfer_switch.LoadMeasurement != null)
+                        load_measurements.Add(transfer_switch.LoadMeasurement);
+                    foreach (var electrical_measurement in transfer_switch.ElectricalMeasurementMap)
+                        load_measurements.Add(electrical_measurement);
+
+                    foreach (var load_measurement in load_measurements)
+                    {
+                        if (!SourceIDs.Contains(load_measurement.SourceID))
+                            SourceIDs.Add(load_measurement.SourceID);
+                        if (!MeasurementIDs.Contains((int)load_measurement.MeasurementID))
+                            MeasurementIDs.Add((int)load_measurement.MeasurementID);
+                    }
+                }
             }
         }
 
