@@ -61,7 +61,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                     DeserializeArgument(argument, ref _runInformation);
                     ReportBusinessLogic dataAccess = new ReportBusinessLogic(new EPSSConfigurationDataAccess());
                     m_selectedGroup = dataAccess.GetGroup(_runInformation.GroupArgument.LogicalGroupId);
-                    Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _runInformation);
+                    if (m_selectedGroup != null)
+                        Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _runInformation);
                     break;
             }
         }
