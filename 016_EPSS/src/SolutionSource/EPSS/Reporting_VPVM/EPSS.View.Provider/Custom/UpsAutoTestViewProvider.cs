@@ -291,7 +291,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
             DateTime originalStartDate = m_OriginalDateRange.StartDate;
             originalStartDate = originalStartDate.ToUniversalTime();    //metadata only contains UTC so local dateranges must be shifted to UTC
             originalStartDateString = originalStartDate.ToString("MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
-            string filterClause = string.Format("{0} >= #{1}# OR {2} >= #{1}#", "TimestampUtc", originalStartDateString, UpsAutoTestViewSchema.TestEndTimestampUtcColumn);
+            string filterClause = string.Format("({0} >= #{1}# OR {2} >= #{1}#) AND {3} IS NOT NULL", "TimestampUtc", originalStartDateString, UpsAutoTestViewSchema.TestEndTimestampUtcColumn, UpsAutoTestViewSchema.AutoTestResultColumn);
             return eventHistoryDataTable.Select(filterClause);
         }
 
