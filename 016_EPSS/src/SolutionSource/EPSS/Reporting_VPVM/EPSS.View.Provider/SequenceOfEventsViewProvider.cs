@@ -38,6 +38,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
         public DataTable GetData(RunInformationArgument runInformation)
         {
             _RunInformation = runInformation;
+            var reportBusinessLogic = new ReportBusinessLogic(new EPSSConfigurationDataAccess());
+            m_selectedGroup = reportBusinessLogic.GetGroup(_RunInformation.GroupArgument.LogicalGroupId);
             DataTable dataTable = GetData();
             return dataTable;
         }
