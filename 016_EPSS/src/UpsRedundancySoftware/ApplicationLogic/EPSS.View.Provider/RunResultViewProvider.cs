@@ -210,7 +210,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                                     generatorRow["GeneratorLoadBankTest1ActualDuration"] = loadResult.ActualDuration;
                                     generatorRow["GeneratorLoadBankTest1RequiredDuration"] = loadResult.RequiredDuration;
                                     generatorRow["GeneratorLoadBankTest1RequiredLoad"] =
-                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadCriteria[0].Threshold
+                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadBankCriteria[0].Threshold
                                             * generatorRunResult.Generator.NamePlateRating) / 100);
                                     generatorRow["GeneratorNamePlateUnit"] = generatorRunResult.Generator.NamePlateUnit;
                                     break;
@@ -219,7 +219,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                                     generatorRow["GeneratorLoadBankTest2ActualDuration"] = loadResult.ActualDuration;
                                     generatorRow["GeneratorLoadBankTest2RequiredDuration"] = loadResult.RequiredDuration;
                                     generatorRow["GeneratorLoadBankTest2RequiredLoad"] =
-                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadCriteria[0].Threshold
+                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadBankCriteria[1].Threshold
                                             * generatorRunResult.Generator.NamePlateRating) / 100);
                                     generatorRow["GeneratorNamePlateUnit"] = generatorRunResult.Generator.NamePlateUnit;
                                     break;
@@ -228,7 +228,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                                     generatorRow["GeneratorLoadBankTest3ActualDuration"] = loadResult.ActualDuration;
                                     generatorRow["GeneratorLoadBankTest3RequiredDuration"] = loadResult.RequiredDuration;
                                     generatorRow["GeneratorLoadBankTest3RequiredLoad"] =
-                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadCriteria[0].Threshold
+                                        ((generatorRunResult.Generator.GeneratorEvaluationConfiguration.LoadBankCriteria[2].Threshold
                                             * generatorRunResult.Generator.NamePlateRating) / 100);
                                     generatorRow["GeneratorNamePlateUnit"] = generatorRunResult.Generator.NamePlateUnit;
                                     break;
