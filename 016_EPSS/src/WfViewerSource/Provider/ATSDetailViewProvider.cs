@@ -198,7 +198,7 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                 }
             }
 
-            if (_RunInformation.IsPowerOutageMode)
+            if (_RunInformation != null && _RunInformation.IsPowerOutageMode)
             {
                 // determine the main ATS
                 foreach (TransferSwitch transferSwitch in selectedPowerOutageATS)
