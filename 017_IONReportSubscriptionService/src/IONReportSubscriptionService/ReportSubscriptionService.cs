@@ -405,7 +405,7 @@ namespace ValreNex.Apps.Services
             startInfo.Arguments = $"{subscriptionTarget.SubscriptionId} {subscriptionTarget.ScheduleId}";
             startInfo.UseShellExecute = true;
 
-            using (Process proc = Process.Start(startInfo)) {}
+            using (Process proc = Process.Start(startInfo)) { proc?.WaitForExit(); }
         }
 
         private int DeleteSubscriptionEvents(int id, bool allBySubscription)
