@@ -160,7 +160,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
             TimeZoneInfo timeZoneInfo;
             try
             {
-                timeZoneInfo = m_DateRange.IsServerLocal
+                timeZoneInfo = m_DateRange == null || m_DateRange.IsServerLocal
                     ? TimeZoneInfo.Local
                     : TimeZoneInfo.FindSystemTimeZoneById(m_DateRange.CustomTimeZoneName);
             }
@@ -184,6 +184,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
         private short GetIonDataTimeZoneId(TimeZoneInfo timeZoneInfo)
         {
             using (SqlCommand sqlCommand = NewDatabaseCommand(c_IonDataDatabase))
+            using (sqlCommand.Connection)
             {
                 sqlCommand.CommandText = "InsertTimeZone";
                 sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -221,6 +222,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
         {
             const string sourceTypeName = "unknown";
             using (SqlCommand sqlCommand = NewDatabaseCommand(c_IonDataDatabase))
+            using (sqlCommand.Connection)
             {
                 sqlCommand.CommandText = "InsertSourceType";
                 sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -252,6 +254,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
         private void AddSourceToIonData(string sourceName, short sourceTypeId, short timeZoneId)
         {
             using (SqlCommand sqlCommand = NewDatabaseCommand(c_IonDataDatabase))
+            using (sqlCommand.Connection)
             {
                 sqlCommand.CommandText = "InsertSource";
                 sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -289,6 +292,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
             string registryKey = String.Format(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones\{0}",
                 timeZoneInfo.Id);
             using (SqlCommand sqlCommand = NewDatabaseCommand(c_IonNetworkDatabase))
+            using (sqlCommand.Connection)
             {
                 sqlCommand.CommandText = "spSRC_TimeZone_Add";
                 sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -323,6 +327,7 @@ namespace JaldeMex.Reporting.DataAccessNameProviderExtension.Provider
         private void AddSourceToIonNetwork(string sourceName, short timeZoneId)
         {
             using (SqlCommand sqlCommand = NewDatabaseCommand(c_IonNetworkDatabase))
+            using (sqlCommand.Connection)
             {
                 sqlCommand.CommandText = "spSRC_Source_Add";
                 sqlCommand.CommandType = CommandType.StoredProcedure;
