@@ -159,6 +159,8 @@ namespace ValreNex.Reporting.View.Provider
         private DataTable CreateSourceHierarchy(DataTable rawData)
         {
             DataTable hierarchyTable = TableGenerator.CreateNewTable(new SourceHierarchySchema());
+            m_TopLevelGrouping.Clear();
+            m_MultiCircuitGrouping.Clear();
             string topLevelGroupingColumn = GetFilterColumnNames()[m_HierarchyId];
             AddGroupingNodes(topLevelGroupingColumn, rawData, hierarchyTable);
             AddSourceNodes(topLevelGroupingColumn, rawData, hierarchyTable);
@@ -264,6 +266,7 @@ namespace ValreNex.Reporting.View.Provider
 
             return (from multiCircuitGroup in m_MultiCircuitGrouping
                     where sourceName.StartsWith(multiCircuitGroup.Key, StringComparison.CurrentCultureIgnoreCase)
+                    orderby multiCircuitGroup.Key.Length descending
                     select multiCircuitGroup.Value).FirstOrDefault();
         }
 
