@@ -67,8 +67,6 @@ namespace SoftwareAlarms.Core
                 var interpreter = new AlarmRuleInterpreter();
                 var dataProcessingResult = _ruleStore.SaveRule(alarmRule, interpreter);
 
-                dataProcessingResult.Success = true;
-
                 return dataProcessingResult;
             }
         }
