@@ -379,7 +379,7 @@ namespace SoftwareAlarms.Core.Configuration
                                 var msg = string.Format("Failed to reload an Alarm state.  Check dbo.Alarm table (EventId = {0}) for unexpected or inconsistent Alarm data.", id);
                                 Logger.Write(LogPriority.Error, IDENTIFIER_NAME, msg, ex);
 
-                                return false;
+                                continue;
                             }
                         }
 
@@ -413,7 +413,7 @@ namespace SoftwareAlarms.Core.Configuration
 
         private bool Continue()
         {
-            return _stop == false || _processingCount > 0;
+            return _stop == false || _processingCount > 0 || _toBeProcessed.Count > 0;
         }
 
         private void ProcessSetPoint(object data)
