@@ -75,6 +75,8 @@ namespace SoftwareAlarms.Core.Model
 
         private Dictionary<string, Dictionary<string, AlarmRuleTemplate>> localizedTemplateMap = new Dictionary<string, Dictionary<string, AlarmRuleTemplate>>();
 
+        private readonly object templateMapLock = new object();
+
         private AlarmRuleTemplateFactory() // ensure singleton instance
         {
         }
@@ -95,12 +97,15 @@ namespace SoftwareAlarms.Core.Model
         /// <param name="cultureInfo">The culture info to use when supplying strings for the template.</param>
         public AlarmRuleTemplate GetAlarmRuleTemplate(string templateId, CultureInfo cultureInfo)
         {
-            if (!localizedTemplateMap.ContainsKey(cultureInfo.Name))
+            lock (templateMapLock)
             {
-                PopulateTemplateList(cultureInfo);
+                if (!localizedTemplateMap.ContainsKey(cultureInfo.Name))
+                {
+                    PopulateTemplateList(cultureInfo);
+                }
+                localizedTemplateMap[cultureInfo.Name].TryGetValue(templateId ?? string.Empty, out var template);
+                return template;
             }
-            localizedTemplateMap[cultureInfo.Name].TryGetValue(templateId ?? string.Empty, out var template);
-            return template;
         }
 
         /// <summary>
@@ -109,11 +114,14 @@ namespace SoftwareAlarms.Core.Model
         /// <param name="cultureInfo">The cultureInfo to use when supplying strings for the text.</param>
         public IList<AlarmRuleTemplate> GetAlarmRuleTemplates(CultureInfo cultureInfo)
         {
-            if (!localizedTemplateMap.ContainsKey(cultureInfo.Name))
+            lock (templateMapLock)
             {
-                PopulateTemplateList(cultureInfo);
+                if (!localizedTemplateMap.ContainsKey(cultureInfo.Name))
+                {
+                    PopulateTemplateList(cultureInfo);
+                }
+                return localizedTemplateMap[cultureInfo.Name].Values.ToList();
             }
-            return localizedTemplateMap[cultureInfo.Name].Values.ToList();
         }
 
         private void PopulateTemplateList(CultureInfo cultureInfo)
