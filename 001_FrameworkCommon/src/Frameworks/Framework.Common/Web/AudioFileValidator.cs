@@ -65,8 +65,8 @@ namespace Framework.Common.Web
                 fileStream.Seek(0, SeekOrigin.Begin);
 
                 // check the first N bytes - media cannot be < N bytes and should not contain invalid characters
-                byte[] imageBytes = new byte[DEFAULT_MINIMUM_BYTES];
-                if (fileStream.Read(imageBytes, 0, DEFAULT_MINIMUM_BYTES) < DEFAULT_MINIMUM_BYTES)
+                byte[] imageBytes = new byte[MinimumImageSize];
+                if (fileStream.Read(imageBytes, 0, MinimumImageSize) < MinimumImageSize)
                 {
                     throw new ArgumentException("File size is too small to be valid media.");
                 }
