@@ -51,7 +51,13 @@ namespace Framework.Interfaces.CommonDataStructures {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            unchecked {
+                int hash = LogicalId.GetHashCode();
+                hash = (hash * 397) ^ TopicId.GetHashCode();
+                hash = (hash * 397) ^ TimestampUtc.GetHashCode();
+                hash = (hash * 397) ^ Value.GetHashCode();
+                return (hash * 397) ^ Quality.GetHashCode();
+            }
         }
 
         public static bool operator ==(TransportDataRow leftHandSide, TransportDataRow rightHandSide) {
