@@ -124,7 +124,10 @@ namespace Framework.Interfaces.DataSourceDrivers
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return ((DataSource?.GetHashCode() ?? 0) * 397) ^ (UserId?.GetHashCode() ?? 0);
+            }
         }
 
         /// <summary>
