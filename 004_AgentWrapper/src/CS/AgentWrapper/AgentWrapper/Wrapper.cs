@@ -83,6 +83,7 @@ namespace AgentWrapper
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate IotHubAgentError UploadMultipleBlocksToBlobAsyncType([MarshalAs(UnmanagedType.LPStr)] string pRemoteName, [MarshalAs(UnmanagedType.FunctionPtr)] GetDataCallback getDatas, IntPtr firmwareContext);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void GetDataCallback(IotHubAgentError result, IntPtr datas, IntPtr size, IntPtr context);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
