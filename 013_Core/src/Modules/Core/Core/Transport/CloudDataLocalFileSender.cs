@@ -46,7 +46,7 @@ namespace DraveDex.Cloud.Core.Transport
 
         public void Upload(string fileName, string content)
         {
-            File.WriteAllText(BuildFilePath(fileName, DateTime.UtcNow.ToString("yyyyMMddhhmmssfff")), content);
+            File.WriteAllText(BuildFilePath(fileName, DateTime.UtcNow.ToString("yyyyMMddHHmmssfff")), content);
         }
 
         public DateTime LastSendTime { get; private set; }
