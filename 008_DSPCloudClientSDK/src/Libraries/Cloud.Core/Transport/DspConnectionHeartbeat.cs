@@ -135,9 +135,15 @@ namespace DraveDex.Cloud.Agent.Dsp
             }
             finally
             {
-                if (!_disposed)
+                try
                 {
-                    _timer.Change(TimeSpan.FromMinutes(_intervalMinutes), Timeout.InfiniteTimeSpan);
+                    if (!_disposed)
+                    {
+                        _timer.Change(TimeSpan.FromMinutes(_intervalMinutes), Timeout.InfiniteTimeSpan);
+                    }
+                }
+                catch (ObjectDisposedException)
+                {
                 }
             }
         }
