@@ -67,7 +67,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                     m_rbl = new ReportBusinessLogic(dataAccess);
                     m_selectedGroup = m_rbl.GetGroup(_RunInformation.GroupArgument.LogicalGroupId);
 
-                    Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
+                    if (m_selectedGroup != null)
+                        Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
 
                     break;
 

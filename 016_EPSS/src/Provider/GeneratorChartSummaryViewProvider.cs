@@ -59,7 +59,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
                     ReportBusinessLogic reportBusinessLogic = new ReportBusinessLogic(new EPSSConfigurationDataAccess());
                     //this needs to be set so the view providers can convert times.
                     m_selectedGroup = reportBusinessLogic.GetGroup(_RunInformation.GroupArgument.LogicalGroupId);
-                    JaldeMex.Power.Solutions.EPSS.View.Provider.Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
+                    if (m_selectedGroup != null)
+                        JaldeMex.Power.Solutions.EPSS.View.Provider.Common.Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
                     break;
                 default:
                     break;

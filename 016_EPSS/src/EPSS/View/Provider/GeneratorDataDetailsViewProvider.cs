@@ -77,7 +77,8 @@ namespace JaldeMex.Power.Solutions.EPSS.View.Provider
 
                     ReportBusinessLogic epssDataAccessManager = new ReportBusinessLogic(new JaldeMex.Power.Solutions.EPSS.Configuration.DataAccess.EPSSConfigurationDataAccess());
                     m_selectedGroup = epssDataAccessManager.GetGroup(_RunInformation.GroupArgument.LogicalGroupId);
-                    Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
+                    if (m_selectedGroup != null)
+                        Utilities.AdjustRunInformationForGroupTimeZone(m_selectedGroup.TimeZone, _RunInformation);
                     break;
             }
         }
