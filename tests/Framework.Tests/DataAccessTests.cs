@@ -250,6 +250,16 @@ namespace Framework.Tests
         }
 
         [Fact]
+        public void PrivilegeReader_WithoutTheExclusionsResultSet_GrantsNothing_AndReportsWhatIsMissing()
+        {
+            ObjectFactory.Resolver.RegisterInstance<IQueryExecutor>(new StoredProcedureRows().Returns("ApplicationFramework.GetRolePrivilege",
+                StoredProcedureRows.Table("Role,Privilege", Row("User", "AckAlarms"), Row("User", "EditViews"))));
+
+            var error = Assert.Throws<ModuleException>(() => ObjectFactory.Resolve<IPrivilegeReader>().GetPrivileges(new[] { "User" }));
+            Assert.Equal("Missing result set for role privilege exclusions.", error.Message);
+        }
+
+        [Fact]
         public void WebClientLicenseManager_WithTheRefusingLicenceServer_LeavesEvenAPreviouslyLicensedUserUnlicensed()
         {
             var issued = new DateTime(2024, 1, 2, 0, 0, 0, DateTimeKind.Utc);

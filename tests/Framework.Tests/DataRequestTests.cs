@@ -94,6 +94,10 @@ namespace Framework.Tests
             Assert.Equal("Timestamp,Meter A,Meter B,Total", Columns(result));
             Assert.Equal("00:15=1;10;11|00:30=2;20;22|00:45=3;;|01:00=4;40;44", Rows(result));
             Assert.Equal(new[] { "Meter A", "Meter B", "Total" }, request.VisibleOutputDataColumnNames);
+
+            // "[_total_2]" names the column "Total 2" (computed first), not "Total" itself
+            var chained = Request(60, Device("Meter A", 1), new CalculatedRequestColumn("Total", "[_total_2] + 1"), new CalculatedRequestColumn("Total 2", "[_meter_a] * 2"));
+            Assert.Equal("00:15=1;2;3|00:30=2;4;5|00:45=3;6;7|01:00=4;8;9", Rows(chained.PerformRequest()));
         }
 
         [Fact]

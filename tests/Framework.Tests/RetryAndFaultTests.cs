@@ -104,6 +104,10 @@ namespace Framework.Tests
             Assert.Equal(new[] { 0, 1, 2 }, attemptsSeen);
             Assert.Equal(2, sleeps);
             Assert.Equal("call 3", error.InnerException.Message);
+
+            // used again, it counts its attempts afresh
+            Assert.Throws<RetryFailedException>(() => retry.Execute(() => throw ServiceModelError("EndpointNotFoundException", "again")));
+            Assert.Equal(new[] { 0, 1, 2, 0, 1, 2 }, attemptsSeen);
         }
 
         [Fact]
@@ -138,6 +142,7 @@ namespace Framework.Tests
             var fault = Assert.IsType<SystemFault>(Detail(Handle(handler, "Svc.Op", unexpected)));
             Assert.Equal("boom", fault.Message);
             Assert.Equal(new object[] { "Svc.Op", SoftwareAuditCategory.UnhandledException, "boom", unexpected }, log.Audits.Single());
+            Assert.True(handler.ExceptionMapsToSystemFault(unexpected));
 
             Assert.Equal("Exception argument cannot be null.", Detail(Handle(handler, "Svc.Op", null)).Message);
 

@@ -69,6 +69,24 @@ namespace Framework.Tests
         }
     }
 
+    /// <summary>A worker service of the tests' own whose start fails.</summary>
+    public sealed class FailingWorker : IWorkerService
+    {
+        public ServiceStatus Status => ServiceStatus.Ready;
+
+        public event EventHandler<WorkerServiceStatusEventArgs> StatusChange { add { } remove { } }
+
+        public void StartService() => throw new InvalidOperationException("The worker cannot start.");
+
+        public void StopService() { }
+
+        public void PauseService() => throw new NotSupportedException();
+
+        public void ContinueService() => throw new NotSupportedException();
+
+        public void ShutdownService() => throw new NotSupportedException();
+    }
+
     // WCF hosting (CommunicationServiceHost, EndpointConfigurator, UriAssistant, the local-only filter), the launchers and
     // service discovery (ServiceInventoryLoader, ServiceLocator, ServiceFactory) on 127.0.0.1 under Mono.
     // Mono's HTTP channel gives a GET request no caller address, so a [WebGet] call passes only where the host
@@ -286,6 +304,18 @@ namespace Framework.Tests
 
             var missing = new HostedService { HostingType = "WorkerService", ServiceContractAssemblyQualifiedName = "No.Such.Worker, Nowhere" };
             Assert.Throws<ArgumentNullException>(() => new WorkerServiceLauncher().Start(missing, null));
+        }
+
+        [Fact]
+        public void WorkerServiceLauncher_OfAWorkerWhoseStartFails_NotifiesTheHost()
+        {
+            SetHostEnvironment(localAccessOnly: true);
+            var worker = new HostedService { Id = 4, HostingType = "WorkerService", ServiceContractAssemblyQualifiedName = typeof(FailingWorker).AssemblyQualifiedName };
+            using (var notification = new AutoResetEvent(false))
+            {
+                new WorkerServiceLauncher().Start(worker, notification);
+                Assert.True(notification.WaitOne(TimeSpan.FromSeconds(10)));
+            }
         }
 
         [Fact]

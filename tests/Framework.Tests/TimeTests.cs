@@ -49,6 +49,9 @@ namespace Framework.Tests
                 new DateTime(2021, 6, 11, 19, 59, 0), new DateTime(2021, 6, 11, 20, 0, 0), new DateTime(2021, 6, 12, 10, 0, 0) }.Select(t => tariff.Evaluate(t).Name));
             // an interval-ending reading at 08:00 belongs to the quarter hour before
             Assert.Equal("Off Peak", tariff.Evaluate(new DateTime(2021, 6, 11, 8, 0, 0), DimensionIntervalType.IntervalEnding, TimeSpan.FromMinutes(15)).Name);
+            // bracketed clauses joined by a lower-case "and" must both hold
+            var day = DimensionEngine.Default.Compile(Xml("TimeTests Lower Case", "Day|(HourofDay >= 8) and (HourofDay < 20)|1", "Night|[Default Instance]|0"), true);
+            Assert.Equal(new[] { "Night", "Day", "Night" }, new[] { 7, 12, 21 }.Select(h => day.Evaluate(new DateTime(2021, 6, 11, h, 0, 0)).Name));
         }
 
         [Fact]
@@ -59,6 +62,7 @@ namespace Framework.Tests
             Assert.Equal(new object[] { 10, "Saturday", "June", 12, 163, 2021, 30 },
                 new[] { "Hour of Day", "Day of Week", "Month", "Day of Month", "Day of Year", "Year", "Minute" }
                     .Select(n => n == "Day of Week" ? engine.GetDimension(n).Evaluate(saturday).Name : engine.GetDimension(n).Evaluate(saturday).Value));
+            Assert.Equal(DateTimeFormatInfo.InvariantInfo.MonthNames.Take(12), engine.GetDimension("Month").Instances.Select(i => i.Name)); // one instance a month
             engine.Compile(Xml("TimeTests Season", "Summer|Month = June OR Month = July OR Month = August|1", "Winter|[Default Instance]|0"), true);
             var summerPeak = engine.Compile(Xml("TimeTests Summer Peak",
                 "Summer Peak|TimeTests Season = Summer AND (HourofDay >= 12 AND HourofDay < 18) AND DayofWeek != Sunday|1", "Other|[Default Instance]|0"), true);
@@ -157,6 +161,9 @@ namespace Framework.Tests
             var monthWeeks = new WeekOfMonthBins(Us, IntervalType.IntervalBeginning);
             monthWeeks.AddValue(Utc(2021, 5, 12, 12), 1, Eastern);
             Assert.Equal("3=1", Filled(monthWeeks));
+            var lateWeeks = new WeekOfMonthBins(Us, IntervalType.IntervalBeginning);
+            lateWeeks.AddValue(Utc(2021, 5, 2, 3), 1, Eastern); // Saturday 1 May, 23:00, whatever the server's zone
+            Assert.Equal("1=1", Filled(lateWeeks));
             Assert.Equal(new[] { 6, 5 }, new[] { monthWeeks.Bins.Count(), new WeekOfMonthBins(CultureInfo.GetCultureInfo("de-DE"), IntervalType.IntervalBeginning).Bins.Count() });
             Assert.Equal(new[] { 1, 2 }, new[] { WeekOfMonthBins.GetWeekNumber(L(2021, 5, 1, 0), Us), WeekOfMonthBins.GetWeekNumber(L(2021, 5, 2, 0), Us) });
             // with weeks starting on Monday, Saturday 1 May 2021 still belongs to April's last week; Monday 3 May starts week 1

@@ -179,5 +179,20 @@ namespace Framework.Tests
             Assert.Equal(new long[] { 12, 13 }, topics.Keys.OrderBy(k => k));
             Assert.Equal("fr-FR: topic 13", topics[13].DisplayName);
         }
+
+        [Fact]
+        public void DataSeriesControlTopicResponse_GroupsTopicsByGroupKey_NamedAsTheFirstTopicNamesIt()
+        {
+            var response = new DataSeriesControlTopicResponse();
+            response.AddTopics(new[]
+            {
+                new DsbTopicInformation(12, "kWh", "kwh", 5, "kilowatt hour", "kWh", null, "energy", "Energy"),
+                new DsbTopicInformation(13, "kVARh", "kvarh", 6, "kilovar hour", "kVARh", null, "energy", "Energy (reactive)"),
+            });
+
+            var group = Assert.Single(response.TopicGroups).Value;
+            Assert.Equal("Energy", group.TopicGroupName);
+            Assert.Equal(new long[] { 12, 13 }, group.Topics.Select(t => t.TopicId));
+        }
     }
 }

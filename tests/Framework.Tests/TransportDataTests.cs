@@ -1,7 +1,9 @@
 namespace Framework.Tests
 {
     using System;
+    using System.IO;
     using System.Linq;
+    using System.Runtime.Serialization;
     using Framework.Interfaces.CommonDataStructures;
     using Xunit;
 
@@ -50,6 +52,15 @@ namespace Framework.Tests
             var row = data.ToTable().Select("Logical_ID = 2").Single();
             Assert.Equal(At(-15).ToDateTime(), row["DateTime"]);
             Assert.Equal(7.0, row["Value"]);
+
+            // as WCF carries it: the copy counts its samples anew
+            var serializer = new DataContractSerializer(typeof(TransportDataObject));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, data);
+            stream.Position = 0;
+            var copy = (TransportDataObject)serializer.ReadObject(stream);
+            Assert.Equal(5, copy.SampleCount);
+            Assert.Equal(At(-15), copy.MinTimestamp());
         }
 
         [Fact]
@@ -92,6 +103,7 @@ namespace Framework.Tests
             Assert.Throws<ArgumentException>(() => Timestamp.Max());
 
             Assert.Equal(new TimeValuePair(T0, 1.0) { ErrorCode = 3 }, new TimeValuePair(T0, 1.0, DataQuality.Unknown));
+            Assert.Equal(new TimeValuePair(T0, 1.0) { ErrorCode = 3 }.GetHashCode(), new TimeValuePair(T0, 1.0, DataQuality.Unknown).GetHashCode());
             Assert.NotEqual(new TimeValuePair(T0, 1.0, DataQuality.Good), new TimeValuePair(T0, 1.0, DataQuality.Bad));
         }
     }

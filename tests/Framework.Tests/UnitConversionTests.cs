@@ -70,5 +70,16 @@ namespace Framework.Tests
             Assert.Equal(new[] { Fahrenheit, Kelvin, Rankine }, library.GetUnitsCompatibleWithUnit(Celsius).Select(u => u.UnitId).OrderBy(id => id));
             Assert.Empty(library.GetUnitsCompatibleWithUnit(Metre));
         }
+
+        [Fact]
+        public void Convert_TakesAConversionWithoutAnOffset_AsAMultiplier_AlsoAsAStepOfAPath()
+        {
+            var library = new UnitConversionLibrary(new UnitConversionReadOnlyDataStore(
+                new HashSet<Unit>(new[] { Celsius, Kelvin, Rankine }.Select(id => new Unit { UnitId = id, BaseUnitId = id })),
+                new HashSet<UnitConversionEntry> { Linear(Celsius, Kelvin, 1, 273.15), new UnitConversionEntry { InputUnitId = Kelvin, OutputUnitId = Rankine, Multiplier = 1.8 } }));
+
+            Assert.Equal(180.0, library.Convert(100.0, Kelvin, Rankine), 9);
+            Assert.Equal(671.67, library.Convert(100.0, Celsius, Rankine), 9);
+        }
     }
 }
