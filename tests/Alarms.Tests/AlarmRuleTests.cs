@@ -139,8 +139,10 @@ namespace Alarms.Tests
 
             // the store refuses a conflicting rule
             var store = new AlarmRuleStore();
-            store.SaveAlarmRule(rule);
-            Assert.Equal(DataProcessingRuleStoreResultCode.Conflict, store.SaveAlarmRule(Rule("Site.Meter", "Over Voltage", "Vln c")).ResultCode);
+            Assert.True(store.SaveAlarmRule(rule).Success);
+            var conflict = store.SaveAlarmRule(Rule("Site.Meter", "Over Voltage", "Vln c"));
+            Assert.Equal(DataProcessingRuleStoreResultCode.Conflict, conflict.ResultCode);
+            Assert.False(conflict.Success);
         }
 
         [Fact]

@@ -217,5 +217,30 @@ namespace Messaging.Tests
                 MessagingFixture.DeleteQueues(router);
             }
         }
+
+        [Fact]
+        public void RegisterAfterUnregisterSendsTheRegistrationAgain()
+        {
+            QueueIdentity router = MessagingFixture.NewIdentity("Rtr");
+            MessagingFixture.CreateQueue(router, QueueType.Control).Dispose();
+            try
+            {
+                using (var register = new ClientQueueRegister(router, MessagingFixture.NewIdentity("Cli")))
+                {
+                    register.Register();
+                    Assert.Equal(ControlAction.Register, TakeControl(router, Wait).Action);
+                    register.Unregister();
+                    Assert.Equal(ControlAction.Unregister, TakeControl(router, Wait).Action);
+
+                    register.Register();
+                    Assert.Equal(ControlAction.Register, TakeControl(router, Wait)?.Action);
+                    Assert.True(register.Registered);
+                }
+            }
+            finally
+            {
+                MessagingFixture.DeleteQueues(router);
+            }
+        }
     }
 }

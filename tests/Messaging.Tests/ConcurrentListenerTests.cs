@@ -297,6 +297,55 @@ namespace Messaging.Tests
         }
 
         [Fact]
+        public void SequencingPoolReportsTheFailedItemAndGoesOnWithItsKeyWhenTheHandlerSaysSo()
+        {
+            var pool = new SequencingThreadPool(1, context => "key");
+            IProcessingContext bad = new Item(), next = new Item();
+            var done = new ConcurrentQueue<IProcessingContext>();
+            var reported = new ConcurrentQueue<IProcessingContext>();
+            pool.ItemAction = context =>
+            {
+                if (context == bad)
+                    throw new InvalidOperationException("bad item");
+                done.Enqueue(context);
+            };
+            pool.WorkerException = (s, e) =>
+            {
+                reported.Enqueue(e.Item);
+                e.Continue = true;
+            };
+            try
+            {
+                Assert.True(pool.Submit(bad));
+                Assert.True(MessagingFixture.WaitUntil(() => reported.Contains(bad), Wait));
+
+                Assert.True(pool.Submit(next));
+                Assert.True(MessagingFixture.WaitUntil(() => done.Contains(next), Wait));
+                Assert.Equal(new[] { bad }, reported);
+                Assert.False(pool.Finished);
+            }
+            finally
+            {
+                pool.Halt(TimeSpan.FromSeconds(2));
+            }
+        }
+
+        /// <summary>A context of its own identity, for the pool tests.</summary>
+        private sealed class Item : IProcessingContext
+        {
+            public TimeSpan Age => TimeSpan.Zero;
+            public string MessageId => null;
+            public DataMessage Data => null;
+            public ProcessingState State => ProcessingState.Pending;
+            public Exception ContextException => null;
+            public string FailureReason => null;
+            public void Completed() { }
+            public void Failed(string reason, Exception exception) { }
+            public void Retry() { }
+            public void Retry(Exception exception) { }
+        }
+
+        [Fact]
         public void DotNetThreadPoolSettingMakesTheFactoryUseTheDotNetPool()
         {
             string configFile = Path.Combine(Path.GetTempPath(), "MessagingTests" + Guid.NewGuid().ToString("N") + ".config");
