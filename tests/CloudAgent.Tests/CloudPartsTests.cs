@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
 using DraveDex.Cloud.Core;
+using DraveDex.Cloud.Core.Configuration;
 using DraveDex.Cloud.Core.ExtractionProfile;
 using DraveDex.Cloud.Core.Models;
 using DraveDex.Cloud.Core.Transport;
@@ -163,6 +165,26 @@ namespace CloudAgent.Tests
         }
 
         [Fact]
+        public void PeriodicLogger_WritesTheSummaryAgain_WhenAMessageRepeatsAsOftenInTheNextPeriod()
+        {
+            var log = CloudTestHost.EnsureLog();
+            var target = "Periodic " + Guid.NewGuid().ToString("N");
+            Func<List<string>> written = () => log.Entries.Where(e => e.Target == target).Select(e => e.Message).ToList();
+
+            using (var logger = new PeriodicMessageLogger(target, TimeSpan.FromMilliseconds(100)))
+            {
+                logger.WriteWarning("queue is full");
+                logger.WriteWarning("queue is full");
+                WaitForCount(written, 2);
+                logger.WriteWarning("queue is full");
+                WaitForCount(written, 3);
+            }
+
+            Assert.Equal(new[] { "queue is full", "The message 'queue is full' has been repeated 1 times.", "The message 'queue is full' has been repeated 1 times." },
+                written());
+        }
+
+        [Fact]
         public void DiagnosticTraceLogWriter_WritesToTheTrace()
         {
             var listener = new RecordingTraceListener();
@@ -178,6 +200,41 @@ namespace CloudAgent.Tests
 
             Assert.Equal("DSP Client: [W] agent is offline", listener.Lines[0]);
             Assert.StartsWith("DSP Client: System.InvalidOperationException: no route", listener.Lines[1]);
+        }
+
+        // ---- Settings manager ----
+
+        [Fact]
+        public void SettingsManager_RaisesChangedForAnotherThread_WhileAHandlerIsRunning()
+        {
+            var entered = new ManualResetEventSlim();
+            var gate = new ManualResetEventSlim();
+            var seen = new List<string>();
+            using (var manager = new CloudAgentSettingsManager(new MemorySettingProvider()))
+            {
+                manager.Changed += (s, e) =>
+                {
+                    lock (seen) seen.AddRange(e.Settings);
+                    if (e.Settings.Contains("a"))
+                    {
+                        entered.Set();
+                        gate.Wait(TimeSpan.FromSeconds(10));
+                    }
+                };
+
+                var first = Task.Run(() => manager.SetValue("a", 1));
+                try
+                {
+                    Assert.True(entered.Wait(TimeSpan.FromSeconds(5)), "the handler for 'a' runs");
+                    manager.SetValue("b", 2); // on this thread, while the handler for 'a' still runs on the other
+                    lock (seen) Assert.Equal(new[] { "a", "b" }, seen);
+                }
+                finally
+                {
+                    gate.Set();
+                    first.Wait();
+                }
+            }
         }
 
         // ---- Extraction profiles ----
@@ -206,6 +263,19 @@ namespace CloudAgent.Tests
             Assert.Equal(new[] { "VoltageAN", "ActivePower", "CurrentA" }, entries["ION7650"].Select(m => m.TargetId));
             Assert.Equal(1000d, entries["ION7650"][1].ScalingFactor);
             Assert.Empty(entries["Spare"]);
+        }
+
+        [Fact]
+        public void PalProfile_ScalingFactorsAreReadInvariantly_WhateverTheCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var mappings = PalExtractionProfileParser.Parse(PalProfile.Replace("<ScalingFactor>1000<", "<ScalingFactor>0.001<")).GetDeviceTypeQuantityMappings();
+                Assert.Equal(0.001, mappings["ION7650"][1].ScalingFactor);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -327,6 +397,13 @@ namespace CloudAgent.Tests
         }
 
         // ---- helpers ----
+
+        private static void WaitForCount<T>(Func<List<T>> probe, int count)
+        {
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (probe().Count < count && DateTime.UtcNow < until)
+                Thread.Sleep(20);
+        }
 
         private static string Message(string contentType)
         {

@@ -9,6 +9,8 @@ using DraveDex.Cloud.Core;
 using DraveDex.Cloud.Core.Models;
 using DraveDex.Cloud.Core.Transport;
 
+using Newtonsoft.Json.Linq;
+
 using Xunit;
 
 namespace CloudAgent.Tests
@@ -229,6 +231,15 @@ namespace CloudAgent.Tests
         }
 
         [Fact]
+        public void Serializer_ReadsPlainJsonThatStartsWithWhitespace()
+        {
+            var message = new CloudGenericMessage("text/plain", "x");
+            var text = "\r\n  " + MessageSerializer.Serialize(message, false);
+
+            Assert.Equal(message.Payload, MessageSerializer.Deserialize<CloudGenericMessage>(text).Payload);
+        }
+
+        [Fact]
         public void Splitter_LeavesMessagesWithinTheLimitOrWithoutASplitter_AndSplitsEventsByCount()
         {
             var within = TimeSeries("kW@Main", 4500);
@@ -259,6 +270,13 @@ namespace CloudAgent.Tests
             Assert.Throws<ArgumentException>(() => new MessageFragmenter(new CloudFragmentMessage()));
             Assert.Throws<ArgumentException>(() => new MessageFragmenter(Newtonsoft.Json.Linq.JObject.Parse("{\"a\":1}")));
             Assert.Throws<ArgumentOutOfRangeException>(() => new MessageFragmenter(small, 0));
+
+            var json = JObject.Parse("{\"content-type\":\"Generic\",\"payload\":\"x\"}");
+            var jsonFragmenter = new MessageFragmenter(json);
+            Assert.True(jsonFragmenter.Next());
+            Assert.Equal(MessageSerializer.Serialize(json), jsonFragmenter.CurrentFragment);
+            Assert.Equal(1, jsonFragmenter.Count);
+            Assert.Throws<ArgumentException>(() => new MessageFragmenter(JObject.Parse("{\"content-type\":\"Fragment\"}")));
         }
 
         [Fact]
