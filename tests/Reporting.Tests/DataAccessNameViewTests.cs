@@ -47,6 +47,10 @@ namespace Reporting.Tests
             var refused = Assert.ThrowsAny<SqlException>(() => Run(provider, Arguments(true)));
             Assert.Contains("GetIonDataTimeZoneId", refused.StackTrace);
             Assert.True(clock.Elapsed < TimeSpan.FromSeconds(15), clock.Elapsed.ToString());
+
+            // a time stamp given as text, not as a date range, is logged as it is: the source is still created first
+            refused = Assert.ThrowsAny<SqlException>(() => Run(provider, ("DateTimeStamp", "2026-01-13 05:00:00"), ("LogTotals", "True")));
+            Assert.Contains("GetIonDataTimeZoneId", refused.StackTrace);
         }
     }
 }

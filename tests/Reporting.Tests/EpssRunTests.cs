@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IonDataApi;
 using JaldeMex.Power.Solutions.EPSS.View.Argument;
 using JaldeMex.Power.Solutions.EPSS.View.Provider;
@@ -37,6 +38,21 @@ namespace Reporting.Tests
             Assert.Equal("ATS 1 True Life Safety 00:00:06 00:00:10 00:00:12 True False _ _ _ _|Gen A False _ _ _ _ False _ Load and Engine Test 250 00:25:00 00:05:00",
                 result.Rows("SourceName", "IsLeadAts", "Priority", "AtsActualTransferTime", "AtsRequiredTransferTime", "AtsActualTimeToEpsAvailable", "TestCriteriaMet",
                     "TimeToEpsAvailableCriteriaMet", "TestType", "GeneratorLoadTestRequiredLoad", "GeneratorLoadTestActualDuration", "GeneratorEngineTemperatureTestActualDuration"));
+        }
+
+        [Fact]
+        public void RunResult_OfALoadBankRun_GivesEachStagesRequiredLoad_FromItsOwnCriterion()
+        {
+            Fill(evaluationMethod: 7);
+            Criteria(3, 1, 40, 1); Criteria(3, 2, 60, 1); Criteria(3, 3, 90, 1);
+            StoredRun();
+            for (int stage = 1; stage <= 3; stage++)
+            {
+                Row("spEPSS_GetRunResults", "@RunID", 7, "LogicalSourceID", Generator, "TestTypeID", 3, "SequenceNumber", stage, "ActualSeconds", 60.0, "RequiredSeconds", 60.0, "CriteriaMet", true);
+            }
+
+            Assert.Equal("Gen A 200 300 450", Run(new RunResultViewProvider(), ("RunId", 7)).Rows("SourceName", "GeneratorLoadBankTest1RequiredLoad",
+                "GeneratorLoadBankTest2RequiredLoad", "GeneratorLoadBankTest3RequiredLoad").Split('|').Last());
         }
 
         [Fact]
@@ -79,6 +95,15 @@ namespace Reporting.Tests
         }
 
         [Fact]
+        public void GroupConfiguration_CountsTheTransferSwitchsLoggedLoadRecords()
+        {
+            RunWithResults();
+            Series(AtsMeter, AtsKw, 100, 280);
+            var configuration = Run(new LogicalGroupConfigurationSummaryViewProvider(), ("LogicalGroupArgument", new LogicalGroupArgument { LogicalGroupId = Group }), ("DateRange", Range(Start.AddDays(-1), End.AddDays(1))));
+            Assert.Equal("ATS 1 Electrical Load ATS kW ATS 1 Meter ATS kW 2", configuration.Rows("GroupLogicalSourceNameColumn", "DataTypeColumn", "DataLogicalMeasurementNameColumn", "DataPhysicalSourceNameColumn", "DataPhysicalMeasurementNameColumn", "RecordCountColumn").Split('|')[11]);
+        }
+
+        [Fact]
         public void AtsDetail_GivesTheTransferTimeFromTheEvents_AndTheGeneratorsTimeToEpsAvailable()
         {
             RunWithResults();
@@ -115,6 +140,14 @@ namespace Reporting.Tests
             Assert.Equal("NODATA", string.Join(",", Run(new GeneratorTestSummaryViewProvider()).MessageIds));
             Assert.Equal("NODATA,NODATA,NODATA,NoData_SequenceOfEvents", string.Join(",", Run(new SequenceOfEventsViewProvider(), ("RunInformation", RunInfo()), ("EventSummary", new EventSummaryArgument { ShowGeneratorEvents = true })).MessageIds));
             Assert.Equal("GeneratorConfiguration,NODATA", string.Join(",", Run(new GeneratorEngineTemperatureDataDetailsViewProvider(), ("GeneratorID", 99)).MessageIds));
+            Assert.Equal("NoData_ATSDetail", string.Join(",", Run(new ATSDetailViewProvider(), ("ATSSummaryArgument", new ATSSummaryArgument())).MessageIds));
+
+            // a run of a group that does not exist
+            var unknownGroup = RunInfo();
+            unknownGroup.GroupArgument.LogicalGroupId = 99;
+            Assert.Equal("EPSSGroupConfig,NoData_ReportInfo", string.Join(",", Run(new ReportInfoViewProvider(), ("RunInformation", unknownGroup), ("EventSummary", new EventSummaryArgument()),
+                ("ATSSummaryArgument", new ATSSummaryArgument()), ("GeneratorSummary", new GeneratorSummaryArgument())).MessageIds));
+            Assert.Equal("No group exists with Name or ID '99' in the database.", Run(new GeneratorRunSummaryViewProvider(), ("RunInformation", unknownGroup)).MessageIds[0]);
         }
     }
 }

@@ -81,7 +81,11 @@ namespace Reporting.Tests
         {
             Alarm("2026-03-03 14:05", Completed, "0");
 
-            Assert.Equal("UPS A _ 2026-03-03 14:05 PASS", Tests(AutoTest(), "SourceName", "TimestampUtc", "TestEndTimestampUtc", "AutoTestResult"));
+            var result = AutoTest();
+
+            Assert.Equal("UPS A _ 2026-03-03 14:05 PASS", Tests(result, "SourceName", "TimestampUtc", "TestEndTimestampUtc", "AutoTestResult"));
+            // the alarm itself is not a row of the view
+            Assert.Equal("UPS A _ 2026-03-03 14:05 PASS", result.Rows("SourceName", "TimestampUtc", "TestEndTimestampUtc", "AutoTestResult"));
         }
     }
 }

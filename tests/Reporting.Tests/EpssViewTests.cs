@@ -34,6 +34,32 @@ namespace Reporting.Tests
         }
 
         [Fact]
+        public void TestSummary_ByEngineAndExhaustGas_JudgesThoseTests_AndShowsThePassedLoadTestBesideUnjudged()
+        {
+            Fill(evaluationMethod: 5); // engine or exhaust test: neither passes, the passed load test is shown, not judged
+            Criteria(1, 1, 50, 2); Criteria(4, 1, 150, 3); Criteria(2, 1, 650, 1);
+            Series(GenMeter, Kw, 100, 300, 300, 300, 100);
+            Series(GenMeter, Coolant, 120, 160, 170, 180, 140);
+
+            Assert.Equal("Engine Temperature 1 150 3 2026-03-02 09:01 2 False False True|Exhaust Gas 1 650 1 _ 0 False False True|Minimum Load 1 250 2 2026-03-02 09:01 2 True _ False",
+                Summary(new GeneratorTestSummaryViewProvider()).Rows((Lcl + " LCLUsedInEvaluation").Split(' ')));
+        }
+
+        [Theory]
+        [InlineData(12, 160, "Minimum Load False True|Engine Temperature True True|Exhaust Gas True True")] // load or engine test, overlapping the exhaust test
+        [InlineData(13, 120, "Minimum Load False True|Engine Temperature False True|Exhaust Gas True True")] // load and engine test, or the exhaust test
+        public void TestSummary_ByNonAssociativeMethods_JudgesOnlyThePassedTestsIntervals(int method, double coolant, string rows)
+        {
+            Fill(evaluationMethod: method); // the load test never passes, so it has no interval
+            Criteria(1, 1, 50, 2); Criteria(4, 1, 150, 2); Criteria(2, 1, 650, 1);
+            Series(GenMeter, Kw, 100, 100, 100, 100, 100);
+            Series(GenMeter, Coolant, 120, coolant, coolant, coolant, 140);
+            Series(GenMeter, Exhaust, 500, 700, 700, 700, 600);
+
+            Assert.Equal(rows, Summary(new GeneratorTestSummaryViewProvider()).Rows("LCLTestTypeName", "LCLTestStatus", "LCLEvaluationStatus"));
+        }
+
+        [Fact]
         public void TestSummary_ByLoadBankStages_FindsEachStageAfterThePrevious_AndFailsAStageNeverReached()
         {
             Fill(evaluationMethod: 7);

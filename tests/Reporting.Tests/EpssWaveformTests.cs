@@ -142,6 +142,15 @@ namespace Reporting.Tests
         }
 
         [Fact]
+        public void UpsBatteryWaveform_KeepsTheWholeOffsetOfSamplesBeyondASecond()
+        {
+            var result = Run(new UpsBatteryWaveformViewProvider(), UpsStarts("12 12 9 10 12 12 12 12 12 12 12 12", "12 12 12 8 9 10 12 12 12 12 12 12"));
+
+            Assert.Equal("12 900 1000 1100|30 1000 1100 1200", string.Join("|", result.Table.Rows.Cast<System.Data.DataRow>().GroupBy(r => r["WaveformId"])
+                .Select(g => $"{g.Key} " + string.Join(" ", g.Skip(9).Select(r => r["Offset"])))));
+        }
+
+        [Fact]
         public void UpsBatteryWaveformComparison_FindsEachDropAndRecovery_AndSaysTheBatteryDropsDeeperAndRecoversSlowerThanTheReference()
         {
             var result = Run(new UpsBatteryWaveformComparisonViewProvider(), UpsStarts());

@@ -50,6 +50,20 @@ namespace Reporting.Tests
         }
 
         [Fact]
+        public void SourceHierarchy_PutsACircuitUnderTheMeterOfTheLongestMatchingName_AndGivesTheSameTreeWhenAskedAgain()
+        {
+            foreach (var (id, name, type) in new[] { (1, "Panel1", "BCPM"), (2, "Panel10", "BCPM"), (3, "Panel10 Ckt 1", "Circuit") })
+            {
+                Row("spDAL_GetSourceInfo", "SourceID", id, "SourceName", name, "SourceGroupName", "Plant", "Site", "North", "SourceType", type, "DataSourceDeviceRepresentation", name);
+            }
+            var provider = new SourceHierarchyViewProvider();
+            const string tree = "Panel1|Panel10|Panel1=1<Panel1|Panel10=2<Panel10|Panel10 Ckt 1=3<Panel10";
+
+            Assert.Equal(tree, Tree(Run(provider, ("HierarchyId", "NoGrouping")).Table));
+            Assert.Equal(tree, Tree(Run(provider, ("HierarchyId", "NoGrouping")).Table));
+        }
+
+        [Fact]
         public void SourceHierarchy_ForATeamUser_KeepsOnlyTheDevicesTheUsersTeamsAreResponsibleFor_WhenTeamsAreOn()
         {
             foreach (var (id, name) in new[] { (1, "Main"), (4, "Feeder") })
