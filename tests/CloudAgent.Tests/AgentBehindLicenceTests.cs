@@ -42,7 +42,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 3, behind the licence: the licence manager stand-in refuses, so each job starts at the class that does the
+    /// Behind the licence: the licence manager stand-in refuses, so each job starts at the class that does the
     /// work once the licence check has passed. The agent keeps its state under HKLM\SOFTWARE\ValreNex\Cloud Agent
     /// (Mono's registry), which each test saves first and puts back after.
     /// </summary>
@@ -342,7 +342,7 @@ namespace CloudAgent.Tests
     }
 
     /// <summary>
-    /// Job 5: PmeCloudAgentSettings reads the registry, then the program's appSettings; CloudLog, connected by PmeBridge,
+    /// PmeCloudAgentSettings reads the registry, then the program's appSettings; CloudLog, connected by PmeBridge,
     /// writes to the system log stand-in. Run in an application domain of its own: PmeBridge connects once per domain,
     /// and the domain gets a configuration file with the appSettings (and LogFolder) the test gives it.
     /// </summary>

@@ -25,7 +25,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 2: the agent service (012) run in console mode as the program it is, from the test bin folder, on a registry
+    /// The agent service (012) run in console mode as the program it is, from the test bin folder, on a registry
     /// of its own (MONO_REGISTRY_PATH); the queues it reads are this machine's cloudagent queues on the queue server.
     /// </summary>
     [Collection(CloudStaticCollection.Name)]

@@ -17,7 +17,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 3: a command message from the cloud is parsed, queued, run by its handler and answered.
+    /// A command message from the cloud is parsed, queued, run by its handler and answered.
     /// </summary>
     [Collection(CloudStaticCollection.Name)]
     public class CloudCommandTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 5: the parts the cloud jobs rest on.
+    /// The parts the cloud jobs rest on.
     /// </summary>
     [Collection(CloudStaticCollection.Name)]
     public class CloudPartsTests

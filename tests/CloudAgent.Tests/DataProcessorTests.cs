@@ -20,7 +20,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 4: CloudAgentDataProcessor, the log pipeline's plug-in, turns log data into cloud messages for the tags that
+    /// CloudAgentDataProcessor, the log pipeline's plug-in, turns log data into cloud messages for the tags that
     /// tags.json (the registry's ExtractFilePath) requests. Its own sender (CloudDataValueSender) sends only while cloud
     /// services are active, which the licence keeps them from being; so the data is followed past that check through
     /// the processor's sender seam (past it, CloudDataMessenger writes to the cloudagent transmit queue).

@@ -16,7 +16,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 1: the data utility (011) run as the program it is, from the test bin folder, each run on a registry of its
+    /// The data utility (011) run as the program it is, from the test bin folder, each run on a registry of its
     /// own (MONO_REGISTRY_PATH). Its exit code is DataUtilityResult: Success 0, Usage 1 (the service's
     /// "InvalidCommand"), Fail 2.
     /// </summary>

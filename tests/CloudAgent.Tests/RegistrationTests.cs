@@ -17,7 +17,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 4: RegistrationManagerBase + RegistrationHelper against the registration endpoint stand-in.
+    /// RegistrationManagerBase + RegistrationHelper against the registration endpoint stand-in.
     /// </summary>
     [Collection(CloudStaticCollection.Name)]
     public class RegistrationTests

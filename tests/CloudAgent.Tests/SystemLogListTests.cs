@@ -15,7 +15,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 4 (014): the manager's system-log list, driven over a ListView that is never shown.
+    /// The manager's system-log list, driven over a ListView that is never shown.
     /// Settings (App.config): SYSLOGLIST_PAGE_SIZE=2, SYSLOG_COLUMN_WIDTHS="Description=300;Priority=60".
     /// Mono's Windows Forms opens an X display even for a control that is never shown: without DISPLAY the test
     /// starts its own Xvfb (stopped when the test process ends), and is skipped when there is no Xvfb either.

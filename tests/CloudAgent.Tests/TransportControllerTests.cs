@@ -16,7 +16,7 @@ using Xunit;
 namespace CloudAgent.Tests
 {
     /// <summary>
-    /// Job 2: the transport controllers batch and send, messages split, fragment and come back whole,
+    /// The transport controllers batch and send, messages split, fragment and come back whole,
     /// and a lost connection is noticed by the heartbeat and reconnected by the recovery manager.
     /// </summary>
     [Collection(CloudStaticCollection.Name)]
@@ -27,7 +27,7 @@ namespace CloudAgent.Tests
             CloudTestHost.EnsureLog();
         }
 
-        // ---- Job 2: transport controller manager ----
+        // ---- transport controller manager ----
 
         [Fact]
         public void Manager_CollectsSmallTimeSeries_SendsOthersAtOnce_UploadsWhatIsTooBig_AndFlushesTheBundle()
@@ -168,7 +168,7 @@ namespace CloudAgent.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => new CloudMessageLimiter(0));
         }
 
-        // ---- Job 2: split, fragment, reassemble, read ----
+        // ---- split, fragment, reassemble, read ----
 
         [Fact]
         public void SplitFragmentedMessages_ComeBackWhole_ThroughTheDispatcherAndPayloadReader()
@@ -319,7 +319,7 @@ namespace CloudAgent.Tests
             Assert.True(log.Contains("Resetting message dispatcher state"));
         }
 
-        // ---- Job 2: heartbeat and connection recovery ----
+        // ---- heartbeat and connection recovery ----
 
         [Fact]
         public void LostConnection_ReportedByTheHeartbeat_IsReconnectedByTheRecoveryManager()

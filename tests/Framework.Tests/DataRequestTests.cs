@@ -24,7 +24,7 @@ namespace Framework.Tests
     using Framework.Services;
     using Xunit;
 
-    // The dynamic data request (job 4 of Framework.Common) over the data source bus and hierarchy navigator stand-ins.
+    // The dynamic data request (Framework.Common) over the data source bus and hierarchy navigator stand-ins.
     // They are reached as the program reaches them: ServiceFactory finds no hosted service in the (empty) service
     // inventory and takes the in-process object from the object factory, where this test registers the stand-ins.
     [Collection("Object factory")]

@@ -23,7 +23,7 @@ namespace Framework.Tests
     using Framework.Services;
     using Xunit;
 
-    // Topic metadata (job 5 of Framework.Common) over the metadata, configuration and data source bus stand-ins, which
+    // Topic metadata (Framework.Common) over the metadata, configuration and data source bus stand-ins, which
     // ServiceFactory takes from the object factory because the service inventory it loads is empty.
     [Collection("Object factory")]
     public sealed class TopicMetadataTests : IDisposable

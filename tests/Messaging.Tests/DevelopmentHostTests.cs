@@ -7,7 +7,7 @@ using Xunit;
 namespace Messaging.Tests
 {
     /// <summary>
-    /// Job 8, what a development host hands in: DevelopmentLogger (IMessagingLogger) and DevelopmentConfiguration
+    /// What a development host hands in: DevelopmentLogger (IMessagingLogger) and DevelopmentConfiguration
     /// (IMessagingConfiguration, the store behind Configurator), and DirectorySize, which the diagnostics use to
     /// measure MSMQ's storage folder.
     /// </summary>

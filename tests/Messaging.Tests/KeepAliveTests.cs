@@ -10,7 +10,7 @@ using Xunit;
 namespace Messaging.Tests
 {
     /// <summary>
-    /// Job 6, keep-alive: QueueKeepAlive pings the control queue of each partner and reports the partner whose ping
+    /// Keep-alive: QueueKeepAlive pings the control queue of each partner and reports the partner whose ping
     /// comes back negatively acknowledged (KeepAliveState holds each partner's ping and retry state).
     /// </summary>
     /// <remarks>

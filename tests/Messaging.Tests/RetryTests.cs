@@ -9,7 +9,7 @@ using Xunit;
 namespace Messaging.Tests
 {
     /// <summary>
-    /// Job 7, retry: a data message whose processing asks for a retry is handled as
+    /// Retry: a data message whose processing asks for a retry is handled as
     /// MessageHandlerBase.RetryDataMessage says (with MESSAGE_RETRY_LIMIT = 1 it is put on the Retry queue once, then
     /// abandoned and logged),
     /// consecutive retries throttle the handler, and MessageHandlerBase.ProcessRetryMessages hands what stands on the

@@ -12,7 +12,7 @@ using Xunit;
 namespace Messaging.Tests
 {
     /// <summary>
-    /// Job 5, the messaging service base: MessageHelper.GetServiceSetup reads -c -u -x -help and the RouterHost
+    /// The messaging service base: MessageHelper.GetServiceSetup reads -c -u -x -help and the RouterHost
     /// setting; MessageServiceBase.MessageServiceStart in console mode starts the listener, registers with the router,
     /// hands data messages to the service, and on a line of input stops (unregistering with -u).
     /// </summary>
