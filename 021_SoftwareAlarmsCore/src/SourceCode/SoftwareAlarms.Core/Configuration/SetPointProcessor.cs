@@ -619,8 +619,8 @@ namespace SoftwareAlarms.Core.Configuration
             {
                 EventType = EventTypeClassification.AlarmExtreme,
                 EffectValue = "Extreme",
-                Priority = (int)25,         // Force to top priority since we don't ever store this in
-                                            // Alarm event log directly and it is used for tooltips.
+                Priority = AlarmDataState.EventExtremePriority, // Force to top priority since we don't ever store this in
+                                                                // Alarm event log directly and it is used for tooltips.
             };
 
             WriteGeneralEvent(logEntry, data, data.ExtremeValue);
@@ -637,7 +637,7 @@ namespace SoftwareAlarms.Core.Configuration
             {
                 EventType = EventTypeClassification.StatusChange,
                 EffectValue = "Relative Setpoint Pickup Compare",
-                Priority = (int)25,         // Force to top priority since we don't ever store this in
+                Priority = 25,              // Force to top priority since we don't ever store this in
                                             // Alarm event log directly and it is used for tooltips.
             };
 
@@ -665,7 +665,7 @@ namespace SoftwareAlarms.Core.Configuration
             {
                 EventType = EventTypeClassification.StatusChange,
                 EffectValue = "Relative Setpoint Dropout Compare",
-                Priority = (int)25,         // Force to top priority since we don't ever store this in
+                Priority = 25,              // Force to top priority since we don't ever store this in
                                             // Alarm event log directly and it is used for tooltips.
             };
 
