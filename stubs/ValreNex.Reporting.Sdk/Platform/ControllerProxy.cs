@@ -26,7 +26,7 @@ namespace ValreNex.Reporting.View.Platform
                         assemblyCatalog.Parts.ToArray();
                         catalog.Catalogs.Add(assemblyCatalog);
                     }
-                    catch (Exception e) when (e is BadImageFormatException || e is FileLoadException || e is FileNotFoundException || e is System.Reflection.ReflectionTypeLoadException)
+                    catch (Exception e) when (e is BadImageFormatException || e is FileLoadException || e is FileNotFoundException || e is System.Reflection.ReflectionTypeLoadException || e is TypeLoadException)
                     {
                         // not a loadable assembly: no views in it
                     }
