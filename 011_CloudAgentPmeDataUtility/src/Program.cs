@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace DraveDex.Cloud.Agent.Pme.DataUtility
 {
@@ -22,11 +23,21 @@ namespace DraveDex.Cloud.Agent.Pme.DataUtility
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "System.Console.WriteLine(System.String)")]
         private static int Main(string[] args)
         {
-            // A process that opened a message queue ends with Environment.Exit (Mono's queue client keeps threads up).
+            // A process that opened a message queue ends with Environment.Exit (Mono's queue client keeps threads up);
+            // off Windows it ends at once, as Mono's runtime cleanup can wait for ever on the client's connection thread.
             int result = Run(args);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Console.Out.Flush();
+                Console.Error.Flush();
+                _exit(result);
+            }
             Environment.Exit(result);
             return result;
         }
+
+        [DllImport("libc")]
+        private static extern void _exit(int status);
 
         private static int Run(string[] args)
         {
