@@ -265,7 +265,7 @@ namespace DraveDex.Cloud.Agent.Dsp
 
             if (_logFileInfo.Length > MaxLogSize)
             {
-                string tempFileName = "starting trim operation";
+                string trimStep = "starting trim operation";
                 string tempFile = null;
                 try
                 {
@@ -275,23 +275,23 @@ namespace DraveDex.Cloud.Agent.Dsp
                     var linesToKeep = File.ReadLines(logFileName).Skip(NumberOfLinesToTrim);
 
                     //write lines to temp file
-                    tempFileName = "write to temp file";
+                    trimStep = "write to temp file";
                     File.WriteAllLines(tempFile, linesToKeep);
 
-                    tempFileName = "delete original file";
+                    trimStep = "delete original file";
                     File.Delete(logFileName);
 
-                    tempFileName = "move trimmed file";
+                    trimStep = "move trimmed file";
                     File.Move(tempFile, logFileName);
 
-                    tempFileName = "delete temp file";
+                    trimStep = "delete temp file";
                     File.Delete(tempFile);
                 }
                 catch (Exception e)
                 {
                     CloudLog.WriteInformation(LOG_TARGET,
                         String.Format("A problem occurred during log file trim while {0}: {1}",
-                            tempFileName,
+                            trimStep,
                             e.Message), e);
                 }
                 finally
