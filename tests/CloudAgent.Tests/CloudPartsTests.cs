@@ -175,9 +175,9 @@ namespace CloudAgent.Tests
             {
                 logger.WriteWarning("queue is full");
                 logger.WriteWarning("queue is full");
-                WaitForCount(written, 2);
+                NativeAgentHost.WaitFor(() => written().Count >= 2, "the first summary");
                 logger.WriteWarning("queue is full");
-                WaitForCount(written, 3);
+                NativeAgentHost.WaitFor(() => written().Count >= 3, "the second summary");
             }
 
             Assert.Equal(new[] { "queue is full", "The message 'queue is full' has been repeated 1 times.", "The message 'queue is full' has been repeated 1 times." },
@@ -397,13 +397,6 @@ namespace CloudAgent.Tests
         }
 
         // ---- helpers ----
-
-        private static void WaitForCount<T>(Func<List<T>> probe, int count)
-        {
-            var until = DateTime.UtcNow.AddSeconds(5);
-            while (probe().Count < count && DateTime.UtcNow < until)
-                Thread.Sleep(20);
-        }
 
         private static string Message(string contentType)
         {
