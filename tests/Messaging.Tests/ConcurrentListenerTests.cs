@@ -300,7 +300,9 @@ namespace Messaging.Tests
         public void SequencingPoolReportsTheFailedItemAndGoesOnWithItsKeyWhenTheHandlerSaysSo()
         {
             var pool = new SequencingThreadPool(1, context => "key");
-            IProcessingContext bad = new Item(), next = new Item();
+            var id = MessagingFixture.NewIdentity("Seq");
+            IProcessingContext bad = new ProcessingContext(new Message(new DataMessage(id, OperationType.Insert), new BinaryMessageFormatter())),
+                next = new ProcessingContext(new Message(new DataMessage(id, OperationType.Update), new BinaryMessageFormatter()));
             var done = new ConcurrentQueue<IProcessingContext>();
             var reported = new ConcurrentQueue<IProcessingContext>();
             pool.ItemAction = context =>
@@ -328,21 +330,6 @@ namespace Messaging.Tests
             {
                 pool.Halt(TimeSpan.FromSeconds(2));
             }
-        }
-
-        /// <summary>A context of its own identity, for the pool tests.</summary>
-        private sealed class Item : IProcessingContext
-        {
-            public TimeSpan Age => TimeSpan.Zero;
-            public string MessageId => null;
-            public DataMessage Data => null;
-            public ProcessingState State => ProcessingState.Pending;
-            public Exception ContextException => null;
-            public string FailureReason => null;
-            public void Completed() { }
-            public void Failed(string reason, Exception exception) { }
-            public void Retry() { }
-            public void Retry(Exception exception) { }
         }
 
         [Fact]
