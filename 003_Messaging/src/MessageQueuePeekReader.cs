@@ -119,7 +119,7 @@ namespace ValreNex.Messaging
                 }
                 catch (Exception ex) when (ex is MessageQueueException || ex is InvalidOperationException)
                 {
-                    _queue.Receive(ReadTimeout)?.Dispose();
+                    // The message is gone already (another reader took it): the next one waits for its own turn.
                 }
             }
         }

@@ -112,6 +112,36 @@ namespace Messaging.Tests
         }
 
         [Fact]
+        public void AMessageAnotherReaderTookWhileItWasProcessed_LeavesTheNextMessageToBeProcessed()
+        {
+            QueueIdentity client = MessagingFixture.NewIdentity("Cli");
+            QueueIdentity sender = MessagingFixture.NewIdentity("Snd");
+            CreateQueues(client, null);
+            MessagingFixture.Put(client, QueueType.Data, new DataMessage(sender, OperationType.Insert) { Payload = "first" });
+            MessagingFixture.Put(client, QueueType.Data, new DataMessage(sender, OperationType.Insert) { Payload = "second" });
+            var data = new ConcurrentQueue<string>();
+            try
+            {
+                using (var listener = new QueueListener(client))
+                {
+                    listener.InitializeClient(m =>
+                    {
+                        if ((string)m.Payload == "first")
+                            Assert.Equal("first", MessagingFixture.Take(client, QueueType.Data, Wait).Payload);
+                        data.Enqueue((string)m.Payload);
+                    }).Listen();
+
+                    Assert.True(MessagingFixture.WaitUntil(() => data.Count == 2, Wait));
+                    Assert.Equal(new[] { "first", "second" }, data);
+                }
+            }
+            finally
+            {
+                MessagingFixture.DeleteQueues(client);
+            }
+        }
+
+        [Fact]
         public void ClientsOwnFilterReachesTheRouter_WhichThenSendsItOnlyMatchingMessages()
         {
             QueueIdentity client = MessagingFixture.NewIdentity("Cli");
