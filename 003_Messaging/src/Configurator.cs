@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ValreNex.Messaging
@@ -73,10 +75,33 @@ namespace ValreNex.Messaging
 
             using (var stream = new MemoryStream(Convert.FromBase64String(text)))
             {
-                value = (T)new BinaryFormatter().Deserialize(stream);
+                value = (T)new BinaryFormatter { Binder = new ReadTypeBinder<T>() }.Deserialize(stream);
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Lets a saved value make only the type read and the types it is made of, whoever wrote the value.
+        /// </summary>
+        private sealed class ReadTypeBinder<T> : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsPartOf(type, typeof(T)))
+                    throw new SerializationException($"The saved value holds a {type}, which is not part of a {typeof(T)}.");
+
+                return type;
+            }
+
+            private static bool IsPartOf(Type type, Type read)
+            {
+                if (type.IsArray)
+                    type = type.GetElementType();
+
+                return read.IsAssignableFrom(type) || read.GetGenericArguments().Any(argument => IsPartOf(type, argument));
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using ValreNex.Messaging;
 using Xunit;
 
@@ -65,6 +66,9 @@ namespace Messaging.Tests
                 Assert.True(Configurator.TryReadObject("Router Registry", key, out List<string> clients));
                 Assert.Equal(new[] { "a@localhost", "b@localhost" }, clients);
                 Assert.True(Configurator.TryReadObject("Message Control", key, out List<string> _));
+                // a value of another type is not made when it is read
+                Configurator.SaveObject("Router Registry", key, new Version(1, 2));
+                Assert.Throws<SerializationException>(() => Configurator.TryReadObject("Router Registry", key, out List<string> _));
 
                 // A key it does not hold reads as null: no value, no number, the default flag, no object.
                 MessagingFixture.SetSetting(key, null);
