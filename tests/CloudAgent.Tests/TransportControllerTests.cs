@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -277,6 +278,21 @@ namespace CloudAgent.Tests
             Assert.Equal(MessageSerializer.Serialize(json), jsonFragmenter.CurrentFragment);
             Assert.Equal(1, jsonFragmenter.Count);
             Assert.Throws<ArgumentException>(() => new MessageFragmenter(JObject.Parse("{\"content-type\":\"Fragment\"}")));
+        }
+
+        [Fact]
+        public void Fragmenter_KeepsEachFragmentWithinTheLimitInBytesSent_ForQuotedAndNonAsciiText()
+        {
+            var message = TimeSeries("\"Zähler\" \U0001F50C €", 100); // time series go out uncompressed
+            var fragments = Fragments(message, 1000);
+
+            Assert.All(fragments, f => Assert.True(Encoding.UTF8.GetByteCount(JObject.Parse(f)["data"].ToString(Newtonsoft.Json.Formatting.None)) - 2 <= 1000));
+            var state = MessageDefragmenter.Reset(new MessageFragmentState());
+            var received = new List<string>();
+            var dispatcher = new MessageDispatcher(() => state);
+            dispatcher.AddHandler("TimeSeries", d => received.Add(d.Payload));
+            fragments.ForEach(dispatcher.Received);
+            Assert.Equal(MessageSerializer.Serialize(message), received.Single());
         }
 
         [Fact]

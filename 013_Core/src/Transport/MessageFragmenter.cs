@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DraveDex.Cloud.Core.Models;
@@ -29,6 +30,7 @@ namespace DraveDex.Cloud.Core.Transport
         private readonly string _id;
         private readonly int _maxTransmitBytes;
         private int _currentFragment;
+        private int _nextStart;
         private bool _done;
 
         #endregion
@@ -123,24 +125,34 @@ namespace DraveDex.Cloud.Core.Transport
 
         private bool IsFirstAndLastFragment()
         {
-            return _currentFragment == 0 && !(_maxTransmitBytes < _messageData.Length);
+            return _currentFragment == 0 && !(_maxTransmitBytes < Encoding.UTF8.GetByteCount(_messageData));
         }
 
         private CloudFragmentMessage GetNextFragment()
         {
-            var substrStart = _currentFragment * _maxTransmitBytes;
+            var substrStart = _nextStart;
+            var length = Math.Min(_maxTransmitBytes, _messageData.Length - substrStart);
+
+            // The limit counts the bytes sent: the chunk JSON-escaped and UTF-8 encoded. A character takes a byte or
+            // more, so taking the excess off in characters brings the chunk under it. A surrogate pair stays whole.
+            var excess = Encoding.UTF8.GetByteCount(JsonConvert.ToString(_messageData.Substring(substrStart, length))) - 2 - _maxTransmitBytes;
+            length = Math.Max(1, length - Math.Max(0, excess));
+            if (length > 1 && char.IsHighSurrogate(_messageData[substrStart + length - 1]))
+                length--;
 
             string substr;
 
-            if (substrStart + _maxTransmitBytes > _messageData.Length)
+            if (substrStart + length >= _messageData.Length)
             {
                 substr = _messageData.Substring(substrStart);
                 _done = true;
             }
             else
             {
-                substr = _messageData.Substring(substrStart, _maxTransmitBytes);
+                substr = _messageData.Substring(substrStart, length);
             }
+
+            _nextStart += substr.Length;
 
             var fragmentMessage = new CloudFragmentMessage
             {
