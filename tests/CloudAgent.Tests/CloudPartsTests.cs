@@ -377,6 +377,13 @@ namespace CloudAgent.Tests
             Assert.Equal(new[] { "Command", "Heartbeat", "Telemetry" }, raised);
             Assert.Throws<ArgumentException>(() => dispatcher.AddAsyncHandler("Fragment", d => Task.CompletedTask));
             Assert.Throws<ArgumentException>(() => dispatcher.AddAsyncHandler("Command", d => Task.CompletedTask));
+
+            // a message that came in fragments goes to its async handler once it is recovered
+            var fragmenter = new MessageFragmenter(JObject.Parse(Message("Command")), 20);
+            while (fragmenter.Next())
+                await dispatcher.ReceivedAsync(fragmenter.CurrentFragment);
+            Assert.True(fragmenter.Count > 1);
+            Assert.Equal("async Command", seen.Last());
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace DraveDex.Cloud.Core.Transport
             }
         }
 
-        public void Received(string payload)
+        public virtual void Received(string payload)
         {
             var dispatchData = ReadContentTypeAndMessage(payload);
             if (dispatchData == null)

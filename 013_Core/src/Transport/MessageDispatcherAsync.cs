@@ -24,6 +24,14 @@ namespace DraveDex.Cloud.Core.Transport
             await ReceivedAsync(dispatchData).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// Dispatches a payload, such as a message recovered from its fragments, to the async handlers as well.
+        /// </summary>
+        public override void Received(string payload)
+        {
+            ReceivedAsync(payload).GetAwaiter().GetResult();
+        }
+
         private async Task ReceivedAsync(DispatchData dispatchData)
         {
             if (!_contentTypeAsyncHandlers.TryGetValue(dispatchData.ContentType, out var taskFunc) || taskFunc == null)
