@@ -84,12 +84,19 @@ namespace Framework.Tests
         }
 
         [Fact]
-        public void EmptyTransportData_ReturnsInvertedTimestampSentinels()
+        public void EmptyTransportDataOrSelection_ReturnsInvertedTimestampSentinels()
         {
             var data = new TransportDataObject();
 
             Assert.Equal(Timestamp.MaxValue, data.MinTimestamp(1, 10));
             Assert.Equal(Timestamp.MinValue, data.MaxTimestamp());
+
+            // other devices hold data, the device or topic asked for holds none
+            data = Sample();
+            Assert.Equal(Timestamp.MaxValue, data.MinTimestamp(9));
+            Assert.Equal(Timestamp.MaxValue, data.MinTimestamp(1, 30));
+            Assert.Equal(Timestamp.MinValue, data.MaxTimestamp(9));
+            Assert.Equal(Timestamp.MinValue, data.MaxTimestamp(2, 20));
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace Framework.Interfaces.CommonDataStructures
 			return Devices.AsParallel().Where(device => device.LogicalDeviceId == logicalDeviceId).   //filter logical device Id
 					  SelectMany(device => device.AsParallel(), (device, topic) => new { device, topic }).  //get all topics
 					  SelectMany(a => a.topic.AsParallel(), (a, pair) => pair).              //get time/value pair
-					  Select(x => x.TimestampUtc).Min(); // get minimum timestamp
+					  Select(x => x.TimestampUtc).DefaultIfEmpty(Timestamp.MaxValue).Min(); // get minimum timestamp
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace Framework.Interfaces.CommonDataStructures
 						  SelectMany(device => device.AsParallel(), (device, topic) => new { device, topic }).  //get all topics
 						  Where(a => a.topic.TopicId == standardTopicId).                        //filter topic
 						  SelectMany(a => a.topic.AsParallel(), (a, pair) => pair).              //get time/value pair
-						  Select(x => x.TimestampUtc).Min(); // get minimum timestamp
+						  Select(x => x.TimestampUtc).DefaultIfEmpty(Timestamp.MaxValue).Min(); // get minimum timestamp
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Framework.Interfaces.CommonDataStructures
 			return Devices.AsParallel().Where(device => device.LogicalDeviceId == logicalDeviceId). //filter logical device Id
 									  SelectMany(device => device.AsParallel(), (device, topic) => new { device, topic }). //get all topics
 									  SelectMany(a => a.topic.AsParallel(), (a, pair) => pair).     //get time/value pair
-									  Select(x => x.TimestampUtc).Max();                            //get latest timestamp (push method)
+									  Select(x => x.TimestampUtc).DefaultIfEmpty(Timestamp.MinValue).Max();                            //get latest timestamp (push method)
 		}
 
 		/// <summary>
@@ -154,7 +154,7 @@ namespace Framework.Interfaces.CommonDataStructures
 						  SelectMany(device => device.AsParallel(), (device, topic) => new { device, topic }).  //get all topics
 						  Where(a => a.topic.TopicId == standardTopicId).                        //filter topic
 						  SelectMany(a => a.topic.AsParallel(), (a, pair) => pair).              //get time/value pair
-						  Select(x => x.TimestampUtc).Max();                                    //get latest timestamp (push method)
+						  Select(x => x.TimestampUtc).DefaultIfEmpty(Timestamp.MinValue).Max();                                    //get latest timestamp (push method)
 		}
 
 		/// <summary>
